@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Melvezo
+{
+	public static class HashSetExtMethod
+	{
+		/// <summary>
+		/// Removes only the first match in enumeration order. HashSet order is unspecified, so
+		/// which of several matches goes is not defined. It returns right after Remove, so the
+		/// enumerator is never advanced after the set has changed.
+		/// </summary>
+		public static void RemoveFirst<T>(this HashSet<T> self, Predicate<T> match)
+		{
+			HashSet<T>.Enumerator enumerator = self.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				T current = enumerator.Current;
+				if (match(current))
+				{
+					self.Remove(current);
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Matches are buffered and removed only once maxCount of them are found. With fewer
+		/// matches nothing is removed. It returns before the enumerator is touched again after
+		/// removal.
+		/// </summary>
+		public static void RemoveMany<T>(this HashSet<T> self, Predicate<T> match, int maxCount)
+		{
+			List<T> list = new List<T>(maxCount);
+			HashSet<T>.Enumerator enumerator = self.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				T current = enumerator.Current;
+				if (!match(current))
+				{
+					continue;
+				}
+				list.Add(current);
+				if (maxCount <= list.Count)
+				{
+					int num = 0;
+					while (num < maxCount)
+					{
+						self.Remove(list[num]);
+						int num2 = num + 1;
+						num = num2;
+					}
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Duplicates already in the set are skipped silently by Add.
+		/// </summary>
+		public static void AddRange<T>(this HashSet<T> self, IEnumerable<T> items)
+		{
+			IEnumerator<T> enumerator = items.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				self.Add(enumerator.Current);
+			}
+		}
+
+		public static bool TryGetFirst<TSource>(this HashSet<TSource> self, Func<TSource, bool> predicate, out TSource result)
+		{
+			TSource val = self.FirstOrDefault(predicate);
+			result = val;
+			return result != null;
+		}
+	}
+}
