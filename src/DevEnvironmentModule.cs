@@ -133,12 +133,12 @@ public class DevEnvironmentModule : Module {
             options.Size.y = AniGifOptions.ImageHeight;
             // Width follows the fixed height, e.g. an 800 by 1600 area with height 400 gives width
             // 200.
-            options.Size.x = (int)Number.Proportion(screenSize.y * options.Area.Height, screenSize.x * options.Area.Width, options.Size.y);
+            options.Size.x = (int)Number.Proportion(0, options.Size.y, screenSize.y * options.Area.Height, 0, screenSize.x * options.Area.Width);
         } else if (AniGifOptions.ImageHeight == 0) {
             options.Size.x = AniGifOptions.ImageWidth;
             // Height follows the fixed width, e.g. an 800 by 1600 area with width 320 gives height
             // 640.
-            options.Size.y = (int)Number.Proportion(screenSize.x * options.Area.Width, screenSize.y * options.Area.Height, options.Size.x);
+            options.Size.y = (int)Number.Proportion(0, options.Size.x, screenSize.x * options.Area.Width, 0, screenSize.y * options.Area.Height);
         } else {
             options.Size.x = AniGifOptions.ImageWidth;
             options.Size.y = AniGifOptions.ImageHeight;

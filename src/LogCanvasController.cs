@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Melvezo.InputAssistant;
+using static Melvezo.InputAssistant;
 using Melvezo;
 
 /// <summary>

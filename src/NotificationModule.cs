@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
-using Melvezo.InputAssistant;
+using static Melvezo.InputAssistant;
 using MT;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,7 @@ namespace MT
     using System.Collections;
     using System.Collections.Generic;
     using Melvezo;
-    using Melvezo.InputAssistant;
+    using static Melvezo.InputAssistant;
     using UnityEngine;
     using UnityEngine.UI;
 

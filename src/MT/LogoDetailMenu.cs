@@ -1,5 +1,5 @@
 using Melvezo;
-using Melvezo.InputAssistant;
+using static Melvezo.InputAssistant;
 
 namespace MT
 {

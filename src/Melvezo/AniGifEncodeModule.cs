@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using Moments.Encoder;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 
 namespace Melvezo
@@ -131,7 +132,7 @@ namespace Melvezo
 			if (msg.OpenFile)
 			{
 				// The finished file is opened through the shell only on Windows.
-				if (UnityPlatform.Kind == UnityPlatform.Kind_.Windows)
+				if (UnityPlatform.Kind == PlatformKind.Windows)
 				{
 					var si = new ProcessStartInfo();
 					si.FileName = filePath;

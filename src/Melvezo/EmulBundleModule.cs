@@ -71,14 +71,35 @@ namespace Melvezo
 		}
 		#endregion
 		#region [Initialization / Load / Unload / Settle/Uncache]
+		/// <summary>
+		/// Each folder under Resources/Bundles stands for a bundle of the files in it.
+		/// </summary>
 		override public void Initialize()
 		{
+			var root = UnityPath.ProjectToFullPath("Resources/Bundles");
+			foreach (var dir in System.IO.Directory.Exists(root) ? System.IO.Directory.GetDirectories(root) : new string[0])
+			{
+				var info = new BundleInfo { Name = System.IO.Path.GetFileName(dir), Path = dir };
+				foreach (var file in System.IO.Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories))
+				{
+					var ext = System.IO.Path.GetExtension(file).TrimStart('.');
+					var resPath = "Bundles/" + System.IO.Path.GetRelativePath(root, file).Replace('\\', '/');
+					resPath = resPath.Substring(0, resPath.Length - ext.Length).TrimEnd('.');
+					if (ext == "unity") info.SceneInfos.Add(new SceneInfo { Path = file, Filename = System.IO.Path.GetFileNameWithoutExtension(file), AssetPathWithoutExt = resPath });
+					else info.AssetInfos.Add(new AssetInfo { Path = resPath, Filename = System.IO.Path.GetFileName(file), Ext = ext });
+				}
+				bundleInfos[info.Name] = info;
+				bundleNames.AddIfNotExist(info.Name);
+			}
+			isInitialized = true;
+			new Initialized().Dispatch();
 		}
 
 		override public T LoadAsset<T>(string bundleName, string assetName)
 		{
-			// Always returns null in this mode, whatever the bundle or asset name.
-			return null;
+			BundleInfo bundleInfo = this.bundleInfos.GetOrDefault(bundleName);
+			var path = bundleInfo == null ? null : SelectProperAssetPath(bundleInfo, assetName, typeof(T));
+			return path == null ? null : Resources.Load<T>(path);
 		}
 
 		/// <summary>
@@ -199,8 +220,7 @@ namespace Melvezo
 			}
 
 
-			// Nothing is loaded here, so success depends only on whether the caller already set
-			// Object.
+			req.Object = LoadAsset<UObject>(req.BundleName, req.AssetName);
 			req.ReplyResult(req.Object != null);
 		}
 		

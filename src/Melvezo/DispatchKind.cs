@@ -1,0 +1,10 @@
+namespace Melvezo
+{
+    public enum DispatchKind
+    {
+        Message,
+        Request,
+        Reply,
+        Query,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Melvezo
+{
+    /// <summary>
+    /// Handler filters with a meaning of their own. This: the message's filter is the handler's
+    /// owner.
+    /// </summary>
+    public enum Filter
+    {
+        This,
+    }
+}

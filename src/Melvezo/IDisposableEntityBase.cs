@@ -1,0 +1,6 @@
+namespace Melvezo
+{
+    public interface IDisposableEntityBase : IEntityBase
+    {
+    }
+}

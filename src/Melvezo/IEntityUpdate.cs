@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+    public interface IEntityUpdate
+    {
+        void Update();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+    public interface ILogFormatter
+    {
+        string Format(LogEntry entry);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melvezo
+{
+    public interface IResettableEntityBase : IEntityBase
+    {
+    }
+}

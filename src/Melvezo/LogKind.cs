@@ -1,0 +1,10 @@
+namespace Melvezo
+{
+    public enum LogKind
+    {
+        Info,
+        Warning,
+        Error,
+        Exception,
+    }
+}

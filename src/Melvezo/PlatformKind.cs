@@ -1,0 +1,12 @@
+namespace Melvezo
+{
+    public enum PlatformKind
+    {
+        OSX,
+        Windows,
+        Android,
+        IOS,
+        WebGL,
+        Etc,
+    }
+}

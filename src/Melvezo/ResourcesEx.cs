@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace Melvezo
+{
+    public static class ResourcesEx
+    {
+        /// <summary>
+        /// The text asset's text, or defaultValue when there is none.
+        /// </summary>
+        public static string LoadText(string path, string defaultValue = null)
+        {
+            var asset = Resources.Load<TextAsset>(path);
+            return asset != null ? asset.text : defaultValue;
+        }
+
+        /// <summary>
+        /// A copy of the asset at path, or null when there is none.
+        /// </summary>
+        public static T Instantiate<T>(string path) where T : Object
+        {
+            var source = Resources.Load<T>(path);
+            return source != null ? Object.Instantiate(source) : null;
+        }
+    }
+}

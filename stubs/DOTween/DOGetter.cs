@@ -1,0 +1,5 @@
+// Stand-in for DOTween's DOGetter.
+namespace DG.Tweening.Core
+{
+    public delegate T DOGetter<out T>();
+}

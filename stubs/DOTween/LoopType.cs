@@ -1,0 +1,9 @@
+// Stand-in for DOTween's LoopType.
+namespace DG.Tweening
+{
+    public enum LoopType
+    {
+        Restart,
+        Yoyo,
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the publisher SDK's NPCountry.
+namespace NPA
+{
+    public enum NPCountry
+    {
+        Unknown,
+    }
+}

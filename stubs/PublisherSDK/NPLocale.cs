@@ -1,0 +1,15 @@
+// Stand-in for the publisher SDK's NPLocale.
+namespace NPA
+{
+    public enum NPLocale
+    {
+        Unknown,
+        Ko,
+        En,
+        ZhCn,
+        ZhTw,
+        Fr,
+        De,
+        Es,
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the publisher SDK's NPLoginType.
+namespace NPA
+{
+    public enum NPLoginType
+    {
+        NPLoginTypeNone,
+        NPLoginTypeNotLogined,
+        NPLoginTypeGuest,
+        NPLoginTypeFacebook,
+        NPLoginTypeGoogle,
+        NPLoginTypeTwitter,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Silvervine Server Engine client's LogLevel.
+namespace SilvervineServerEngine
+{
+    public enum LogLevel
+    {
+        Verbose,
+        Info,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Silvervine Server Engine client's MessageDirection.
+namespace SSE
+{
+    public enum MessageDirection
+    {
+        ToServer,
+        Both,
+    }
+}

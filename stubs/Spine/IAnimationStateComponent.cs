@@ -1,0 +1,8 @@
+// Stand-in for spine-unity's IAnimationStateComponent.
+namespace Spine.Unity
+{
+    public interface IAnimationStateComponent
+    {
+        AnimationState AnimationState { get; }
+    }
+}

@@ -1,0 +1,15 @@
+// Stands in for the Unity engine: UnityEngine.CustomYieldInstruction.
+using System.Collections;
+
+namespace UnityEngine
+{
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the Unity engine: UnityEngine.DisallowMultipleComponent (an editor mark; no effect here).
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class DisallowMultipleComponent : Attribute
+    {
+    }
+}

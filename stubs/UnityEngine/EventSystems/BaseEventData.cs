@@ -1,0 +1,10 @@
+// Stands in for the Unity engine (UI): data of an event sent through EventSystems.
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
+    }
+}

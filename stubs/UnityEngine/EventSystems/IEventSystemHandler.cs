@@ -1,0 +1,7 @@
+// Stands in for the Unity engine (UI): the base of every EventSystems handler interface.
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler
+    {
+    }
+}

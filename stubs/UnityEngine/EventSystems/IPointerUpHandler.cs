@@ -1,0 +1,8 @@
+// Stands in for the Unity engine (UI): a handler of pointer events sent through EventSystems.
+namespace UnityEngine.EventSystems
+{
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+}

@@ -1,0 +1,208 @@
+// Stands in for the Unity engine (UI): the host's touch on an object, sent through EventSystems as a touch on a device is.
+using System;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public static class PointerInput
+    {
+        const int DragSteps = 5;
+        const float DoubleClickTime = 0.3f;
+
+        static GameObject lastClicked;
+        static float lastClickTime;
+        static int clickCount;
+
+        /// <summary>Whether the object itself takes clicks, and a click on it would be sent.</summary>
+        public static bool IsClickable(GameObject go) => go != null && Handles<IPointerClickHandler>(go) && Refusal(go) == null;
+
+        /// <summary>Presses, releases and clicks the object; null when sent, else why not.</summary>
+        public static string Click(GameObject go)
+        {
+            var reason = Blocked(go);
+            if (reason != null)
+                return reason;
+            var target = Takes<IPointerClickHandler>(go) ? go : HitAt(PlayerLoop.ScreenPoint(go));
+            reason = target == null ? "nothing handles a click" : Refusal(target);
+            if (reason != null)
+                return target == null || target == go ? reason : $"the touch lands on '{target.name}': {reason}";
+            var press = HandlerOf<IPointerDownHandler>(target);
+            var clicked = HandlerOf<IPointerClickHandler>(target);
+            var now = Time.unscaledTime;
+            clickCount = clicked == lastClicked && now - lastClickTime < DoubleClickTime ? clickCount + 1 : 1;
+            lastClicked = clicked;
+            lastClickTime = now;
+            var data = NewData(PlayerLoop.ScreenPoint(go));
+            Send<IPointerDownHandler>(press, data, (h, d) => h.OnPointerDown(d));
+            Send<IPointerUpHandler>(press ?? clicked, data, (h, d) => h.OnPointerUp(d));
+            Send<IPointerClickHandler>(clicked, data, (h, d) => h.OnPointerClick(d));
+            return null;
+        }
+
+        /// <summary>
+        /// Presses on the object's screen point, moves by delta pixels in a few steps and releases. An object that
+        /// handles no pointer event passes the touch to the object drawn on top at that point, as a device does.
+        /// </summary>
+        public static string Drag(GameObject go, Vector2 delta)
+        {
+            var reason = Blocked(go);
+            if (reason != null)
+                return reason;
+            var start = PlayerLoop.ScreenPoint(go);
+            var target = Takes<IDragHandler>(go) || Takes<IPointerDownHandler>(go) ? go : HitAt(start);
+            var dragged = target == null ? null : HandlerOf<IDragHandler>(target);
+            if (dragged == null)
+                return "nothing handles a drag";
+            var press = HandlerOf<IPointerDownHandler>(target);
+            var data = NewData(start);
+            data.clickCount = 1;
+            Send<IPointerDownHandler>(press, data, (h, d) => h.OnPointerDown(d));
+            var threshold = EventSystem.current != null ? EventSystem.current.pixelDragThreshold : 10;
+            var dragging = false;
+            for (var i = 1; i <= DragSteps; i++)
+            {
+                var position = start + delta * i / DragSteps;
+                data.delta = position - data.position;
+                data.position = position;
+                if (!dragging && (position - start).sqrMagnitude >= threshold * threshold)
+                {
+                    dragging = true;
+                    Send<IBeginDragHandler>(dragged, data, (h, d) => h.OnBeginDrag(d));
+                    // The press ends when another object takes the drag.
+                    if (press != dragged)
+                    {
+                        Send<IPointerUpHandler>(press, data, (h, d) => h.OnPointerUp(d));
+                        press = null;
+                    }
+                }
+                if (dragging)
+                    Send<IDragHandler>(dragged, data, (h, d) => h.OnDrag(d));
+            }
+            data.delta = Vector2.zero;
+            Send<IPointerUpHandler>(press, data, (h, d) => h.OnPointerUp(d));
+            var over = target.transform is RectTransform rt && RectTransformUtility.RectangleContainsScreenPoint(rt, data.position) ? target : HitAt(data.position);
+            if (press != null && over != null && press == HandlerOf<IPointerClickHandler>(over))
+                Send<IPointerClickHandler>(press, data, (h, d) => h.OnPointerClick(d));
+            if (!dragging)
+                return $"moved less than the drag threshold ({threshold} px)";
+            Send<IEndDragHandler>(dragged, data, (h, d) => h.OnEndDrag(d));
+            return null;
+        }
+
+        static PointerEventData NewData(Vector2 position) => new PointerEventData(EventSystem.current)
+        {
+            pointerId = 0,
+            button = PointerEventData.InputButton.Left,
+            position = position,
+            pressPosition = position,
+            clickCount = clickCount,
+        };
+
+        /// <summary>Why a touch cannot reach the object: inactive, its canvas hidden or without raycasts, or a CanvasGroup letting none through.</summary>
+        static string Blocked(GameObject go)
+        {
+            if (go == null || !go.activeInHierarchy)
+                return "not active";
+            var canvas = go.GetComponentInParent<Canvas>();
+            if (canvas != null && !canvas.enabled)
+                return "not shown (its canvas is disabled)";
+            var raycaster = canvas != null ? canvas.GetComponent<GraphicRaycaster>() : null;
+            if (raycaster != null && !raycaster.enabled)
+                return "blocked (its canvas' GraphicRaycaster is disabled)";
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group == null || !group.enabled)
+                    continue;
+                if (!group.blocksRaycasts)
+                    return "blocked (a CanvasGroup lets no touch through)";
+                if (group.ignoreParentGroups)
+                    break;
+            }
+            return null;
+        }
+
+        /// <summary>Why a click on the object would not be sent.</summary>
+        static string Refusal(GameObject go)
+        {
+            var reason = Blocked(go);
+            if (reason != null)
+                return reason;
+            var clicked = HandlerOf<IPointerClickHandler>(go);
+            if (clicked == null)
+                return "nothing handles a click";
+            var press = HandlerOf<IPointerDownHandler>(go);
+            if (press != null && press != clicked)
+                return $"the press goes to '{press.name}', which takes no click";
+            var selectable = clicked.GetComponent<Selectable>();
+            if (selectable != null && selectable.isActiveAndEnabled && !selectable.IsInteractable())
+                return "not interactable";
+            return null;
+        }
+
+        /// <summary>Whether the object or a parent handles the event.</summary>
+        static bool Takes<T>(GameObject go) => HandlerOf<T>(go) != null;
+
+        /// <summary>The object itself or its nearest parent that handles the event.</summary>
+        static GameObject HandlerOf<T>(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+                if (Handles<T>(t.gameObject))
+                    return t.gameObject;
+            return null;
+        }
+
+        static bool Handles<T>(GameObject go) => go.activeInHierarchy && Array.Exists(go.GetComponents<Component>(), c => c is T && Live(c));
+
+        static bool Live(Component c) => !(c is Behaviour b) || b.isActiveAndEnabled;
+
+        /// <summary>
+        /// Sends the event to each live component of the object that handles it, with its own copy of the data,
+        /// since the events of one touch come at once here rather than over frames.
+        /// </summary>
+        static void Send<T>(GameObject go, PointerEventData data, Action<T, PointerEventData> call)
+        {
+            if (go == null)
+                return;
+            data = data.Copy();
+            foreach (var c in go.GetComponents<Component>())
+            {
+                if (!(c is T handler) || !Live(c))
+                    continue;
+                try
+                {
+                    call(handler, data);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The UI object drawn on top at the screen point that a touch reaches: one with a graphic or a pointer handler,
+        /// on the canvas of the highest sorting order, later in the hierarchy drawing over earlier.
+        /// </summary>
+        static GameObject HitAt(Vector2 point)
+        {
+            GameObject hit = null;
+            var order = int.MinValue;
+            foreach (var go in World.AllObjects())
+            {
+                if (!(go.transform is RectTransform rt) || !go.activeInHierarchy)
+                    continue;
+                var canvas = go.GetComponentInParent<Canvas>();
+                if (canvas == null || !Array.Exists(go.GetComponents<Component>(), c => (c is Graphic || c is IEventSystemHandler) && Live(c)))
+                    continue;
+                while (!canvas.isRootCanvas && !canvas.overrideSorting)
+                    canvas = canvas.transform.parent.GetComponentInParent<Canvas>();
+                if (canvas.sortingOrder < order || !RectTransformUtility.RectangleContainsScreenPoint(rt, point) || Blocked(go) != null)
+                    continue;
+                hit = go;
+                order = canvas.sortingOrder;
+            }
+            return hit;
+        }
+    }
+}

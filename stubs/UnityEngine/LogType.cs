@@ -1,0 +1,12 @@
+// Stands in for the Unity engine: UnityEngine.LogType.
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4,
+    }
+}

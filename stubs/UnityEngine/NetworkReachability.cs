@@ -1,0 +1,10 @@
+// Stands in for the Unity engine: UnityEngine.NetworkReachability.
+namespace UnityEngine
+{
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2,
+    }
+}

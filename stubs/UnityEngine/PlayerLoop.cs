@@ -1,0 +1,200 @@
+// Stands in for the Unity engine: the player loop and its console (the host's screen, touch and keys).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    /// <summary>Runs frames, and between them does the typed lines of a console: click, drag, key, frames, wait, screen, quit.</summary>
+    public static class PlayerLoop
+    {
+        internal static bool quitRequested;
+        static bool quitSent;
+
+        /// <summary>True once Application.Quit or the console's quit has been asked for.</summary>
+        public static bool QuitRequested => quitRequested;
+
+        /// <summary>One frame: the clock, scene loads, Start/Update/coroutines/LateUpdate, end of frame and destroys.</summary>
+        public static void RunFrame()
+        {
+            Time.Advance();
+            SceneManagement.SceneManager.Update();
+            World.Frame();
+            Input.EndFrame();
+        }
+
+        public static void RunFrames(int count)
+        {
+            for (var i = 0; i < count && !quitRequested; i++)
+                RunFrame();
+        }
+
+        /// <summary>Does each line of input until quit or the end of input, then sends the quit messages.</summary>
+        public static void Run(TextReader input)
+        {
+            string line;
+            while (!quitRequested && (line = input.ReadLine()) != null)
+            {
+                var why = Execute(line);
+                if (why != null)
+                    Console.Out.WriteLine(why);
+            }
+            Quit();
+        }
+
+        /// <summary>Sends OnApplicationQuit to all behaviours and raises Application.quitting, once.</summary>
+        public static void Quit()
+        {
+            if (quitSent)
+                return;
+            quitSent = true;
+            quitRequested = true;
+            World.SendToAll("OnApplicationQuit");
+            Application.RaiseQuitting();
+        }
+
+        /// <summary>Does one console line; null when done, else why it could not be done.</summary>
+        public static string Execute(string line)
+        {
+            var parts = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#"))
+                return null;
+            var args = parts.Skip(1).ToArray();
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "click":
+                    return args.Length >= 1 ? Click(string.Join(" ", args)) : "usage: click PATH";
+                case "drag":
+                    return args.Length >= 3 && TryFloat(args[args.Length - 2], out var dx) && TryFloat(args[args.Length - 1], out var dy)
+                        ? Drag(string.Join(" ", args, 0, args.Length - 2), new Vector2(dx, dy))
+                        : "usage: drag PATH DX DY";
+                case "key":
+                    return args.Length == 1 ? Key(args[0]) : "usage: key NAME";
+                case "frames":
+                    if (args.Length != 1 || !int.TryParse(args[0], out var n) || n < 0)
+                        return "usage: frames N";
+                    RunFrames(n);
+                    return null;
+                case "wait":
+                    if (args.Length != 1 || !TryFloat(args[0], out var seconds) || seconds < 0f)
+                        return "usage: wait SECONDS";
+                    RunFrames(Mathf.CeilToInt(seconds / Time.FrameLength - 0.001f));
+                    return null;
+                case "screen":
+                    Console.Out.Write(Screenshot());
+                    return null;
+                case "quit":
+                    Quit();
+                    return null;
+                default:
+                    return $"unknown command '{parts[0]}' (click, drag, key, frames, wait, screen, quit)";
+            }
+        }
+
+        static bool TryFloat(string s, out float f) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
+
+        /// <summary>The active object at a path from a scene root ("UIRoot/Canvas/OkButton"), or null.</summary>
+        public static GameObject FindActive(string path)
+        {
+            var slash = path.Trim('/').IndexOf('/');
+            path = path.Trim('/');
+            var first = slash < 0 ? path : path.Substring(0, slash);
+            foreach (var root in World.roots.ToArray())
+            {
+                if (root.name != first || !root.activeInHierarchy)
+                    continue;
+                var t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+                if (t != null && t.gameObject.activeInHierarchy)
+                    return t.gameObject;
+            }
+            return null;
+        }
+
+        /// <summary>Where an object is on the screen: canvases are in screen pixels, other objects go through the main camera.</summary>
+        public static Vector2 ScreenPoint(GameObject go)
+        {
+            if (go.transform is RectTransform rt)
+                return rt.TransformPoint(rt.rect.center);
+            var cam = Camera.main;
+            return cam != null ? (Vector2)cam.WorldToScreenPoint(go.transform.position) : (Vector2)go.transform.position;
+        }
+
+        static string Click(string path)
+        {
+            var go = FindActive(path);
+            if (go == null)
+                return $"click: no active object at '{path}'";
+            var p = ScreenPoint(go);
+            Press(p, TouchPhase.Began, true);
+            var why = PointerInput.Click(go);
+            Press(p, TouchPhase.Ended, false);
+            return why == null ? null : "click: " + why;
+        }
+
+        static string Drag(string path, Vector2 delta)
+        {
+            var go = FindActive(path);
+            if (go == null)
+                return $"drag: no active object at '{path}'";
+            var p = ScreenPoint(go);
+            Press(p, TouchPhase.Began, true);
+            var why = PointerInput.Drag(go, delta);
+            const int steps = 5;
+            for (var i = 1; i < steps; i++)
+            {
+                Input.SetTouch(p + delta * i / steps, TouchPhase.Moved);
+                RunFrame();
+            }
+            Press(p + delta, TouchPhase.Ended, false);
+            return why == null ? null : "drag: " + why;
+        }
+
+        static void Press(Vector2 p, TouchPhase phase, bool down)
+        {
+            Input.SetTouch(p, phase);
+            Input.SetKey(KeyCode.Mouse0, down);
+            RunFrame();
+        }
+
+        static string Key(string name)
+        {
+            if (!Enum.TryParse<KeyCode>(name, true, out var key) || int.TryParse(name, out _))
+                return $"key: no key named '{name}'";
+            Input.SetKey(key, true);
+            RunFrame();
+            Input.SetKey(key, false);
+            RunFrame();
+            return null;
+        }
+
+        /// <summary>The active hierarchy, one object a line, with its components' texts and [click] where it takes clicks.</summary>
+        public static string Screenshot()
+        {
+            var sb = new StringBuilder();
+            foreach (var root in World.roots.ToArray())
+                if (root.activeInHierarchy)
+                    Describe(root.transform, 0, sb);
+            return sb.ToString();
+        }
+
+        static void Describe(Transform t, int depth, StringBuilder sb)
+        {
+            sb.Append(' ', depth * 2).Append(t.name);
+            if (PointerInput.IsClickable(t.gameObject))
+                sb.Append(" [click]");
+            foreach (var c in t.gameObject.components)
+            {
+                var p = c.GetType().GetProperties().FirstOrDefault(x => x.Name == "text" && x.PropertyType == typeof(string) && x.CanRead);
+                if (p != null && (!(c is Behaviour b) || b.enabled) && p.GetValue(c) is string s && s.Length > 0)
+                    sb.Append(" \"").Append(s.Replace("\n", "\\n")).Append('"');
+            }
+            sb.AppendLine();
+            foreach (var child in t.children)
+                if (child.gameObject.activeInHierarchy)
+                    Describe(child, depth + 1, sb);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the Unity engine: UnityEngine.RenderTextureFormat.
+namespace UnityEngine
+{
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        Depth = 1,
+        Default = 7,
+    }
+}

@@ -1,0 +1,8 @@
+// Stands in for the Unity engine: UnityEngine.Shader (a named placeholder).
+namespace UnityEngine
+{
+    public class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+}

@@ -1,0 +1,17 @@
+// Stands in for the Unity engine: UnityEngine.SystemLanguage.
+namespace UnityEngine
+{
+    public enum SystemLanguage
+    {
+        Chinese = 6,
+        English = 10,
+        French = 14,
+        German = 15,
+        Japanese = 22,
+        Korean = 23,
+        Spanish = 34,
+        ChineseSimplified = 40,
+        ChineseTraditional = 41,
+        Unknown = 42,
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the Unity engine (UI): a graphic that a mask can clip.
+namespace UnityEngine.UI
+{
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+}
