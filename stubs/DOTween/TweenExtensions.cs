@@ -22,14 +22,13 @@ namespace DG.Tweening
         }
 
         /// <summary>
-        /// Jumps to the end (of the current loop for endless loops) and calls onComplete.
+        /// Jumps to the end and calls onComplete; endless loops have no end, so they are left alone.
         /// </summary>
         public static void Complete(this Tween tween)
         {
-            if (!tween.isActive || tween.isComplete)
+            if (!tween.isActive || tween.isComplete || tween.loops < 0)
                 return;
-            float end = tween.loops < 0 ? (tween.elapsed - tween.elapsed % tween.duration) + tween.duration : tween.FullDuration;
-            tween.Goto(end);
+            tween.Goto(tween.FullDuration);
             tween.Finish();
             DOTween.Remove(tween);
         }

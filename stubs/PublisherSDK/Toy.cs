@@ -69,7 +69,8 @@ namespace NPA
         /// </summary>
         public void UnregisterService(Action<NXPToyResult> callback)
         {
-            File.Delete(AccountPath);
+            if (File.Exists(AccountPath))
+                File.Delete(AccountPath);
             npsn = 0;
             loginType = NPLoginType.NPLoginTypeNotLogined;
             npToken = null;

@@ -1,4 +1,5 @@
 // Stand-in for spine-unity's SkeletonAnimation: a skeleton whose AnimationState advances on the engine's frame clock; nothing is drawn.
+using System;
 using UnityEngine;
 
 namespace Spine.Unity
@@ -9,7 +10,7 @@ namespace Spine.Unity
         public bool loop;
         public float timeScale = 1f;
 
-        private AnimationState state;
+        [NonSerialized] private AnimationState state;
 
         public AnimationState AnimationState
         {

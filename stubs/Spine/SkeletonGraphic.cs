@@ -1,4 +1,5 @@
 // Stand-in for spine-unity's SkeletonGraphic: a UI graphic holding a skeleton whose AnimationState advances on the frame clock; nothing is drawn.
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,8 +13,8 @@ namespace Spine.Unity
         public bool startingLoop;
         public float timeScale = 1f;
 
-        private Skeleton skeleton;
-        private AnimationState state;
+        [NonSerialized] private Skeleton skeleton;
+        [NonSerialized] private AnimationState state;
 
         public bool IsValid => skeleton != null;
 

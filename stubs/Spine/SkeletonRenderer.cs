@@ -1,4 +1,5 @@
 // Stand-in for spine-unity's SkeletonRenderer: holds the skeleton of a SkeletonDataAsset; nothing is drawn.
+using System;
 using UnityEngine;
 
 namespace Spine.Unity
@@ -8,7 +9,7 @@ namespace Spine.Unity
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
 
-        public Skeleton skeleton;
+        [NonSerialized] public Skeleton skeleton;
 
         public bool valid => skeleton != null;
 

@@ -1,4 +1,5 @@
 // Stand-in for New UI Widgets' ListViewCustom: holds its items in DataSource and shows each in a view cloned from DefaultItem under the Container.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,10 +11,10 @@ namespace UIWidgets
         public TComponent DefaultItem;
         public ScrollRect ScrollRect;
 
-        protected List<TComponent> components = new List<TComponent>();
-        private readonly List<TComponent> cache = new List<TComponent>();
-        private ObservableList<TItem> dataSource;
-        private bool inited;
+        [NonSerialized] protected List<TComponent> components = new List<TComponent>();
+        [NonSerialized] private List<TComponent> cache = new List<TComponent>();
+        [NonSerialized] private ObservableList<TItem> dataSource;
+        [NonSerialized] private bool inited;
 
         public ObservableList<TItem> DataSource
         {
