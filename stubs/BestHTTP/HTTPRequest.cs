@@ -17,6 +17,9 @@ namespace BestHTTP
         private List<KeyValuePair<string, string>> fields;
 
         public Uri Uri { get; set; }
+        /// <summary>
+        /// There is no local cache here, so every request goes to the server.
+        /// </summary>
         public bool DisableCache { get; set; }
         public bool UseAlternateSSL { get; set; }
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
@@ -62,8 +65,6 @@ namespace BestHTTP
                 {
                     if (fields != null)
                         message.Content = new FormUrlEncodedContent(fields);
-                    if (DisableCache)
-                        message.Headers.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     using (var reply = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
                     {
                         var response = new HTTPResponse { StatusCode = (int)reply.StatusCode };

@@ -41,7 +41,7 @@ internal sealed class LibraryDriver : MonoBehaviour
     private void Update()
     {
         foreach (var action in everyFrame.ToArray())
-            action();
+            Run(action);
         int count;
         lock (posted)
             count = posted.Count;
@@ -50,14 +50,19 @@ internal sealed class LibraryDriver : MonoBehaviour
             Action action;
             lock (posted)
                 action = posted.Dequeue();
-            try
-            {
-                action();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            Run(action);
+        }
+    }
+
+    private static void Run(Action action)
+    {
+        try
+        {
+            action();
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
         }
     }
 }

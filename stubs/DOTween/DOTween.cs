@@ -91,8 +91,17 @@ namespace DG.Tweening
                     tween.Kill();
                     continue;
                 }
-                if (tween.Update(tween.isIndependentUpdate ? Time.unscaledDeltaTime : Time.deltaTime))
-                    tweens.Remove(tween);
+                try
+                {
+                    if (tween.Update(tween.isIndependentUpdate ? Time.unscaledDeltaTime : Time.deltaTime))
+                        tweens.Remove(tween);
+                }
+                catch (Exception e)
+                {
+                    // Safe mode: a tween that fails is killed and the others go on.
+                    Debug.LogException(e);
+                    tween.Kill();
+                }
             }
         }
     }
