@@ -126,20 +126,51 @@ namespace MT.Tests
 
                 vars.Add("UIOptions.ShowFps", "True");
                 vars.Add("TransitionOptions.FocusOuterRate", "2");
+                GameSystem.Watcher.RegisterDevVariableGroups();
                 vars.ApplyToDevVariable();
                 try
                 {
+                    Assert.NotNull(DebugOptions.Int01);
                     Assert.True(UIOptions.ShowFps);
+                    Assert.Equal("True", EditorLocalPrefsAccess.GetString("DevVariable.UIOptions.ShowFps"));
                     Assert.Equal(1.5f, TransitionOptions.FocusOuterRate);
                     Assert.False(Watcher.EditVariable("UIOptions.NoSuchField", true));
+
+                    UIOptions.ShowFps = false;
+                    GameSystem.Watcher.Update();
+                    Assert.Equal("False", EditorLocalPrefsAccess.GetString("DevVariable.UIOptions.ShowFps"));
                 }
                 finally
                 {
                     UIOptions.ShowFps = false;
                     TransitionOptions.FocusOuterRate = 1.05f;
+                    EditorLocalPrefsAccess.DeleteKey("DevVariable.UIOptions.ShowFps");
                 }
             });
             Assert.Null(GameSystem.Config["Variant"]);
+        }
+
+        [Fact]
+        public void UnityConsoleLinesReachTheOutputsAtTheirLevel()
+        {
+            Run(() =>
+            {
+                StorageLogOutput.Register();
+                var storage = GameSystem.Logger.FindOutput<StorageLogOutput>();
+                storage.OutputLevel = Melvezo.LogLevel.Warning;
+                Debug.Log("ConfigStorageTests info");
+                Debug.LogWarning("ConfigStorageTests warning");
+
+                var last = storage.Entries.GetLine(storage.Entries.Count - 1);
+                Assert.Equal("ConfigStorageTests warning", last.Message);
+                Assert.Equal(Melvezo.LogLevel.Warning, last.Level);
+                Assert.Equal(LogSource.Unity, last.Source);
+                for (int i = 0; i < storage.Entries.Count; i++)
+                {
+                    Assert.NotEqual("ConfigStorageTests info", storage.Entries.GetLine(i).Message);
+                }
+            });
+            Assert.Null(GameSystem.Logger.FindOutput<StorageLogOutput>());
         }
 
         [Fact]
