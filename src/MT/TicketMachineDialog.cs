@@ -623,7 +623,7 @@ namespace MT
                 // Seven heavy pulses, then a success pulse on the eighth (the index equals
                 // HAPTIC_SHAKE_COUNT - 1). At 0.1 s apart, the shake spans 0.8 s after the first
                 // 0.85 s wait.
-                HapticModule.TriggerHaptic(i < HAPTIC_SHAKE_COUNT - 1 ? HapticType.Heavy : HapticType.Success);
+                HapticModule.TriggerHaptic(i < HAPTIC_SHAKE_COUNT - 1 ? HapticType.HeavyImpact : HapticType.Success);
                 yield return WaitFor.GameSeconds(HAPTIC_SHAKE_WAIT_TERM);
             }
 
