@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Melvezo;
 using MT;
+using Model = MT.Model;
 using Debug = UnityEngine.Debug;
 
 // This module controls the transition of scene during update .

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using MT;
+using Model = MT.Model;
 
 /// <summary>
 /// Stretches UIRoot/SafeArea to the safe rect once at registration. Later orientation or resolution

@@ -6,6 +6,7 @@ namespace MT
     using static Melvezo.InputAssistant;
     using UnityEngine;
     using UnityEngine.UI;
+    using MT.Model;
 
     /// <summary>
     /// Detail menu for the screenshot backdrop: a picture from resources, the webcam feed, or the

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Melvezo;
-using Melvezo.ToyModule;
+using static Melvezo.ToyModule;
 using MT.Model;
 
 namespace MT

@@ -120,7 +120,7 @@ namespace MT
 		[Handler]
 		private void Handler(Inventory.ItemUpdated msg)
 		{
-			if (msg.Type == ItemType.Coin)
+			if (msg.Type == Common.ServerItemType.Coin)
 			{
 				UpdateValue();
 			}	

@@ -174,7 +174,7 @@ namespace MT
         private void Handler_CloseButton(InputAssistant.Clicked msg)
         {
             SoundModule.PlaySound("ButtonClick");
-            Cancel();
+            Cancel(DialogCancelType.Close);
         }
 
         /// <summary> 다이얼로그를 보여줍니다 </summary>

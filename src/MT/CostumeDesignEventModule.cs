@@ -1,4 +1,5 @@
 using Melvezo;
+using MT.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -164,7 +165,7 @@ namespace MT
             // Only normal stages add to the count; other play kinds still clear the start record
             // below.
             var stageData = EntitySystem.Get<StageData>();
-            if (stageData != null && stageData.PlayInfo.Kind == PlayingKind.Normal)
+            if (stageData != null && stageData.PlayInfo.Kind == MT.Protocol.StageKind.Main)
             {
                 RemainUsedBombCount += UsedBombCountOnStage;
             }

@@ -28,7 +28,7 @@ namespace MT
         /// partner gets the other.
         /// </summary>
         protected override string LockedTutorial {
-            get { return I18N.GetText((stageData.PlayInfo.Partner == PartnerType.Tim) ? "tutorial_booster1Locked" : "tutorial_jerome_booster1Locked"); }
+            get { return I18N.GetText((stageData.PlayInfo.Partner == Common.PartnerCharacter.Jamie) ? "tutorial_booster1Locked" : "tutorial_jerome_booster1Locked"); }
         }
 
         protected override bool OnSetup(RectTransform rootTr) {

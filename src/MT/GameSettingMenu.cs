@@ -48,7 +48,7 @@ namespace MT
 			
 			// The drag-chapter tutorial keeps the settings button on screen; every other kind
 			// hides it.
-			if (msg.Kind != TownTutorial.TutorialKind.DragChapter)
+			if (msg.Kind != TownTutorial.Kind.DragChapter)
 			{
 				SetActiveDirectly(false);
 			}

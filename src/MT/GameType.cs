@@ -27,6 +27,7 @@ namespace MT
         Unlocked,           // 도감미등록, 재화로 구입 가능
         Collected,          // 도감등록, 재화로 구입 불가능
         Hidden, // 현재는 사용하지 않음
+        Default,
     }
     public enum DestroyType
     {
@@ -66,6 +67,12 @@ namespace MT
         /// </summary>
         AutoCloseChildDialog = AutoClose | ChildDialog,
 
+        // Names other callers use for the same options.
+        Default = AutoClose,
+        Cancelable = CancelWhenTouchOutside,
+        Exclusive = AutoCloseChildDialog,
+        CannotClickNever = AutoClose,
+        CannotClickBlocker = CancelWhenTouchOutside,
     }
     public enum Difficulty
     {
@@ -149,6 +156,7 @@ namespace MT
         Back = 1 << 12,
         Offerwall = 1 << 13,
         TicketMachine = 1 << 14,
+        NonstopEvent = 1 << 15,
         /// <summary>
         /// Bottom, Right and Left group the single menu bits by where they sit on screen, so a new
         /// menu bit must be added to one of these groups to appear in Default.
@@ -174,6 +182,7 @@ namespace MT
         ChapterUnlock,
         ChapterClear,
         EpisodeClear,
+        AlwaysOpen = ChapterUnlock,
     }
     [System.Serializable]
     public enum OpenType
@@ -342,6 +351,7 @@ namespace MT
         /// </summary>
         Default = Coin | Star | Heart,
         NonstopEventDefault = Coin | EventTime | BatteryPack,
+        All = Coin | Star | Heart | EventTicket | EventTime | BatteryPack,
     }
     public enum SummonType
     {

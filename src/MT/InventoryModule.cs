@@ -42,7 +42,7 @@ namespace MT
             }
             if(isExsistCostume == true)
             {
-                StorageModule.SaveNow<CostumeState>(); 
+                StorageModule.SaveNow<CostumeStorage>(); 
             }
         }
     }

@@ -141,7 +141,7 @@ namespace MT
             // The prefab path comes from the offer type. Plain items split into Package or Item
             // prefabs.
             return PrefabPool.Spawn("Town/CoinShop" + 
-                (ShopItemType.Item == item.ShopItemType? (IsPackage(item.Row)? "Package" : "Item") : item.ShopItemType.ToString()), 
+                (ShopItemType.Normal == item.ShopItemType? (IsPackage(item.Row)? "Package" : "Item") : item.ShopItemType.ToString()), 
                 parent.transform);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using Melvezo;
 using DG.Tweening;
 using UnityEngine;
 

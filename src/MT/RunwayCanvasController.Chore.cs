@@ -20,6 +20,7 @@ namespace MT
             None = 0,
             Default,
             Cutscene,
+            Wardrobe = Default,
         }
 
         [Managed] BackgroundDetailMenu backgroundDetailMenu;

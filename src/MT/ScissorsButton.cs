@@ -18,7 +18,7 @@ namespace MT
         /// <summary>
         /// The locked tutorial text key depends on the selected partner.
         /// </summary>
-        protected override string LockedTutorial => Model.I18N.GetText(stageData.PlayInfo.Partner == SelectedPartnerType.MakoAndJerome ? "tutorial_booster5Locked" : "tutorial_jerome_booster5Locked");
+        protected override string LockedTutorial => Model.I18N.GetText(stageData.PlayInfo.Partner == Common.PartnerCharacter.Jamie ? "tutorial_booster5Locked" : "tutorial_jerome_booster5Locked");
 
         private StageTutorial.ScissorsUsableQuery scissorsUsableQry = new StageTutorial.ScissorsUsableQuery();
         private StageTutorial.ScissorsCancelableQuery scissorsCancelableQry = new StageTutorial.ScissorsCancelableQuery();

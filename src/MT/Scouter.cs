@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using JetBrains.Annotations;
 using Melvezo;
-using Melvezo.GameSystem;
+using static Melvezo.GameSystem;
 
 namespace MT
 {

@@ -183,7 +183,7 @@ namespace MT
             {
                 return;
             }
-            if (msg.FinishType == StageFinishType.Clear)
+            if (msg.FinishType == FinishType.Success)
             {
                 if (msg.StageGroup == "Main" || msg.StageGroup.Contains("Repeat"))
                 {

@@ -960,7 +960,7 @@ namespace MT
                 var popupSequenceModule = GameSystem.FindModule<TownPopupSequenceModule>();
                 var appStateModule = GameSystem.FindModule<AppStateModule>();
                 if (appStateModule.CurrentState == AppStateModule.State.Town
-                    && tutorialModule != null && tutorialModule.CurrentKind == TutorialKind.None
+                    && tutorialModule != null && tutorialModule.CurrentKind == TownTutorial.Kind.None
                     && popupSequenceModule != null && popupSequenceModule.Current == TownPopupSequenceModule.Sequence.End
                     && cutsceneModule != null && !cutsceneModule.IsOnPlaying()
                     && dialogModule.GetQueueLength() == 0 && !customDialogCanvasRt.GetActiveSelf())
@@ -984,7 +984,7 @@ namespace MT
                 var popupSequenceModule = GameSystem.FindModule<TownPopupSequenceModule>();
                 var appStateModule = GameSystem.FindModule<AppStateModule>();
                 if (appStateModule.CurrentState == AppStateModule.State.Town
-                    && tutorialModule != null && tutorialModule.CurrentKind == TutorialKind.None
+                    && tutorialModule != null && tutorialModule.CurrentKind == TownTutorial.Kind.None
                     && popupSequenceModule != null && popupSequenceModule.Current == TownPopupSequenceModule.Sequence.End
                     && cutsceneModule != null && !cutsceneModule.IsOnPlaying()
                     && dialogModule.GetQueueLength() == 0 && !customDialogCanvasRt.GetActiveSelf())

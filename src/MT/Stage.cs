@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
+using MT.Protocol;
 
 namespace MT
 {

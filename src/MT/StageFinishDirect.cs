@@ -5,6 +5,7 @@ using Dest.Math;
 using Melvezo;
 using UnityEngine;
 using MT.Protocol;
+using MT.Model;
 
 namespace MT
 {

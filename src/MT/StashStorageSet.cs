@@ -27,7 +27,7 @@ namespace MT
             StashStorage.SetInt(key, value);
         }
 
-        public int GetInt(string key, int defValue)
+        public int GetInt(string key, int defValue = 0)
         {
             intKeys.Add(key);
             return StashStorage.GetInt(key, defValue);
@@ -49,7 +49,7 @@ namespace MT
             StashStorage.SetString(key, value);
         }
 
-        public string GetString(string key, string defValue)
+        public string GetString(string key, string defValue = null)
         {
             stringKeys.Add(key);
             return StashStorage.GetString(key, defValue);

@@ -282,7 +282,7 @@ namespace MT
 
 
             SoundModule.PlaySound("ButtonClick");
-            Cancel();
+            Cancel(DialogCancelType.Close);
         }
 
         [Handler("./Foreground")]

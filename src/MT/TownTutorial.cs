@@ -41,6 +41,7 @@ namespace MT
             TicketMenuFocusReady,
             TicketMenuFocusStart,
             ReceiveTicket,
+            DragChapter,
         }
 
         public Kind CurrentKind { get; protected set; }

@@ -40,6 +40,8 @@ namespace MT {
             public Vector3 PositionFrom, PositionTo;
             public Vector3 GlobalPositionFrom, GlobalPositionTo;
             public Vector3 AnchoredPositionFrom, AnchoredPositionTo;
+            public Vector3 MoveFrom { get { return AnchoredPositionFrom; } set { AnchoredPositionFrom = value; } }
+            public Vector3 MoveTo { get { return AnchoredPositionTo; } set { AnchoredPositionTo = value; } }
             public Vector3 ScaleFrom, ScaleTo;
             public Quaternion RotationFrom, RotationTo;
             public float AlphaFrom, AlphaTo;
@@ -74,6 +76,7 @@ namespace MT {
             Rotation         = 1 << 5,
             ShakeRotation    = 1 << 6,
             ShakePosition    = 1 << 7,
+            Move             = AnchoredPosition,
         }
 
         public static IEnumerator Play(Data data) {

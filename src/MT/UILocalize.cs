@@ -1,5 +1,5 @@
 using Melvezo;
-using MT.Model.I18N;
+using static MT.Model.I18N;
 
 namespace MT
 {

@@ -108,11 +108,11 @@ namespace MT
 		/// data, and otherwise Hidden. A null characterId skips the default-costume check.
 		/// </summary>
 		public CostumeState GetState(
-			CostumeItem costumeItem, string characterId = null, bool withReserved = false, bool withDefaultCostume = true)
+			CostumeItem costumeItem, string characterId = null, bool allowTutorial = false, bool withDefaultCostume = true)
 		{
-			// With withReserved set, items queued by ReserveCollect count as collected before
+			// With allowTutorial set, items queued by ReserveCollect count as collected before
 			// ExecuteReserves runs.
-			var isCollected = CollectCostumes.Contains(costumeItem) || withReserved && collectReserveList.Contains(costumeItem);
+			var isCollected = CollectCostumes.Contains(costumeItem) || allowTutorial && collectReserveList.Contains(costumeItem);
 			var isDefaultCostume = withDefaultCostume && costumeItem.CharacterId == characterId
 								   && costumeItem.CostumeId == GetDefault(costumeItem.ItemType, characterId).CostumeId;
 
@@ -215,9 +215,9 @@ namespace MT
 			return isDirty;
 		}
 
-		public CostumeItem     Get(CostumeItemType itemType, string characterId, bool withReserved = true)
+		public CostumeItem     Get(CostumeItemType itemType, string characterId, bool allowTutorial = true)
 		{
-			if (withReserved) {
+			if (allowTutorial) {
 				// A miss yields the default struct, whose CharacterId is null, so the equality
 				// test separates a queued entry from no entry.
 				var changeReserveItem = changeReserveList.FirstOrDefault(item => item.CharacterId == characterId && item.ItemType == itemType);
@@ -249,7 +249,7 @@ namespace MT
 
 			// Compares against stored wear only, so a change that is still queued is still applied
 			// when ExecuteReserves calls Set.
-			var oldCostumeItem = Get(itemType, characterId, withReserved: false);
+			var oldCostumeItem = Get(itemType, characterId, allowTutorial: false);
 			if (oldCostumeItem == costumeItem) {
 				return false;
 			}

@@ -59,6 +59,15 @@ namespace Melvezo
             return new Dictionary<TKey, TValue>(self, self.Comparer);
         }
 
+        /// <summary>
+        /// Makes the dictionary hold exactly the entries of source.
+        /// </summary>
+        public static void CopyFrom<TKey, TValue>(this Dictionary<TKey, TValue> self, Dictionary<TKey, TValue> source)
+        {
+            self.Clear();
+            foreach (var pair in source) self.Add(pair.Key, pair.Value);
+        }
+
         public static bool ContentEquals<TKey, TValue>(this Dictionary<TKey, TValue> self, Dictionary<TKey, TValue> other)
         {
             return ContentEquals(self, other, (l, r) => EqualityComparer<TValue>.Default.Equals(l, r));

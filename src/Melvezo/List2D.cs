@@ -147,6 +147,12 @@ namespace Melvezo
         /// Each cell gets its own new U. Fill instead puts one value, the same reference for class
         /// types, in every cell.
         /// </summary>
+        public void FillNew()
+        {
+            for (int i = 0; i < rawList.Count; ++i)
+                rawList[i] = System.Activator.CreateInstance<T>();
+        }
+
         public void FillNew<U>() where U : T, new()
         {
             for (int i = 0; i < rawList.Count; ++i)

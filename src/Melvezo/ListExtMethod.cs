@@ -57,6 +57,18 @@ namespace Melvezo
             return true;
         }
 
+        /// <summary>
+        /// Removes the first item that matches; false when none does.
+        /// </summary>
+        public static bool Remove<T>(this List<T> self, Predicate<T> match)
+        {
+            var index = self.FindIndex(match);
+            if (index < 0)
+                return false;
+            self.RemoveAt(index);
+            return true;
+        }
+
         public static void Shuffle<T>(this List<T> self)
         {
             for (int i = self.Count - 1; i > 0; i--)

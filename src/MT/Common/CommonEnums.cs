@@ -41,6 +41,7 @@ namespace MT.Common
     public enum CostumeItemType
     {
         Unknown = 0,
+        None = Unknown,
 
         Jacket = 1,
         Pants,
@@ -294,7 +295,8 @@ namespace MT.Protocol
     {
         Active,
         Suspended,
-        Deleted
+        Deleted,
+        Exist = Active,
     }
     /// <summary>
     /// Server result codes; OK is 6, not 0, so success checks must compare against OK.

@@ -164,7 +164,7 @@ namespace MT.Model
 			}
 		}
 
-		public static StageRow FindStage(int stageNumber, string group)
+		public static StageRow FindStage(int stageNumber, string group = StageGroup.MAIN)
 		{
 			if (!IsInitialized)
 			{

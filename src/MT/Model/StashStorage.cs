@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 namespace MT.Model
 {
     /// <summary>
-    /// Key/value save (Stash.json). DateTime values are kept as ToBinary and TimeSpan values as
+    /// Key/value save (StashStorage.json). DateTime values are kept as ToBinary and TimeSpan values as
     /// ticks in LongKeys. Setters do not save; callers save the module.
     /// </summary>
     public class StashStorage : LocalJsonStorage
@@ -20,7 +20,7 @@ namespace MT.Model
             UseIndentedFormat = true;
         }
 
-        public override string SavePath => "Stash.json";
+        public override string SavePath => "StashStorage.json";
         public override int SaveFormatVersion => 1;
         public override bool IOSBackupFlag => false;
 

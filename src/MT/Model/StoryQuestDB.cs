@@ -20,7 +20,8 @@ namespace MT.Model
             Costume, // 의상 변경
             Cleaning, // 정리정돈
             Conversation, // 대화
-            NewEpisode // 새에피소드
+            NewEpisode, // 새에피소드
+            Main
         }
 
         /// <summary>

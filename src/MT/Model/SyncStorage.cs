@@ -289,7 +289,7 @@ namespace MT.Model
         [Melvezo.DynDispatch]
         void Serialize(JsonWriter w, AdWatchedReqV2 req)
         {
-            w.PropertyEnum("UserAdTier", req.UserAdTier);
+            w.Property("UserAdTier", req.UserAdTier);
             w.PropertyEnum("Kind", req.Kind);
         }
 
@@ -494,7 +494,7 @@ namespace MT.Model
         [Melvezo.DynDispatch]
         PostReportReq Deserialize(JsonReader r, AdWatchedReqV2 req)
         {
-            r.PropertyEnum("UserAdTier", out req.UserAdTier);
+            r.Property("UserAdTier", out req.UserAdTier);
             r.PropertyEnum("Kind", out req.Kind);
             return req;
         }

@@ -1,0 +1,12 @@
+namespace MT
+{
+    /// <summary>
+    /// What a rewarded ad gives.
+    /// </summary>
+    public enum AdRewardKind
+    {
+        Coin,
+        Heart,
+        BatteryPack,
+    }
+}

@@ -1,0 +1,11 @@
+namespace MT
+{
+    public enum BoosterType
+    {
+        RoundBomb,
+        LineBomb,
+        CubeBomb,
+        Eraser,
+        Scissors,
+    }
+}

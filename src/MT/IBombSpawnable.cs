@@ -1,0 +1,9 @@
+namespace MT
+{
+    /// <summary>
+    /// Marks what may spawn bombs on the board.
+    /// </summary>
+    public interface IBombSpawnable
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MT
+{
+    public enum TransitionType
+    {
+        None,
+        Fade,
+        Point,
+        Focus,
+        PatternSwipe,
+    }
+}

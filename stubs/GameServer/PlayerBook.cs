@@ -1,0 +1,45 @@
+// Stand-in for the game server's database: every player in one JSON file.
+using System.Collections.Generic;
+using System.IO;
+using MT.Protocol;
+using Newtonsoft.Json;
+
+namespace GameServer
+{
+    public class PlayerBook
+    {
+        public Dictionary<string, Player> Players = new Dictionary<string, Player>();
+        public long LastUserId;
+        public int MainStageLimit = 100;
+        public bool Maintenance;
+        /// <summary>
+        /// Coin price of each kind a player can buy with coins.
+        /// </summary>
+        public Dictionary<PurchaseKind, int> Prices = new Dictionary<PurchaseKind, int>()
+        {
+            { PurchaseKind.HeartFull, 900 }, { PurchaseKind.BatteryFull, 900 },
+            { PurchaseKind.BoosterRocketAndButterfly, 1300 }, { PurchaseKind.BoosterBomb, 900 }, { PurchaseKind.BoosterCube, 1900 },
+            { PurchaseKind.Eraser, 1900 }, { PurchaseKind.Scissor, 3800 }, { PurchaseKind.Hammer, 3800 },
+            { PurchaseKind.MoreTurnLv1, 900 }, { PurchaseKind.MoreTurnLv2, 1200 }, { PurchaseKind.MoreTurnLv3, 2000 },
+            { PurchaseKind.MoreTurnLv4, 2800 }, { PurchaseKind.MoreTurnLv5, 3300 },
+        };
+
+        [JsonIgnore]
+        public string Path;
+
+        public static PlayerBook Load(string path)
+        {
+            var book = File.Exists(path) ? JsonConvert.DeserializeObject<PlayerBook>(File.ReadAllText(path)) : new PlayerBook();
+            book.Path = path;
+            return book;
+        }
+
+        public void Save()
+        {
+            var dir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path + ".tmp", JsonConvert.SerializeObject(this, Formatting.Indented));
+            File.Move(Path + ".tmp", Path, true);
+        }
+    }
+}
