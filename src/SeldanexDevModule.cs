@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Melvezo;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public class SeldanexDevModule : Module
 {

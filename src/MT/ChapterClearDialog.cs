@@ -169,7 +169,7 @@ namespace MT
 
             // Loads from Resources under UI/Story, named by the chapter row's EndingPrefab.
             var originalPrefab = Resources.Load($"{ENDING_PREFAB_PATH}/{chapterData.EndingPrefab}");
-            var sceneGo = (GameObject)Instantiate(originalPrefab, dialogTr);
+            var sceneGo = (GameObject)UnityEngine.Object.Instantiate(originalPrefab, dialogTr);
             sceneGo.SetActive(true);
             endingSceneTr = sceneGo.GetComponent<RectTransform>();
             // First sibling, so the ending scene draws behind the frame and buttons of the dialog.

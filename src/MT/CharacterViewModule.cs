@@ -400,7 +400,7 @@ namespace MT
             {
                 UseCellCenter = row.UseCellCenter,
                 Position = new PointF(row.PositionX, row.PositionY),
-                Direction = (Character.MoveDirection)StringConv.ToEnum(typeof(Character.MoveDirection), row.Direction, throwException: false)
+                Direction = (Character.MoveDirection)StringConv.ToEnum(typeof(Character.MoveDirection), row.Direction)
             });
         }
 

@@ -337,7 +337,7 @@ namespace MT
 
 			var tracker = TimeTracker.Create(0.3f);
 			// Stops early if the entity's state machine has ended, then still snaps to the target.
-			while (Fsm.CurrentState != FsmState.Ended &&
+			while (IsInitialized &&
 			       !tracker.IsIntervalOver)
 			{
 				var t = easing(tracker.IntervalRate01);

@@ -312,9 +312,9 @@ namespace MT
             // over the character.
             BubbleCanvas.sortingOrder = dialogCanvas.sortingOrder + 2;
 
-            // The upper bound is made inclusive with +1, so any talking animation from Talking
-            // through TalkingBack can be picked, then it loops back to Standing.
-            CharacterAnimation.AnimType speakType = (CharacterAnimation.AnimType)UnityEngine.Random.Range((int)CharacterAnimation.AnimType.Talking, (int)CharacterAnimation.AnimType.TalkingBack + 1);
+            // The upper bound is made inclusive with +1, so any talking animation from Talking1
+            // through Talking6 can be picked, then it loops back to Standing.
+            CharacterAnimation.AnimType speakType = (CharacterAnimation.AnimType)UnityEngine.Random.Range((int)CharacterAnimation.AnimType.Talking1, (int)CharacterAnimation.AnimType.Talking6 + 1);
 
             new UICharacterEffect.Animation()
             {

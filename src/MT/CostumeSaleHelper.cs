@@ -9,7 +9,7 @@ namespace MT
 	// 복장 관련 처리를 돕는 유틸리티 함수들의 집합 클래스
 	//
 	//////////////////////////////////////////////////////////////////////////
-	public class CostumeSaleHelper
+	public static class CostumeSaleHelper
 	{
 		//////////////////////////////////////////////////////////////////////////
 		// static member variables
@@ -168,7 +168,7 @@ namespace MT
 		/// Falls back to the default locked text for empty, unknown, off-sale or condition-free
 		/// keys.
 		/// </summary>
-		public static string GetLockedText(string uniqueKey)
+		public static string GetLockedText(this string uniqueKey)
 		{
 			string text = I18N.GetText(COSTUME_LOCKED_NOTICE_DEFAULT);
 
@@ -315,7 +315,7 @@ namespace MT
 		/// <summary>
 		/// Unknown or off-sale keys give a zero price with no ad flag.
 		/// </summary>
-		public static CostumeSalePrice GetPrice(string uniqueKey)
+		public static CostumeSalePrice GetPrice(this string uniqueKey)
 		{
 			if (uniqueKey.IsNullOrEmpty() == true)
 			{

@@ -252,7 +252,7 @@ namespace MT
                     var type = TownUtility.GetItemFlyTypeFromName(itemTr.name);
                     // Children whose names don't map to a fly type, such as decorations, are
                     // skipped.
-                    if (type == TownUtility.ItemFlyType.Unknown)
+                    if (type == TownUtility.ItemFlyType.Invalid)
                         continue;
 
                     itemFlyDatas.Add(new TownUtility.ItemFlyData()

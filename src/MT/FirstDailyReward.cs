@@ -139,7 +139,7 @@ namespace MT
             for(int day = 1; day <= maxRewardDay; day++)
             {
                 CostumeItem costume = GetRewardCostume(day);
-                if(costume.ItemType != ServerItemType.None)
+                if(costume.ItemType != CostumeItemType.None)
                     CostumeStorage.CollectCostumes.Add(costume);
             }
 

@@ -94,6 +94,8 @@ namespace MT
         Success,
         Fail,
         Giveup,
+        Clear = Success,
+        GiveUp = Giveup,
     }
     public enum GimmickType
     {

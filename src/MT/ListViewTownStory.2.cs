@@ -252,7 +252,7 @@ namespace MT
             }
         }
 
-        public void SetComponentAlphaAll(float alpha)
+        public void SetComponentAlphaAll(float alpha = 1f)
         {
             for (var i = 0; i < GetItemsCount(); ++i)
             {

@@ -427,7 +427,7 @@ namespace MT
         {
             // A copy flies so the real icon stays in the layout; it is destroyed when the flight
             // ends.
-            var cloned = Instantiate(targetTr, parentTr);
+            var cloned = UnityEngine.Object.Instantiate(targetTr, parentTr);
             var canvasGroup = cloned.GetOrAddComponent<CanvasGroup>();
 
             var character = characterViewModule.FindCharacter("justin");
@@ -465,7 +465,7 @@ namespace MT
                 yield return WaitFor.Update();
             }
 
-            Destroy(cloned.gameObject);
+            UnityEngine.Object.Destroy(cloned.gameObject);
 
             SoundModule.PlaySound("QuestStarFlyEnd");
         }

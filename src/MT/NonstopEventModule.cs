@@ -211,7 +211,7 @@ namespace MT
             }.Dispatch();
         }
 
-        public IEnumerator ExitFromEventRegion(bool keepExternalState, bool backToLastRegion)
+        public IEnumerator ExitFromEventRegion(bool keepExternalState = false, bool backToLastRegion = true)
         {
             if (!keepExternalState)
                 SetMenuAndStatusVisible(false);

@@ -415,13 +415,13 @@ namespace MT
             }
         }
 
-        public void ZoomCanvas(bool zoomIn, float xPos = 0f)
+        public void ZoomCanvas(bool zoomIn, float originYPos = 0f)
         {
             new MoveRequest
             {
                 // Zooming in scales by 1440 over canvas height, so a 720-high canvas zooms 2x;
                 // zooming out returns to 1.
-                TargetPosition = CalcCanvasPosition(zoomIn, xPos),
+                TargetPosition = CalcCanvasPosition(zoomIn, originYPos),
                 TargetZoom = zoomIn ? 1440f / canvasTr.rect.height : 1f,
                 Interval = 0.5f,
                 Easing = Easing.Equation.CubicOut,

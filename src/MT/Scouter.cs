@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using JetBrains.Annotations;
 using Melvezo;
-using static Melvezo.GameSystem;
 
 namespace MT
 {

@@ -27,22 +27,18 @@ namespace MT
                 animation = tr.GetComponent<SkeletonAnimation>() ?? tr.gameObject.AddComponent<SkeletonAnimation>();
         }
 
+        /// <summary>
+        /// The body's height against the standard one: the root bone's vertical scale.
+        /// </summary>
+        public float Growth => Skeleton == null || Skeleton.Bones.Count == 0 ? 1f : Skeleton.Bones.Items[0].ScaleY;
+
         public Skeleton Skeleton => graphic != null ? graphic.Skeleton : animation.Skeleton;
         public AnimationState AnimationState => graphic != null ? graphic.AnimationState : animation.AnimationState;
 
         /// <summary>
-        /// Faces left by mirroring the object's x scale.
+        /// The skeleton is drawn mirrored (facing left).
         /// </summary>
-        public bool FlipX
-        {
-            get { return Tr.localScale.x < 0f; }
-            set
-            {
-                var scale = Tr.localScale;
-                scale.x = Mathf.Abs(scale.x) * (value ? -1f : 1f);
-                Tr.localScale = scale;
-            }
-        }
+        public bool FlipX { get; set; }
 
         public SpineSkeleton GetSpineSkeleton()
         {
@@ -110,7 +106,7 @@ namespace MT
         public Vector3 GetBonePosition(string boneName)
         {
             var bone = Skeleton?.FindBone(boneName);
-            return bone == null ? Tr.position : Tr.TransformPoint(new Vector3(bone.X, bone.Y, 0f));
+            return bone == null ? Tr.position : Tr.TransformPoint(new Vector3(FlipX ? -bone.X : bone.X, bone.Y, 0f));
         }
     }
 }

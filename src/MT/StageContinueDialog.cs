@@ -1,5 +1,6 @@
 using DG.Tweening;
 using Melvezo;
+using MT.Common;
 using System.Collections;
 using System.Collections.Generic;
 using MT.Model;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using Melvezo;
 
 namespace MT
 {
@@ -204,7 +205,7 @@ namespace MT
 				// Only ids shaped "<letters>_<rest>" are considered; the prefix is lower-cased so
 				// "TC_x" and "tc_x" both count as town cutscenes. Ids of any other prefix are
 				// dropped without a failure message.
-				Match match = new Regex("^(?<prefix>\\D+)_.+$").Match(cutsceneId);
+				System.Text.RegularExpressions.Match match = new Regex("^(?<prefix>\\D+)_.+$").Match(cutsceneId);
 				if (!match.Success || !match.Groups["prefix"].Success)
 				{
 					continue;

@@ -757,7 +757,7 @@ namespace MT
             Model.BasicStorage.IsEvaluated = true;
             StorageModule.Save<Model.BasicStorage>();
 
-            module.ReportReviewAskEvent(isTypeA ? Common.ABTestType.A : Common.ABTestType.B, reason, isConfirmed ? Common.ReviewAskResult.Confirm : Common.ReviewAskResult.Cancel);
+            module.ReportReviewAskEvent(isTypeA ? Common.ABTestType.A : Common.ABTestType.B, reason, isConfirmed ? Common.ReviewAskResult.Yes : Common.ReviewAskResult.No);
         }
 
         IEnumerator<ChoreReturn<bool>> BuyHeartAtTownStart()

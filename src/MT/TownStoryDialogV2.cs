@@ -322,7 +322,7 @@ namespace MT
 
         IEnumerator ShowDialogImpl(bool isEndEpisode = false)
         {
-            playerStatus.SetEnable(true);
+            new PlayerStatus.SetEnableCall { Enable = true }.Dispatch();
 
             // The setup runs only when the dialog is hidden. A second show call on an open dialog
             // only clears the new mark.
@@ -376,7 +376,7 @@ namespace MT
 
         IEnumerator CloseDialogImpl(bool showTownMenu = true, bool showCharacter = true)
         {
-            playerStatus.SetEnable(true);
+            new PlayerStatus.SetEnableCall { Enable = true }.Dispatch();
 
             Smart.Cleanup(ref progressChore);
 

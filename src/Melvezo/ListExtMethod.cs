@@ -69,6 +69,14 @@ namespace Melvezo
             return true;
         }
 
+        /// <summary>
+        /// The index of the first item equal to item, or -1.
+        /// </summary>
+        public static int FindIndex<T>(this List<T> self, T item)
+        {
+            return self.IndexOf(item);
+        }
+
         public static void Shuffle<T>(this List<T> self)
         {
             for (int i = self.Count - 1; i > 0; i--)

@@ -65,11 +65,13 @@ namespace Melvezo
             {
                 return false;
             }
-            Modules[index].WaitToRemove = true;
+            // OnUnregistering may unregister other modules, which moves the index.
+            var entry = Modules[index];
+            entry.WaitToRemove = true;
             module.OnUnregistering();
             if (passDepth == 0)
             {
-                Modules.Remove(Modules[index]);
+                Modules.Remove(entry);
             }
             return true;
         }

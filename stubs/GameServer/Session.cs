@@ -199,6 +199,15 @@ namespace GameServer
                     return true;
                 case PurchaseReq r:
                     return Purchase(r);
+                case FirstDailyRewardReq r:
+                    r.Result = DailyReward(r.LocalTime, true, out r.DayNumber, out r.GainedItems);
+                    r.Solid = player.DailyReward;
+                    return r.Result == DailyRewardReqResult.OK;
+                case BasicDailyRewardReq r:
+                    r.Result = DailyReward(r.LocalTime, false, out r.DayNumber, out r.GainedItems);
+                    r.Table = player.DailyReward.BasicRewardTable;
+                    r.Solid = player.DailyReward;
+                    return r.Result == DailyRewardReqResult.OK;
                 case PreparePayReq _:
                     return false;
                 case PayReq r:
@@ -322,6 +331,45 @@ namespace GameServer
                 Add(item, 1);
             req.TotalItems = TotalItems();
             return true;
+        }
+
+        /// <summary>
+        /// One reward a calendar day (the player's local date, which may not stray a day from the
+        /// server's): the first-week table runs to its end once, the basic table goes round.
+        /// </summary>
+        DailyRewardReqResult DailyReward(DateTime localTime, bool isFirst, out int day, out List<ServerItem> gained)
+        {
+            var solid = player.DailyReward;
+            day = 0;
+            gained = new List<ServerItem>();
+            if (DateTime.UtcNow.AddDays(1) < localTime)
+                return DailyRewardReqResult.FutureDate;
+            if (localTime < DateTime.UtcNow.AddDays(-1))
+                return DailyRewardReqResult.PastDate;
+            var last = isFirst ? solid.LastFirstRewardTimestamp : solid.LastBasicRewardTimestamp;
+            if (localTime.Date <= last.Date)
+                return DailyRewardReqResult.AlreadyRewarded;
+            day = (isFirst ? solid.LastFirstRewardDayNumber : solid.LastBasicRewardDayNumber) + 1;
+            var items = DailyRewardTable.Find(isFirst ? "New" : solid.BasicRewardTable.ToString(), day);
+            if (items == null && !isFirst)
+                items = DailyRewardTable.Find(solid.BasicRewardTable.ToString(), day = 1);
+            if (items == null)
+                return DailyRewardReqResult.Finished;
+            if (isFirst)
+            {
+                solid.LastFirstRewardDayNumber = day;
+                solid.MaxFirstRewardDayNumberInPast = Math.Max(solid.MaxFirstRewardDayNumberInPast, day);
+                solid.LastFirstRewardTimestamp = localTime;
+            }
+            else
+            {
+                solid.LastBasicRewardDayNumber = day;
+                solid.LastBasicRewardTimestamp = localTime;
+            }
+            solid.Timestamp = DateTime.UtcNow;
+            Add(items);
+            gained = items;
+            return DailyRewardReqResult.OK;
         }
 
         void PayCostume(int coin, int eventTicket)

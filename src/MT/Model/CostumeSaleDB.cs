@@ -37,7 +37,7 @@ namespace MT.Model
 		//////////////////////////////////////////////////////////////////////////
 		public CostumeSaleRow(CostumeItemType parts, string characterId, string costumeId)
 		{
-			// New rows start off sale, so Exist without includeNoSale ignores them until enabled.
+			// New rows start off sale, so Exist with logicalSearch ignores them until enabled.
 			IsOnSale = false;
 			CostumeId = costumeId;
 			Tag = string.Empty;
@@ -178,12 +178,12 @@ namespace MT.Model
 		//////////////////////////////////////////////////////////////////////////
 		// Data accessing
 		//////////////////////////////////////////////////////////////////////////
-		public static bool Exist(string uniqueKey, bool includeNoSale = false)
+		public static bool Exist(string uniqueKey, bool logicalSearch = true)
 		{
 			bool exist = rows.ContainsKey(uniqueKey);
 
 			// By default a key counts only when its row is also on sale.
-			return (includeNoSale == true) ? exist : (exist == true && rows[uniqueKey].IsOnSale);
+			return (logicalSearch == false) ? exist : (exist == true && rows[uniqueKey].IsOnSale);
 		}
 
 		public static CostumeSaleRow GetRow(string uniqueKey)
