@@ -227,7 +227,7 @@ namespace MT
         {
             // Restarts the same stage with the boosters chosen in the retry dialog, skipping the
             // prepare dialog because it was just shown.
-            var playInfo = StagePlayInfo.CreateWithOther(stageData.PlayInfo, isRetry: false);
+            var playInfo = StagePlayInfo.CreateWithOther(stageData.PlayInfo, withExtra: false);
 
             playInfo.UseBooster1 = use1;
             playInfo.UseBooster2 = use2;

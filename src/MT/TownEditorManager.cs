@@ -381,6 +381,8 @@ namespace MT
 
         private static void DestroyAllChildren(Transform parentTransform)
         {
+            for (var i = parentTransform.childCount - 1; i >= 0; i--)
+                Object.DestroyImmediate(parentTransform.GetChild(i).gameObject);
         }
 
         private static TownWorld ExtractTownWorld()

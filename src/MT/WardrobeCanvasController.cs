@@ -1653,7 +1653,7 @@ namespace MT
 					I18N.GetText("tutorial_townEnterCollection4"),
 					new Vector2(panelTr.rect.width+40.0f, 200.0f),
 					panelTr.position,
-					autoClose: true, touchClose: true, DialogOptions.AutoClose | DialogOptions.NoBackground
+					true, false, DialogOptions.AutoClose | DialogOptions.NoBackground
 				);
 
 				tutorialDialog.Tr.anchoredPosition -= new Vector2(panelTr.rect.width/2, panelTr.rect.height/2 - 120);
