@@ -108,7 +108,7 @@ public class AppStateModule : Module
 			playInfo = StagePlayInfo.CreateWithOther(msg.PlayInfo);
 
 			var stageFile = StageFile.Load(playInfo.StageFileName, true, playInfo.LoadFromHdd);
-			if (playInfo.Kind == StagePlayKind.Normal)
+			if (playInfo.Kind == MT.Protocol.StageKind.Main)
 			{
 				var stageAdjustModule = GameSystem.FindModule<StageAdjustModule>();
 				stageAdjustModule.AdjustStage(playInfo.StageNumber, stageFile);
@@ -340,7 +340,7 @@ public class AppStateModule : Module
                 var scouter = GameSystem.FindModule<Scouter>();
                 // The argument 10 and the single tier string are passed as they stand. Scouter
                 // then drives play instead of a StartStageCall.
-                scouter.Setup(10, stages, diffs);
+                scouter.Setup(10, stages, diffs, null, null, null, null, null);
             }
             else
             {

@@ -76,7 +76,7 @@ public class LoadingController : Module {
 			// With downloads off, the method leaves after one frame with a ready result and skips
 			// the download loop.
 			yield return WaitFor.Update();
-			yield return Exit.DispatchResult(new DLCReady());
+			yield return Exit.DispatchResult(new DLCReady(), true);
 		}
 		// The screen is kept awake through the download; Finish restores the system setting.
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
@@ -96,7 +96,7 @@ public class LoadingController : Module {
 			var req = DLCModule.MakeBundleLoadRequest(bundlePath, versionStr);
 			yield return WaitFor.Reply(req);
 			if(req.Success) {
-				yield return Exit.DispatchResult(new DLCReady());
+				yield return Exit.DispatchResult(new DLCReady(), true);
 			}
 			LoadingCanvasController.Show("Connection is not stable. Retrying...");
 			yield return WaitFor.Seconds(0.5f);

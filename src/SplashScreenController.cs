@@ -1,4 +1,5 @@
 using Melvezo;
+using MT;
 using MT.Model;
 using UnityEngine;
 using UnityEngine.UI;

@@ -65,7 +65,7 @@ namespace MT
 
 		public Scouter() { }
 
-		public void Setup(int playCount, List<string> stageFileNameList_, List<string> difficultyList_, [CanBeNull] List<int> daCheckList_, [CanBeNull] List<int> daProgressList_, [CanBeNull] List<int> daTierStepList_, [CanBeNull] List<string> boosterList_, [CanBeNull] List<string> powerupList_)
+		public void Setup(int playCount, List<string> stageFileNameList_, List<string> difficultyList_, [CanBeNull] List<int> daCheckList_ = null, [CanBeNull] List<int> daProgressList_ = null, [CanBeNull] List<int> daTierStepList_ = null, [CanBeNull] List<string> boosterList_ = null, [CanBeNull] List<string> powerupList_ = null)
 		{
 			if (!isBatchmode && IsArg("-scouter") && IsArg("-batchmode"))
 			{

@@ -9,10 +9,16 @@ namespace MT
     /// <summary>
     /// A stage layout as its JSON file under Resources/Stage gives it. Rows hold one character a
     /// cell: ' ' no cell, '.' empty, '*' random colour, R G Y B C M a colour, 1-6 a colour group,
-    /// r v h m c a round, vertical, horizontal, homing or cube bomb.
+    /// r v h m c a round, vertical, horizontal, homing or cube bomb, T a battery, L a bulb.
     /// </summary>
     public class StageFile
     {
+        public class WireInfo
+        {
+            public PointI Cell;
+            public WireDir Dir;
+        }
+
         public class GeneratorInfo
         {
             public PointI Cell;
@@ -27,6 +33,7 @@ namespace MT
         public List<GeneratorInfo> Generators = new List<GeneratorInfo>();
         public List<PointI> MufflerCells = new List<PointI>();
         public List<PointI> VentCells = new List<PointI>();
+        public List<WireInfo> Wires = new List<WireInfo>();
 
         static string cachedName;
         static StageFile cached;
@@ -92,6 +99,8 @@ namespace MT
                 case '*': return CellType.Filled;
                 case 'R': case 'G': case 'Y': case 'B': case 'C': case 'M': return CellType.Color;
                 case 'r': case 'v': case 'h': case 'm': case 'c': return CellType.Bomb;
+                case 'T': return CellType.Battery;
+                case 'L': return CellType.Bulb;
                 default: return char.IsDigit(code) ? CellType.Group : CellType.None;
             }
         }

@@ -41,7 +41,7 @@ namespace MT
         [Melvezo.Handler]
         private void Handler(StageFinishDirect.StageTotallyFinished msg)
         {
-            if (msg.FinishType == StageFinishResult.Clear)
+            if (msg.FinishType == FinishType.Success)
             {
                 UpdateLastClearTime(stageData.PlayInfo.Group);
             }

@@ -528,9 +528,9 @@ namespace MT
                 else
                     textKey = $"tutorial_booster{index + 2}Locked";
 
-                // Any character other than Ironman switches to an alternate text set by changing
+                // Any character other than Jamie switches to an alternate text set by changing
                 // the key prefix.
-                if (characterSelector != null && characterSelector.CurrentCharacter != CharacterType.Ironman)
+                if (characterSelector != null && characterSelector.CurrentCharacter != PartnerCharacter.Jamie)
                     textKey = textKey.Replace("tutorial_", "tutorial_jerome_");
 
                 script.SetText(I18N.GetText(textKey));
@@ -842,7 +842,7 @@ namespace MT
                 var script = tutorialTextBox.GetComponent<TutorialTextBox>();
 
                 var textKey = tutorials[index].Text;
-                if (characterSelector != null && characterSelector.CurrentCharacter != CharacterType.Ironman)
+                if (characterSelector != null && characterSelector.CurrentCharacter != PartnerCharacter.Jamie)
                     textKey = textKey.Replace("tutorial_", "tutorial_jerome_");
 
                 script.SetText(I18N.GetText(textKey));

@@ -316,7 +316,28 @@ namespace Melvezo
                 string basePath = d.Base.GetFullName();
                 s = s.Length > 2 ? basePath + s.Substring(1) : basePath;
             }
-            return path == s || (path.Length > s.Length && path[path.Length - s.Length - 1] == '/' && path.EndsWith(s, StringComparison.Ordinal));
+            return path == s || PathMatches(path.Split('/'), s.Split('/'));
+        }
+
+        /// <summary>
+        /// A filter path matches when its last name is the object's and its other names stand, in order, above it
+        /// ("Canvas/Back" matches "UIRoot/Canvas/Menu/Back").
+        /// </summary>
+        private static bool PathMatches(string[] path, string[] names)
+        {
+            int n = names.Length - 1;
+            if (path.Length <= n || path[path.Length - 1] != names[n])
+            {
+                return false;
+            }
+            for (int i = path.Length - 2; i >= 0 && n > 0; i--)
+            {
+                if (path[i] == names[n - 1])
+                {
+                    n--;
+                }
+            }
+            return n == 0;
         }
 
         private static bool IsRelativePath(object filter)

@@ -15,6 +15,14 @@ namespace Melvezo
         }
 
         /// <summary>
+        /// The item at index, or default when the index is out of range.
+        /// </summary>
+        public static T GetOrDefault<T>(this List<T> self, int index)
+        {
+            return index >= 0 && index < self.Count ? self[index] : default(T);
+        }
+
+        /// <summary>
         /// Takes the last item out and returns it.
         /// </summary>
         public static T RemoveLast<T>(this List<T> self)

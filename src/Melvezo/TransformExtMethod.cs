@@ -48,11 +48,25 @@ namespace Melvezo
         }
 
         /// <summary>
-        /// The descendant at a path of names ("a/b"), inactive ones included; null if none.
+        /// The descendant at a path of names ("a/b"), inactive ones included; each name may stand any depth below
+        /// the one before it. Null if none.
         /// </summary>
         public static Transform FindChildByPath(this Component self, string path)
         {
-            return self.transform.Find(path);
+            return self.transform.Find(path) ?? FindByNames(self.transform, path.Split('/'), 0);
+        }
+
+        private static Transform FindByNames(Transform tr, string[] names, int index)
+        {
+            for (int i = 0; i < tr.childCount; i++)
+            {
+                var child = tr.GetChild(i);
+                var found = child.name != names[index] ? null
+                    : index == names.Length - 1 ? child : FindByNames(child, names, index + 1);
+                if ((found = found ?? FindByNames(child, names, index)) != null)
+                    return found;
+            }
+            return null;
         }
 
         public static Transform FindChildByExactPath(this Component self, string path)
@@ -62,7 +76,7 @@ namespace Melvezo
 
         public static T FindChildByPath<T>(this Component self, string path) where T : Component
         {
-            var child = self.transform.Find(path);
+            var child = self.FindChildByPath(path);
             return child != null ? child.GetComponent<T>() : null;
         }
 

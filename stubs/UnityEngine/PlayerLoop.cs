@@ -175,7 +175,7 @@ namespace UnityEngine
         {
             var sb = new StringBuilder();
             foreach (var root in World.roots.ToArray())
-                if (root.activeInHierarchy)
+                if (root.activeInHierarchy && (root.hideFlags & HideFlags.HideInHierarchy) == 0)
                     Describe(root.transform, 0, sb);
             return sb.ToString();
         }

@@ -117,6 +117,11 @@ namespace UnityEngine
                 return null;
             if (types.TryGetValue(name, out var t))
                 return t;
+            // Unity has every script assembly of the player loaded; here the program's references load on demand.
+            var entry = Assembly.GetEntryAssembly();
+            if (entry != null)
+                foreach (var r in entry.GetReferencedAssemblies())
+                    try { Assembly.Load(r); } catch (Exception) { }
             var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
             {
                 try { return a.GetTypes(); }

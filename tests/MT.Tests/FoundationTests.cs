@@ -211,7 +211,8 @@ namespace MT.Tests
                 Assert.Same(label.transform, root.FindChildByName("Label"));
                 Assert.Same(ok.transform, root.transform.FindChildByPath("Dialog/OkButton"));
                 Assert.NotNull(root.transform.FindChildByPath<Transform>("Dialog/OkButton/Label"));
-                Assert.Null(root.transform.FindChildByPath("Dialog/Label"));
+                Assert.Same(label.transform, root.transform.FindChildByPath("Dialog/Label"));
+                Assert.Null(root.transform.FindChildByPath("OkButton/Dialog"));
                 Assert.Equal("UIRoot/Dialog/OkButton/Label", label.transform.GetFullName());
                 Assert.Same(ok, GameObjectEx.Find("UIRoot/Dialog/OkButton"));
                 Assert.Single(dialog.transform.FindChilds<Transform>());

@@ -144,7 +144,7 @@ namespace MT.Tests
             GameSystem.RegisterObject(b);
             GameSystem.Dispatcher.RegisterHandler((Action<Ping>)(m => log.Add("early")), null, HandlerPriority.Early, DispatchKind.Message, true);
 
-            Assert.True(new Ping().Dispatch("UIRoot/TownCanvas/Back"));
+            Assert.True(new Ping().Dispatch("UIRoot/TownCanvas/Menu/Back"));
             new Ping().Dispatch("UIRoot/MyTownCanvas/Back");
             new Ping().Dispatch(KeyCode.Escape);
             new Ping().Dispatch(b);

@@ -28,12 +28,12 @@ namespace MT.Model
         /// <summary>
         /// Unlocked character ids by region id.
         /// </summary>
-        public static System.Collections.Generic.Dictionary<string, List<string>> CharacterUnlockInfos = new System.Collections.Generic.Dictionary<string, List<string>>();
+        public static Dictionary<string, List<string>> CharacterUnlockInfos = new Dictionary<string, List<string>>();
         /// <summary>
         /// Prop changes by region map key (TownModule.GetRegionMapKey).
         /// </summary>
-        public static System.Collections.Generic.Dictionary<string, List<PropChangeData>> PropChangeHistory = new System.Collections.Generic.Dictionary<string, List<PropChangeData>>();
-        public static System.Collections.Generic.Dictionary<string, StoryClearData> StoryClearInfo = new System.Collections.Generic.Dictionary<string, StoryClearData>();
+        public static Dictionary<string, List<PropChangeData>> PropChangeHistory = new Dictionary<string, List<PropChangeData>>();
+        public static Dictionary<string, StoryClearData> StoryClearInfo = new Dictionary<string, StoryClearData>();
 
         public StoryStorage()
         {
@@ -143,14 +143,14 @@ namespace MT.Model
             r.Property("ReceivedRewards", ReceivedRewards);
             r.Property("UnlockedEpisodes", UnlockedEpisodes);
             r.Property("SeenCutscenes", SeenCutscenes);
-            r.Property("QuestGroups", out System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, string>> questGroups);
+            r.Property("QuestGroups", out Dictionary<int, Dictionary<int, string>> questGroups);
             foreach (var pair in questGroups)
             {
                 foreach (var group in pair.Value) QuestGroups.Add(pair.Key, group.Key, group.Value);
             }
             r.Property("CharacterUnlockInfos", out CharacterUnlockInfos);
             r.Property("PropChangeHistory", out PropChangeHistory);
-            r.TryProperty("StoryClearInfo", out StoryClearInfo, new System.Collections.Generic.Dictionary<string, StoryClearData>());
+            r.TryProperty("StoryClearInfo", out StoryClearInfo, new Dictionary<string, StoryClearData>());
             r.EndObject();
         }
     }
