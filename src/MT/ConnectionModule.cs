@@ -104,7 +104,7 @@ namespace MT
             serverModule.Open();
         }
 
-        public static ChoreReturnEnumerator<bool> WaitForLoginReturn(bool allowInputIfSuccess)
+        public static ChoreReturnEnumerator<bool> WaitForLoginReturn(bool allowInputIfSuccess = false)
         {
             return ChoreReturn.Call<bool>(TryLoginChore(allowInputIfSuccess));
         }

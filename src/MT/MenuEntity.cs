@@ -85,7 +85,7 @@ namespace MT
             Debug.LogFormat("{0}: {1}, visible {2}", MenuType, Fsm.CurrentState, IsVisible);
         }
 
-        public void SetVisible(string tag, bool visible, bool forced, bool isInstant = false)
+        public void SetVisible(string tag, bool visible, bool forced = false, bool isInstant = false)
         {
             visibleTags[tag] = visible;
             if (forced)

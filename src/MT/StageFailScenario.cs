@@ -416,9 +416,9 @@ namespace MT
                 var summary = SummarizeObjective();
 
                 var dialog = StagePrepareDialog.Show(title: title,
-                                                     showFailedEffect: true,
-                                                     result1: summary.Results[0].Info,
-                                                     result2: summary.Results[1].Info,
+                                                     isRetry: true,
+                                                     objective1: summary.Results[0].Info,
+                                                     objective2: summary.Results[1].Info,
                                                      useBooster1: usedBoosters[0],
                                                      useBooster2: usedBoosters[1],
                                                      useBooster3: usedBoosters[2],

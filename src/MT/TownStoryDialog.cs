@@ -22,7 +22,7 @@ namespace MT
         [SceneObject("UIRoot/CustomDialogCanvas/Background")] CanvasGroup backgroundCg;
         [SceneObject("UIRoot/PlayerStatusCanvas")] Canvas statusCanvas;
 
-        [Prefab("Town/TownStoryDialog", PoolName: "UIRoot/CustomDialogCanvas", InstanceName: "TownStoryDialog")]        RectTransform townStoryDialog;
+        [Prefab("Town/TownStoryDialog", parentPath: "UIRoot/CustomDialogCanvas", instanceName: "TownStoryDialog")]        RectTransform townStoryDialog;
         [Prefab("Town/TownStoryDialog", ChildPath = "StoryQuestList")]                                            ListViewTownStory storyQuestList;
 
         [Prefab("Town/TownStoryDialog", ChildPath = "EpisodeProgress/EpisodeText")]                               Text episodeText;

@@ -169,9 +169,9 @@ namespace MT
 				case ItemFlyType.Item:
                     // The play-stage menu is forced visible only when none of the three stage
                     // menus is already open, so item icons have a target to fly to.
-                    if (townMenu.GetMenuState(MenuType.PlayStage) == TownMenu.MenuState.Closed &&
-                        townMenu.GetMenuState(MenuType.PlayRepeatStage) == TownMenu.MenuState.Closed &&
-                            townMenu.GetMenuState(MenuType.PlayNonstopEvent) == TownMenu.MenuState.Closed)
+                    if (townMenu.GetMenuState(MenuType.PlayStage) == MenuEntity.State.Hide &&
+                        townMenu.GetMenuState(MenuType.PlayRepeatStage) == MenuEntity.State.Hide &&
+                            townMenu.GetMenuState(MenuType.PlayNonstopEvent) == MenuEntity.State.Hide)
                     {
 						menuVisibleStatus |= MenuType.PlayStage;
 					}

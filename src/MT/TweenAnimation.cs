@@ -45,6 +45,7 @@ namespace MT {
             public Vector3 ScaleFrom, ScaleTo;
             public Quaternion RotationFrom, RotationTo;
             public float AlphaFrom, AlphaTo;
+            public float OvershotMagnitude;
             public float ShakeRotationAmount;
             public float ShakePositionAmount;
             /// <summary>

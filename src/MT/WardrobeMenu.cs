@@ -39,7 +39,7 @@ namespace MT
 				new TownTutorial.FinishCall { Kind = TownTutorial.Kind.WardrobeMenuFocusStartForced }.Dispatch();
 
 				var jamieCharacter = characterViewModule.FindCharacter("jamie");
-				if (jamieCharacter)
+				if (jamieCharacter != null)
 					new TownCanvasController.CharacterSelectionStarted { TargetCharacter = jamieCharacter }.Dispatch(newMark.GetActiveSelf() ? CHECK_SHORTCUT_FILTER: null);
 
 				// The single-run handler stays busy for half a second, which ignores repeated

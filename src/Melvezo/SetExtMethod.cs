@@ -19,6 +19,21 @@ namespace Melvezo
             return self.SetEquals(other);
         }
 
+        public static bool ContentEquals<T>(this HashSet<T> self, HashSet<T> other, System.Func<T, T, bool> equals)
+        {
+            if (self == null || other == null)
+                return self == other;
+            foreach (var e in self)
+            {
+                bool found = false;
+                foreach (var o in other)
+                    found = found || equals(e, o);
+                if (!found)
+                    return false;
+            }
+            return self.Count == other.Count;
+        }
+
         /// <summary>
         /// Makes the set hold exactly the items of source.
         /// </summary>

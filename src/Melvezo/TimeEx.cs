@@ -1,17 +1,13 @@
-using System.Diagnostics;
-
 namespace Melvezo
 {
     /// <summary>
-    /// Clocks that any thread may read: real time since start from a stopwatch, and the frame clock.
+    /// Clocks that any thread may read: the engine's real time since start, and the frame clock.
     /// </summary>
     public static class TimeEx
     {
-        private static readonly Stopwatch stopwatch = Stopwatch.StartNew();
-
         public static float RealtimeSinceStartup
         {
-            get { return (float)stopwatch.Elapsed.TotalSeconds; }
+            get { return UnityEngine.Time.realtimeSinceStartup; }
         }
 
         public static float Time

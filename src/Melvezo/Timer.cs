@@ -1,20 +1,20 @@
-using System.Diagnostics;
+using UnityEngine;
 
 namespace Melvezo
 {
     /// <summary>
-    /// A stopwatch started on creation.
+    /// A stopwatch on the engine's real-time clock, started on creation.
     /// </summary>
     public class Timer
     {
-        private readonly Stopwatch stopwatch = Stopwatch.StartNew();
+        private readonly float start = Time.realtimeSinceStartup;
 
         /// <summary>
         /// Seconds since the timer was made.
         /// </summary>
         public float Elapsed
         {
-            get { return (float)stopwatch.Elapsed.TotalSeconds; }
+            get { return Time.realtimeSinceStartup - start; }
         }
     }
 }

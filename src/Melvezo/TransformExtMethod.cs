@@ -149,9 +149,9 @@ namespace Melvezo
         /// <summary>
         /// The named layer, for the object and everything under it.
         /// </summary>
-        public static void SetLayer(this Component self, string layerName)
+        public static void SetLayer(this Component self, string layerName, bool recursive = true)
         {
-            self.SetLayer(LayerMask.NameToLayer(layerName), true);
+            self.SetLayer(LayerMask.NameToLayer(layerName), recursive);
         }
 
         public static void SetLayer(this Component self, int layer, bool recursive)

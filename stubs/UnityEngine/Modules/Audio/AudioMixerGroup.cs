@@ -3,6 +3,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer;
+        public AudioMixer audioMixer = new AudioMixer();
     }
 }
