@@ -138,7 +138,8 @@ namespace MT
             {
                 Fsm.SwitchTo(State.Hiding);
             }
-            OnRefreshVisible();
+            if (changed)
+                OnRefreshVisible();
             return changed;
         }
 

@@ -219,6 +219,7 @@ namespace MT.Tests
                 Assert.Contains(manager.Commands, c => c.Category == "Test" && c.Name == "Toggle");
 
                 manager.IsEnabled = true;
+                manager.UseKeyBind = false;
                 new InputModule.KeyDowned { Key = KeyCode.F8 }.Dispatch(KeyCode.F8);
                 Assert.Equal(0, commands.Runs);
 

@@ -1,0 +1,58 @@
+using Melvezo;
+using UnityEngine;
+
+namespace MT
+{
+    /// <summary>
+    /// Hammer item button, as the eraser and scissors buttons.
+    /// </summary>
+    public class HammerButton : ItemButton
+    {
+        public class FocusingCall : MessageBase {}
+
+        [Injection] StageData stageData;
+        [Injection] ItemModule itemModule;
+
+        protected override bool OnSetup(RectTransform rootTr)
+        {
+            if (!base.OnSetup(rootTr))
+                return false;
+
+            Count = itemModule.HammerCount;
+            IsInfinity = itemModule.IsInfinity(ItemType.Hammer);
+            IsLocked = !ItemModule.IsUnlocked(stageData.PlayInfo, ItemType.Hammer);
+            IsMasked = false;
+            return true;
+        }
+
+        protected override bool IsCancelable()
+        {
+            return true;
+        }
+
+        protected override bool IsUsable()
+        {
+            return true;
+        }
+
+        [Handler]
+        void Handler(Focusing.FocusingBegin msg)
+        {
+            if (msg.IsHideHammerButton && !IsMasked)
+                IsMasked = true;
+        }
+
+        [Handler]
+        void Handler(ItemModule.StateUpdated msg)
+        {
+            Count = itemModule.HammerCount;
+        }
+
+        [Handler]
+        void Handler(FocusingCall msg)
+        {
+            if (!IsLocked && !IsMasked)
+                IsFocusing = true;
+        }
+    }
+}

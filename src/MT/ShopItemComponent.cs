@@ -1,0 +1,52 @@
+using Melvezo;
+using MT.Common;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MT
+{
+    /// <summary>
+    /// One product card of the coin shop (prefabs Town/CoinShopItem, Package, SpecialOffer,
+    /// PiggyBank): its price on the OK button, the coins and items it gives, and the row it sells.
+    /// </summary>
+    public class ShopItemComponent : MonoBehaviour
+    {
+        public PayItemRow Row { get; private set; }
+        public ShopItemType ShopItemType { get; private set; }
+
+        public void Setup(ShopItemSlot slot)
+        {
+            Row = slot.Row;
+            ShopItemType = slot.ShopItemType;
+
+            SetText("OkButton/Text", slot.Product == null ? $"${Row.Price}" : slot.Product.LocalizedPrice);
+            SetText("CoinText", Row.TotalCoin.ToString("###,##0"));
+            SetText("Items/RocketAndButterfly/Text", "x" + Row.RocketAndButterfly);
+            SetText("Items/Bomb/Text", "x" + Row.Bomb);
+            SetText("Items/Cube/Text", "x" + Row.Cube);
+            SetText("Items/Eraser/Text", "x" + Row.Eraser);
+            SetActive("SpecialBg", slot.SpecialBg);
+            SetActive("Tag", slot.PayItemArgs != null && !slot.PayItemArgs.ShopTag.IsNullOrEmpty());
+        }
+
+        public void CleanUp()
+        {
+            Row = null;
+            ShopItemType = ShopItemType.Normal;
+        }
+
+        void SetText(string path, string text)
+        {
+            var label = transform.FindChildByPath<Text>(path);
+            if (label != null)
+                label.SetText(text);
+        }
+
+        void SetActive(string path, bool active)
+        {
+            var child = transform.FindChildByPath<RectTransform>(path);
+            if (child != null)
+                child.SetActive(active);
+        }
+    }
+}
