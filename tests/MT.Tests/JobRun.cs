@@ -1,0 +1,50 @@
+using System;
+using System.Threading;
+using Melvezo;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace MT.Tests
+{
+    /// <summary>
+    /// Runs a job as the player does: the main scene, frames at a device's pace, console lines; cleans up after.
+    /// Use from test classes in [Collection("Global")].
+    /// </summary>
+    static class JobRun
+    {
+        public static void Start(Action check)
+        {
+            Model.StoryQuestDB.Data.Clear();
+            SceneManager.LoadScene("Main");
+            try
+            {
+                Frames(600);
+                check();
+            }
+            finally
+            {
+                foreach (var name in new[] { "Execution", "EventSystem", "UIRoot", "2DRoot", "Data" })
+                    Object.DestroyImmediate(GameObject.Find(name));
+                GameSystem.Cleanup();
+            }
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                PlayerLoop.RunFrame();
+                Thread.Sleep(2);
+            }
+        }
+
+        /// <summary>A console line (click PATH, drag PATH DX DY, key NAME, frames N…); null when it was done.</summary>
+        public static string Do(string line)
+        {
+            return PlayerLoop.Execute(line);
+        }
+
+        public static AppStateModule.State State => GameSystem.FindModule<AppStateModule>().CurrentState;
+    }
+}
