@@ -429,8 +429,7 @@ public class AppStateModule : Module
     [FSM(State.Title)]
     private IEnumerator Title(Updating e)
     {
-        var scouter = GameSystem.FindModule<Scouter>();
-        if (!scouter.CheckPlayScouter())
+        if (!Scouter.IsActive())
         {
             // 앱 실행 후에 타이틀로 올때만 Bundle을 로딩해 준다.
             if (fsm.PrevState != State.Loading)

@@ -175,10 +175,7 @@ namespace MT
             if (ad == null)
                 return false;
 
-            // failCoolTimeTracker is null until the first failure; this only works because
-            // IsUseFailCoolTime is true just for kinds that are checked after a failure has set
-            // it.
-            if (IsUseFailCoolTime(ad) && !failCoolTimeTracker.IsIntervalOver)
+            if (IsUseFailCoolTime(ad) && failCoolTimeTracker != null && !failCoolTimeTracker.IsIntervalOver)
                 return false;
 
             return ad.IsAvailable();

@@ -28,6 +28,7 @@ namespace MT
             if (data == null) return null;
 
             SpineSkel = new Skeleton(data);
+            SpineSkel.SetSkin(new Skin(BodyType.ToString()));
             if (!Render(item)) return null;
 
             var texture = new Texture2D(SIZE, SIZE) { name = item.GetUniqueKey() };

@@ -107,6 +107,7 @@ namespace MT
 
         private void Open(Dialog dialog)
         {
+            canvasTr.SetActive(true);
             stack.Add(dialog);
             Refresh();
             dialog.Open();

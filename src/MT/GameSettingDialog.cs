@@ -23,7 +23,7 @@ namespace MT
         private ToyModule toyModule;
         [Injection]
         private LogoutModule logoutModule;
-        [Injection]
+        [Requirement]
         private BGMPlayerCanvasController bgmPlayer;
         [SceneObject("UIRoot/CustomDialogCanvas")]
         private RectTransform canvasTr;
@@ -56,6 +56,7 @@ namespace MT
         {
             if (IsActive())
                 return;
+            canvasTr.SetActive(true);
             dialogTr = PrefabPool.Spawn("UI/GameSettingDialog", canvasTr, "GameSettingDialog").transform.RectTransform();
             Refresh();
             SoundModule.PlaySound("PopupOpen");
@@ -173,6 +174,7 @@ namespace MT
             yield return DialogAnimation.ZoomOut(dialogTr, backgroundCg, true);
             PrefabPool.Despawn(dialogTr.gameObject);
             dialogTr = null;
+            canvasTr.SetActive(false);
         }
     }
 }

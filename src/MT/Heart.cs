@@ -68,6 +68,7 @@ namespace MT
         public override void OnUnregistering()
         {
             Smart.Cleanup(ref chore);
+            isInitialized = false;
         }
 
         [Handler]

@@ -7,8 +7,8 @@ namespace MT
 {
     /// <summary>
     /// Hands the saved local pushes (BasicStorage.LocalPushes) to the publisher SDK: those still to
-    /// come are reserved, past ones dropped. Pushes saved by a build of another LocalPushVersion are
-    /// cancelled and dropped.
+    /// come are reserved unless pushes are turned off, past ones dropped. Pushes saved by a build of
+    /// another LocalPushVersion are cancelled and dropped.
     /// </summary>
     public class LocalPushModule : Module
     {
@@ -26,7 +26,7 @@ namespace MT
                 toyModule.CancelLocalPush(push.Key);
                 if (isOld || push.Date <= DateTime.Now)
                     BasicStorage.LocalPushes.Remove(push.Key);
-                else
+                else if (BasicStorage.IsLocalPushEnabled)
                     toyModule.ReserveLocalPush(push.Key, push.GetLocalizedString(), push.Date, null, push.BadgeNumber);
             }
             BasicStorage.LocalPushVersion = VERSION;

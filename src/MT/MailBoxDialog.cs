@@ -48,6 +48,7 @@ namespace MT
         {
             if (IsActive())
                 return;
+            canvasTr.SetActive(true);
             dialogTr = PrefabPool.Spawn("UI/MailBoxDialog", canvasTr, "MailBoxDialog").transform.RectTransform();
             contentTr = dialogTr.FindChildByPath<RectTransform>("Content");
             itemTemplate = contentTr.FindChildByPath<RectTransform>("Item");
@@ -125,6 +126,7 @@ namespace MT
             yield return DialogAnimation.ZoomOut(dialogTr, backgroundCg, true);
             PrefabPool.Despawn(dialogTr.gameObject);
             dialogTr = null;
+            canvasTr.SetActive(false);
             new Closed().Dispatch();
         }
     }

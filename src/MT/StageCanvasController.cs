@@ -40,6 +40,9 @@ namespace MT
         [Handler]
         private void Handler(StageEnterDirect.StageEnterBegin msg)
         {
+            var stage = EntitySystem.Get<Stage>();
+            if (stage != null)
+                turnText.text = stage.RemainActionCount.ToString();
             int index = 0;
             foreach (var objective in EntitySystem.Enumerable<Objective>())
             {

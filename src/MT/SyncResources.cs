@@ -60,8 +60,11 @@ namespace MT
             if (InAppPayInfo.BoughtIds == null)
                 InAppPayInfo.BoughtIds = new HashSet<string>();
             Events = sync.EventInfos ?? new List<EventInfoRowV2>();
+            var stage = Inventory.Client.StageNumber;
             if (Model.SyncStorage.Requests.Count == 0)
                 Inventory.CopyServerToClient();
+            if (Inventory.Client.StageNumber != stage)
+                new PlayStageMenu.CurrentStageUpdated().Dispatch();
         }
     }
 }

@@ -1,7 +1,8 @@
 namespace Melvezo
 {
     /// <summary>
-    /// Triggered once the chore is done: run through, exited or cancelled.
+    /// Starts the chore if it is neither running nor done; triggered once it is done: run through,
+    /// exited or cancelled.
     /// </summary>
     public class ChoreSignalChoreFinished : ChoreSignal
     {
@@ -11,6 +12,8 @@ namespace Melvezo
         {
             IsSharable = true;
             this.chore = chore;
+            if (!chore.IsExecuting && !chore.IsDone)
+                chore.Execute();
         }
 
         protected override void Poll()

@@ -10,7 +10,7 @@ namespace Melvezo
     public abstract class LocalStorage
     {
         /// <summary>
-        /// When the data was last saved, or made default.
+        /// When the data was last saved; data made default and not saved yet is older than any copy.
         /// </summary>
         public DateTime Timestamp { get; protected set; }
 
@@ -31,7 +31,7 @@ namespace Melvezo
 
         public virtual void MakeDefault()
         {
-            Timestamp = DateTime.Now;
+            Timestamp = DateTime.MinValue;
         }
 
         /// <summary>

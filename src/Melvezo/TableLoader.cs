@@ -75,7 +75,7 @@ namespace Melvezo
         public TRow Find(string id)
         {
             TRow row;
-            return IdMap.TryGetValue(id, out row) ? row : default(TRow);
+            return id != null && IdMap.TryGetValue(id, out row) ? row : default(TRow);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the game server's database: every player in one JSON file.
 using System.Collections.Generic;
 using System.IO;
+using MT.Common;
 using MT.Protocol;
 using Newtonsoft.Json;
 
@@ -22,6 +23,15 @@ namespace GameServer
             { PurchaseKind.Eraser, 1900 }, { PurchaseKind.Scissor, 3800 }, { PurchaseKind.Hammer, 3800 },
             { PurchaseKind.MoreTurnLv1, 900 }, { PurchaseKind.MoreTurnLv2, 1200 }, { PurchaseKind.MoreTurnLv3, 2000 },
             { PurchaseKind.MoreTurnLv4, 2800 }, { PurchaseKind.MoreTurnLv5, 3300 },
+        };
+
+        /// <summary>
+        /// The coin shop's products (PayItemId table ids).
+        /// </summary>
+        [JsonIgnore]
+        public List<PayItemRow> PayItems = new List<PayItemRow>()
+        {
+            new PayItemRow { Id = "Coin_1", ProductId = "com.example.mt.coin1", Price = 0.99f, TotalCoin = 1000, ArgsForClient = "shopItemFirst=1,shopItem=1" },
         };
 
         [JsonIgnore]

@@ -111,11 +111,11 @@ namespace GameServer
             {
                 case SyncReqV3 r:
                     r.LastPostReportId = player.LastPostReportId;
-                    r.PayItems = new List<PayItemRow>();
+                    r.PayItems = book.PayItems.Concat(EventSchedule.PayItems()).ToList();
                     r.StageAdjustRows = new List<StageAdjustRow>();
                     r.StageFixRows = new List<StageFixRow>();
-                    r.EventInfos = new List<EventInfoRowV2>();
-                    r.SpecialOffers = new List<SpecialOfferRow>();
+                    r.EventInfos = EventSchedule.Events(DateTime.UtcNow);
+                    r.SpecialOffers = EventSchedule.SpecialOffers(DateTime.UtcNow);
                     r.MainStageNumber = player.MainStageNumber;
                     r.MainStageLimit = book.MainStageLimit;
                     r.TotalItems = TotalItems();
@@ -208,8 +208,8 @@ namespace GameServer
                     r.Table = player.DailyReward.BasicRewardTable;
                     r.Solid = player.DailyReward;
                     return r.Result == DailyRewardReqResult.OK;
-                case PreparePayReq _:
-                    return false;
+                case PreparePayReq r:
+                    return book.PayItems.Exists(i => i.ProductId == r.ProductId);
                 case PayReq r:
                     r.Result = r.ToyBillingInfo == null ? PayReqResult.InvalidParameter : PayReqResult.StampInvalid;
                     return false;

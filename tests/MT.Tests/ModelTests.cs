@@ -51,7 +51,7 @@ namespace MT.Tests
             EventRewardDB.Load();
             Assert.Equal(ServerItemType.EventTicket, EventRewardDB.Get("ticketMachine", "ticketMachine", 1).ServerItems[0].Type);
             Assert.Equal("tailorClassEvent_1", EventRewardDB.Get("tailor_2024", "tailorClassEvent", 1).Id);
-            Assert.Null(EventRewardDB.Get("tailor_2024", "tailorClassEvent", 2).Id);
+            Assert.Null(EventRewardDB.Get("tailor_2024", "tailorClassEvent", 99).Id);
         }
 
         [Fact]

@@ -396,7 +396,7 @@ namespace MT.Model
 
                 w.Property("LastSpecialOfferTime", LastSpecialOfferTime.ToBinary());
                 w.Property("NextSpecialOfferTime", NextSpecialOfferTime.ToBinary());
-                w.Property("LastBillingTime", LastBillingTime);
+                w.Property("LastBillingTime", LastBillingTime.ToBinary());
 
                 w.Property("MailBoxAdWatchCount", MailBoxAdWatchCount);
                 w.Property("TodoListAdWatchCount", TodoListAdWatchCount);

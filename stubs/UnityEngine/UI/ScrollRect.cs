@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (UI): a dragged content moved inside its viewport, kept within its bounds.
+// Stands in for the Unity engine (UI): a dragged content moved inside its viewport, kept within its bounds, with its vertical scrollbar.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -16,6 +16,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Horizontal = true;
         [SerializeField] bool m_Vertical = true;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        [SerializeField] Scrollbar m_VerticalScrollbar;
 
         public RectTransform content
         {
@@ -45,6 +46,31 @@ namespace UnityEngine.UI
         {
             get => m_OnValueChanged;
             set => m_OnValueChanged = value;
+        }
+
+        /// <summary>The scrollbar's value moves the content; each frame the scrollbar follows the content.</summary>
+        protected override void OnEnable()
+        {
+            if (m_VerticalScrollbar != null)
+                m_VerticalScrollbar.onValueChanged.AddListener(SetVertical);
+        }
+
+        protected override void OnDisable()
+        {
+            if (m_VerticalScrollbar != null)
+                m_VerticalScrollbar.onValueChanged.RemoveListener(SetVertical);
+        }
+
+        void SetVertical(float value)
+        {
+            if (m_Content != null)
+                normalizedPosition = new Vector2(normalizedPosition.x, value);
+        }
+
+        void LateUpdate()
+        {
+            if (m_VerticalScrollbar != null && m_Content != null)
+                m_VerticalScrollbar.value = normalizedPosition.y;
         }
 
         RectTransform ViewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;

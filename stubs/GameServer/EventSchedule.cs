@@ -1,0 +1,62 @@
+// Stand-in for the game server's event and offer schedule: the events, offers and offer products a live server runs.
+using System;
+using System.Collections.Generic;
+using MT.Common;
+
+namespace GameServer
+{
+    /// <summary>
+    /// Events recur in weekly rounds counted from Monday 2026-01-05 (UTC); an event's id is its type
+    /// and round number. Butterfly collecting and costume design take turns week by week; the
+    /// longer events and the offers run for two weeks.
+    /// </summary>
+    public static class EventSchedule
+    {
+        static readonly DateTime epoch = new DateTime(2026, 1, 5, 0, 0, 0, DateTimeKind.Utc);
+        const string Package = "com.cyletix.melvezo.runwaystory_";
+
+        public static List<EventInfoRowV2> Events(DateTime utcNow)
+        {
+            int week = (int)Math.Floor((utcNow - epoch).TotalDays / 7);
+            var events = new List<EventInfoRowV2>()
+            {
+                Event(week % 2 == 0 ? "ButterflyCollectingEvent" : "CostumeDesignEvent", week, 1, string.Empty),
+                Event("tailorClassEvent", week, 1, string.Empty),
+            };
+            foreach (var type in new[] { "NonstopEvent", "SpecialCostumeEvent", "LimitedCostume" })
+                events.Add(Event(type, week - week % 2, 2, type == "SpecialCostumeEvent" ? "stageClear=30,period=10" : string.Empty));
+            return events;
+        }
+
+        public static List<SpecialOfferRow> SpecialOffers(DateTime utcNow)
+        {
+            int week = (int)Math.Floor((utcNow - epoch).TotalDays / 7);
+            var begin = epoch.AddDays(7 * (week - week % 2));
+            return new List<SpecialOfferRow>()
+            {
+                new SpecialOfferRow() { Id = "so0001", ProductId1 = Package + "0051_specialoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=0,remainTime=48,packageName=pkg_special" },
+                new SpecialOfferRow() { Id = "so0003", ProductId1 = Package + "0053_limitedoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=1,type=HappyEaster,packageName=pkg_happyeaster" },
+            };
+        }
+
+        /// <summary>
+        /// The products of the offers and the piggy bank (type A and B, filled between ArgMin and ArgMax coins).
+        /// </summary>
+        public static List<PayItemRow> PayItems()
+        {
+            return new List<PayItemRow>()
+            {
+                new PayItemRow() { Id = "specialoffer", ProductId = Package + "0051_specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "limitedoffer", ProductId = Package + "0053_limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "piggybankA", ProductId = Package + "0041_piggybank", Price = 2.99f, ArgMin = 1500, ArgMax = 6000, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "piggybankB", ProductId = Package + "0042_piggybank", Price = 4.99f, ArgMin = 3000, ArgMax = 12000, ArgsForClient = string.Empty, Costumes = string.Empty },
+            };
+        }
+
+        static EventInfoRowV2 Event(string type, int week, int weeks, string args)
+        {
+            var begin = epoch.AddDays(7 * week);
+            return new EventInfoRowV2() { Id = type + week.ToString("000"), Type = type, Begin = begin, End = begin.AddDays(7 * weeks), Active = true, ArgsForClient = args };
+        }
+    }
+}
