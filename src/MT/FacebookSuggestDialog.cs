@@ -1,10 +1,12 @@
 using Melvezo;
+using MT.Model;
 using NPA;
 
 namespace MT
 {
     /// <summary>
     /// Suggests linking the account to Facebook; OK starts the link through the publisher SDK.
+    /// Each showing is counted with its time (the popup sequence allows 5, one a day).
     /// </summary>
     public class FacebookSuggestDialog : Dialog
     {
@@ -32,6 +34,9 @@ namespace MT
         {
             var dialog = new FacebookSuggestDialog { Options = options };
             DialogModule.Show(dialog);
+            BasicStorage.FacebookSuggestCount++;
+            BasicStorage.LastFacebookSuggestTime = TimeModule.Now();
+            StorageModule.Save<BasicStorage>();
             return dialog;
         }
     }

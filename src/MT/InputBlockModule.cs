@@ -7,7 +7,8 @@ namespace MT
 {
     /// <summary>
     /// Blocks the touches with UIRoot/InputBlockCanvas (its Blocker covers the screen) from Block
-    /// until as many Allows, or Allow(true). The style's dimmed Background and Waiting sign, the
+    /// until Allow; a Block while blocked only changes the message (BillingModule blocks again
+    /// before one Allow). The style's dimmed Background and Waiting sign, the
     /// message and a button show a moment later (at once when not delayed) while Visible.
     /// </summary>
     public class InputBlockModule : Module
@@ -80,7 +81,7 @@ namespace MT
             var self = instance;
             if (self == null)
                 return;
-            self.count++;
+            self.count = 1;
             self.style = style;
             self.messageText.text = message ?? string.Empty;
             self.buttonText.text = buttonText ?? string.Empty;

@@ -16,7 +16,7 @@ namespace MT
         [SceneObject("UIRoot/TownMenuCanvas/MailBox")]
         public override Button Button { get; protected set; }
 
-        [Injection]
+        [PostInjection]
         private MailBoxDialog mailBoxDialog;
 
         public override MenuType MenuType => MenuType.MailBox;

@@ -19,15 +19,19 @@ namespace MT
         [SceneObject("UIRoot/StageCanvas/Objectives/Objective1")]
         private ObjectiveItem objective1;
 
+        private readonly ItemPanel itemPanel = new ItemPanel();
+
         public override void OnRegistered()
         {
             canvasTr.SetActive(true);
             objective0.SetActive(false);
             objective1.SetActive(false);
+            itemPanel.Setup();
         }
 
         public override void OnUnregistering()
         {
+            itemPanel.Cleanup();
             canvasTr.SetActive(false);
         }
 

@@ -91,6 +91,7 @@ namespace MT
                 else
                 {
                     var world = camera.ScreenToWorldPoint(PointerPosition());
+                    world.z = panStartWorld.z;
                     SetPosition(camera.transform.position + (panStartWorld - world));
                 }
             }

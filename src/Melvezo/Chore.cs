@@ -28,6 +28,7 @@ namespace Melvezo
         private bool suspended;
         private int run;
         private int resumeFrame;
+        private bool topFresh;
 
         protected Chore()
         {
@@ -107,6 +108,7 @@ namespace Melvezo
             IsExecuting = true;
             IsDone = false;
             resumeFrame = 0;
+            topFresh = false;
             run++;
             scheduler.Add(this);
             Step();
@@ -193,9 +195,18 @@ namespace Melvezo
                     if (!IsExecuting || current != run)
                         return;
                     if (!moved)
+                    {
                         chain.RemoveAt(chain.Count - 1);
+                        // As in the engine, a nested enumerator that ends at once still takes a frame.
+                        if (topFresh && chain.Count > 0)
+                            resumeFrame = scheduler.Frame + 1;
+                        topFresh = false;
+                    }
                     else
+                    {
+                        topFresh = false;
                         Take(top.Current);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -249,6 +260,7 @@ namespace Melvezo
             else if (yielded is IEnumerator)
             {
                 chain.Add((IEnumerator)yielded);
+                topFresh = true;
             }
             else
             {

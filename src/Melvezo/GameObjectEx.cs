@@ -17,7 +17,7 @@ namespace Melvezo
 
         /// <summary>
         /// The object at a path ("UIRoot/Camera"): the first name must be an active object, the
-        /// rest may be inactive.
+        /// rest may be inactive and each may stand any depth below the one before it.
         /// </summary>
         public static GameObject Find(string path)
         {
@@ -27,7 +27,7 @@ namespace Melvezo
             var first = GameObject.Find(path.Substring(0, slash));
             if (first == null)
                 return null;
-            var tr = first.transform.Find(path.Substring(slash + 1));
+            var tr = first.transform.FindChildByPath(path.Substring(slash + 1));
             return tr != null ? tr.gameObject : null;
         }
 

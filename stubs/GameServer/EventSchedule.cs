@@ -13,7 +13,6 @@ namespace GameServer
     public static class EventSchedule
     {
         static readonly DateTime epoch = new DateTime(2026, 1, 5, 0, 0, 0, DateTimeKind.Utc);
-        const string Package = "com.cyletix.melvezo.runwaystory_";
 
         public static List<EventInfoRowV2> Events(DateTime utcNow)
         {
@@ -34,8 +33,8 @@ namespace GameServer
             var begin = epoch.AddDays(7 * (week - week % 2));
             return new List<SpecialOfferRow>()
             {
-                new SpecialOfferRow() { Id = "so0001", ProductId1 = Package + "0051_specialoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=0,remainTime=48,packageName=pkg_special" },
-                new SpecialOfferRow() { Id = "so0003", ProductId1 = Package + "0053_limitedoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=1,type=HappyEaster,packageName=pkg_happyeaster" },
+                new SpecialOfferRow() { Id = "so0001", ProductId1 = "com.example.mt.specialoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=0,remainTime=48,packageName=pkg_special" },
+                new SpecialOfferRow() { Id = "so0003", ProductId1 = "com.example.mt.limitedoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=1,type=HappyEaster,packageName=pkg_happyeaster" },
             };
         }
 
@@ -46,10 +45,10 @@ namespace GameServer
         {
             return new List<PayItemRow>()
             {
-                new PayItemRow() { Id = "specialoffer", ProductId = Package + "0051_specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = string.Empty, Costumes = string.Empty },
-                new PayItemRow() { Id = "limitedoffer", ProductId = Package + "0053_limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
-                new PayItemRow() { Id = "piggybankA", ProductId = Package + "0041_piggybank", Price = 2.99f, ArgMin = 1500, ArgMax = 6000, ArgsForClient = string.Empty, Costumes = string.Empty },
-                new PayItemRow() { Id = "piggybankB", ProductId = Package + "0042_piggybank", Price = 4.99f, ArgMin = 3000, ArgMax = 12000, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "specialoffer", ProductId = "com.example.mt.specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "limitedoffer", ProductId = "com.example.mt.limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "piggybankA", ProductId = MT.PiggyBankModule.TYPE_A_PID, Price = 2.99f, ArgMin = 1500, ArgMax = 6000, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "piggybankB", ProductId = MT.PiggyBankModule.TYPE_B_PID, Price = 4.99f, ArgMin = 3000, ArgMax = 12000, ArgsForClient = string.Empty, Costumes = string.Empty },
             };
         }
 

@@ -31,7 +31,8 @@ namespace GameServer
         [JsonIgnore]
         public List<PayItemRow> PayItems = new List<PayItemRow>()
         {
-            new PayItemRow { Id = "Coin_1", ProductId = "com.example.mt.coin1", Price = 0.99f, TotalCoin = 1000, ArgsForClient = "shopItemFirst=1,shopItem=1" },
+            new PayItemRow { Id = "Coin_1", ProductId = "com.example.mt.coin1", Price = 0.99f, TotalCoin = 1000, ArgsForClient = "shopItemFirst=1,shopItem=1", Costumes = string.Empty },
+            new PayItemRow { Id = "Coin_2", ProductId = "com.example.mt.coin2", Price = 4.99f, TotalCoin = 5500, ArgsForClient = "shopItemFirst=2,shopItem=2", Costumes = string.Empty },
         };
 
         [JsonIgnore]

@@ -251,6 +251,7 @@ namespace GameServer
                 case DevResetPlayRecordReq _:
                     player.Items.Clear();
                     player.MainStageNumber = 1;
+                    player.DailyReward = new DailyRewardSolid();
                     return true;
             }
             return AnswerSolid(req);

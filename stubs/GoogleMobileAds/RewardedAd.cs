@@ -41,9 +41,16 @@ namespace GoogleMobileAds.Api
                 return;
             }
             loaded = false;
-            LibraryDriver.Post(() => OnAdOpening?.Invoke(this, EventArgs.Empty));
-            LibraryDriver.Post(() => OnUserEarnedReward?.Invoke(this, new Reward { Type = "reward", Amount = 1 }));
-            LibraryDriver.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+            // The view ends frames after it opened, as the game waits for the close only once it is shown.
+            LibraryDriver.Post(() =>
+            {
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                LibraryDriver.Post(() => LibraryDriver.Post(() =>
+                {
+                    OnUserEarnedReward?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+                    OnAdClosed?.Invoke(this, EventArgs.Empty);
+                }));
+            });
         }
     }
 }

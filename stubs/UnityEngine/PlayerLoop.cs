@@ -13,6 +13,7 @@ namespace UnityEngine
     {
         internal static bool quitRequested;
         static bool quitSent;
+        static bool paced;
 
         /// <summary>True once Application.Quit or the console's quit has been asked for.</summary>
         public static bool QuitRequested => quitRequested;
@@ -28,13 +29,21 @@ namespace UnityEngine
 
         public static void RunFrames(int count)
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (var i = 0; i < count && !quitRequested; i++)
+            {
                 RunFrame();
+                // The console runs frames at a device's pace, so what the game waits for outside (the server) comes in time.
+                var ahead = (i + 1) * Time.FrameLength * 1000f - clock.ElapsedMilliseconds;
+                if (paced && ahead > 0f)
+                    System.Threading.Thread.Sleep((int)ahead);
+            }
         }
 
         /// <summary>Does each line of input until quit or the end of input, then sends the quit messages.</summary>
         public static void Run(TextReader input)
         {
+            paced = true;
             string line;
             while (!quitRequested && (line = input.ReadLine()) != null)
             {
@@ -141,13 +150,11 @@ namespace UnityEngine
                 return $"drag: no active object at '{path}'";
             var p = ScreenPoint(go);
             Press(p, TouchPhase.Began, true);
-            var why = PointerInput.Drag(go, delta);
-            const int steps = 5;
-            for (var i = 1; i < steps; i++)
+            var why = PointerInput.Drag(go, delta, at =>
             {
-                Input.SetTouch(p + delta * i / steps, TouchPhase.Moved);
+                Input.SetTouch(at, TouchPhase.Moved);
                 RunFrame();
-            }
+            });
             Press(p + delta, TouchPhase.Ended, false);
             return why == null ? null : "drag: " + why;
         }

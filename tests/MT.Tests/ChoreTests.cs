@@ -178,6 +178,35 @@ namespace MT.Tests
             });
         }
 
+        static IEnumerator Nothing()
+        {
+            yield break;
+        }
+
+        /// <summary>Polls as BasicDailyReward does while a closed dialog is never confirmed.</summary>
+        static IEnumerator Polls()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                yield return Nothing();
+                log.Add("poll " + i);
+            }
+        }
+
+        [Fact]
+        public void ANestedEnumeratorThatEndsAtOnceStillTakesAFrame()
+        {
+            Run(() =>
+            {
+                var chore = Chore.Execute(Polls);
+                Assert.Empty(log);
+                PlayerLoop.RunFrames(1);
+                Assert.Equal(new[] { "poll 0" }, log);
+                PlayerLoop.RunFrames(2);
+                Assert.True(chore.IsDone);
+            });
+        }
+
         [Fact]
         public void NestedChoresReturnValuesAndExits()
         {

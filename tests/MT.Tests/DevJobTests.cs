@@ -89,7 +89,13 @@ namespace MT.Tests
                 Assert.False(BasicStorage.LocalPushes.ContainsKey(902));
             });
             Save(false);
-            JobRun.Start(() => Assert.DoesNotContain(pushes, p => p.Id > 900));
+            JobRun.Start(() =>
+            {
+                Assert.DoesNotContain(pushes, p => p.Id > 900);
+                BasicStorage.IsLocalPushEnabled = true;
+                BasicStorage.LocalPushes.Remove(901);
+                StorageModule.Save<BasicStorage>();
+            });
         }
 
         [Fact]
@@ -146,25 +152,29 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J41_J44_ConfigBootsStraightIntoTheStage()
+        public void J41_J44_ConfigAndEditorTestPlayBootStraightIntoTheStage()
         {
+            void Boot(string stage) => JobRun.Start(() =>
+            {
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                Assert.Equal(stage, EntitySystem.Get<StageData>().PlayInfo.StageFileName);
+                new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
+                JobRun.Frames(300);
+            });
             GameSystem.Config["StageStart"] = "True";
             GameSystem.Config["StartStage"] = "Main_002";
             GameSystem.Config["StageOptions.NoPrepareDialog"] = "True";
             try
             {
-                JobRun.Start(() =>
-                {
-                    Assert.Equal(AppStateModule.State.Stage, JobRun.State);
-                    Assert.Equal("Main_002", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
-                    new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
-                    JobRun.Frames(300);
-                });
+                Boot("Main_002");
             }
             finally
             {
                 StageOptions.NoPrepareDialog = false;
             }
+            EditorLocalPrefsAccess.SetString("StageEditor_TestPlayStage", "Main_003");
+            Boot("Main_003");
+            Assert.Equal("", EditorLocalPrefsAccess.GetString("StageEditor_TestPlayStage"));
         }
     }
 }

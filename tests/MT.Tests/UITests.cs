@@ -221,7 +221,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void InputBlockHoldsUntilEveryBlockIsAllowedAndShowsItsSignsLater()
+        public void InputBlockHoldsUntilAllowedAndShowsItsSignsLater()
         {
             Run(() =>
             {
@@ -235,8 +235,6 @@ namespace MT.Tests
                 Assert.True(background.activeSelf);
                 Assert.Equal("Loading", GameObjectEx.Find<Text>("UIRoot/InputBlockCanvas/MessageText").text);
 
-                InputBlockModule.Allow();
-                Assert.True(canvas.activeSelf);
                 InputBlockModule.Allow();
                 Assert.False(canvas.activeSelf);
 

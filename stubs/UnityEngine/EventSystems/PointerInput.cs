@@ -40,10 +40,12 @@ namespace UnityEngine.EventSystems
         }
 
         /// <summary>
-        /// Presses on the object's screen point, moves by delta pixels in a few steps and releases. An object that
-        /// handles no pointer event passes the touch to the object drawn on top at that point, as a device does.
+        /// Presses on the object's screen point, moves by delta pixels in a few steps and releases; moved is called
+        /// after each step, so that the finger stays there for a frame. An object that handles no pointer event passes
+        /// the touch to the object drawn on top at that point, as a device does; one that takes the press but no drag
+        /// follows the finger through Input.
         /// </summary>
-        public static string Drag(GameObject go, Vector2 delta)
+        public static string Drag(GameObject go, Vector2 delta, Action<Vector2> moved)
         {
             var reason = Blocked(go);
             if (reason != null)
@@ -51,9 +53,9 @@ namespace UnityEngine.EventSystems
             var start = PlayerLoop.ScreenPoint(go);
             var target = Takes<IDragHandler>(go) || Takes<IPointerDownHandler>(go) ? go : HitAt(start);
             var dragged = target == null ? null : HandlerOf<IDragHandler>(target);
-            if (dragged == null)
+            var press = target == null ? null : HandlerOf<IPointerDownHandler>(target);
+            if (dragged == null && press == null)
                 return "nothing handles a drag";
-            var press = HandlerOf<IPointerDownHandler>(target);
             var data = NewData(start);
             data.clickCount = 1;
             Send<IPointerDownHandler>(press, data, (h, d) => h.OnPointerDown(d));
@@ -64,7 +66,7 @@ namespace UnityEngine.EventSystems
                 var position = start + delta * i / DragSteps;
                 data.delta = position - data.position;
                 data.position = position;
-                if (!dragging && (position - start).sqrMagnitude >= threshold * threshold)
+                if (!dragging && dragged != null && (position - start).sqrMagnitude >= threshold * threshold)
                 {
                     dragging = true;
                     Send<IBeginDragHandler>(dragged, data, (h, d) => h.OnBeginDrag(d));
@@ -77,15 +79,17 @@ namespace UnityEngine.EventSystems
                 }
                 if (dragging)
                     Send<IDragHandler>(dragged, data, (h, d) => h.OnDrag(d));
+                moved(position);
             }
             data.delta = Vector2.zero;
             Send<IPointerUpHandler>(press, data, (h, d) => h.OnPointerUp(d));
             var over = target.transform is RectTransform rt && RectTransformUtility.RectangleContainsScreenPoint(rt, data.position) ? target : HitAt(data.position);
             if (press != null && over != null && press == HandlerOf<IPointerClickHandler>(over))
                 Send<IPointerClickHandler>(press, data, (h, d) => h.OnPointerClick(d));
-            if (!dragging)
+            if (dragged != null && !dragging)
                 return $"moved less than the drag threshold ({threshold} px)";
-            Send<IEndDragHandler>(dragged, data, (h, d) => h.OnEndDrag(d));
+            if (dragging)
+                Send<IEndDragHandler>(dragged, data, (h, d) => h.OnEndDrag(d));
             return null;
         }
 

@@ -1,0 +1,222 @@
+using System;
+using System.Collections;
+using Melvezo;
+using MT.Common;
+using MT.Model;
+using UnityEngine;
+using Xunit;
+
+namespace MT.Tests
+{
+    [Collection("Global")]
+    public class ResourceJobTests
+    {
+        const string Dialogs = "UIRoot/DialogCanvas/";
+        const string Settings = "UIRoot/CustomDialogCanvas/GameSettingDialog/";
+
+        /// <summary>Starts; the server's dev requests make a fresh player at stage 25 (past the tutorials); then the town.</summary>
+        static void InTown(Action check, Action atTitle = null)
+        {
+            JobRun.Start(() =>
+            {
+                atTitle?.Invoke();
+                var setup = Chore.Execute(Setup());
+                for (int i = 0; i < 300 && !setup.IsDone; i++)
+                    JobRun.Frames(10);
+                JobRun.Do("click UIRoot/TitleCanvas/Touch");
+                for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                    JobRun.Frames(60);
+                JobRun.Frames(300);
+                check();
+            });
+        }
+
+        static IEnumerator Setup()
+        {
+            for (int i = 0; i < 3000 && !GameSystem.FindModule<ServerModule>().IsOpened; i++)
+                yield return WaitFor.Update();
+            yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
+            GameSystem.FindModule<ServerModule>().Close();
+            yield return ServerModule.TryOpen();
+        }
+
+        static void Click(string path, int frames = 60)
+        {
+            Assert.Null(JobRun.Do("click " + path));
+            JobRun.Frames(frames);
+        }
+
+        static bool Shown(string path) => PlayerLoop.FindActive(path) != null;
+
+        /// <summary>Closes the town's popups (offers, suggestions) until the popup sequence ends or the named dialog is on top.</summary>
+        static void PassPopups(string until = null)
+        {
+            for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+            {
+                var top = DialogModule.CurrentDialog;
+                if (top != null && top.Tr.name == until)
+                    return;
+                if (top != null)
+                    JobRun.Do("click " + Dialogs + top.Tr.name + "/CloseButton");
+                JobRun.Frames(60);
+            }
+            JobRun.Frames(60);
+        }
+
+        [Fact]
+        public void J17_HeartsBoughtWithCoins()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Heart.Remove_Dev();
+                Chore.Execute(Reply(new ServerDevModule.DevSetItemReq { Item = ServerItem.NewCoin(0) }));
+                JobRun.Frames(60);
+                Click("UIRoot/PlayerStatusCanvas/HeartStatus");
+                Click(Dialogs + "BuyHeartDialog/OkButton");
+                Assert.True(Shown(Dialogs + "BasicDialog"));
+                Click(Dialogs + "BasicDialog/OkButton");
+                Assert.True(Shown(Dialogs + "CoinShopDialog"));
+                Click(Dialogs + "CoinShopDialog/CloseButton");
+                Assert.Equal(0, Heart.CurrentState.Count);
+
+                Chore.Execute(Reply(new ServerDevModule.DevAddItemReq { Item = ServerItem.NewCoin(3000) }));
+                JobRun.Frames(60);
+                Click("UIRoot/PlayerStatusCanvas/HeartStatus");
+                Click(Dialogs + "BuyHeartDialog/OkButton", 120);
+                Assert.Equal(Heart.MAX_COUNT, Heart.CurrentState.Count);
+                Assert.Equal(3000 - Heart.BUY_PRICE, SyncResources.Coin);
+                Assert.Equal("5", PlayerLoop.FindActive("UIRoot/PlayerStatusCanvas/HeartStatus/CountText").GetComponent<UnityEngine.UI.Text>().text);
+            });
+        }
+
+        static IEnumerator Reply(RequestBase req)
+        {
+            yield return WaitFor.Reply(req);
+        }
+
+        [Fact]
+        public void J18_BatteryPacksBoughtWithCoins()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                new PlayerStatus.SetVisibleCall { VisibleStatus = StatusType.BatteryPack | StatusType.Coin, IsInstant = true }.Dispatch();
+                BatteryPack.Remove_Dev();
+                Chore.Execute(Reply(new ServerDevModule.DevAddItemReq { Item = ServerItem.NewCoin(1000) }));
+                JobRun.Frames(60);
+                var coin = SyncResources.Coin;
+                Click("UIRoot/PlayerStatusCanvas/BatteryPackStatus");
+                Click(Dialogs + "BuyBatteryPackDialog/OkButton", 120);
+                Assert.Equal(BatteryPack.MAX_COUNT, BatteryPack.CurrentCount);
+                Assert.Equal(coin - BatteryPack.BUY_PRICE, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J19_CoinPurchaseRefusedAndRestoreFindsNothing()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var coin = SyncResources.Coin;
+                Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent/Left/CoinShopItem/";
+                Assert.Equal("1,000", PlayerLoop.FindActive(product + "CoinText").GetComponent<UnityEngine.UI.Text>().text);
+                Click(product + "OkButton", 180);
+                Assert.False(Shown(Dialogs + "CoinShopDialog"));
+                Assert.Equal(coin, SyncResources.Coin);
+                Assert.False(Shown("UIRoot/InputBlockCanvas"));
+
+                Click("UIRoot/TownMenuCanvas/GameSetting");
+                Click(Settings + "RestoreButton");
+                Click(Dialogs + "BasicDialog/OkButton", 180);
+                Assert.Equal(I18N.GetText("dialog_billingRestoreNotExists"), PlayerLoop.FindActive(Dialogs + "BasicDialog/DescText").GetComponent<UnityEngine.UI.Text>().text);
+                Click(Dialogs + "BasicDialog/OkButton");
+                Assert.Equal(coin, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J34_SettingsMuteAndLanguage()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var lang = BasicStorage.LangCode;
+                var mute = SoundModule.IsBGMMute;
+                try
+                {
+                    Click("UIRoot/TownMenuCanvas/GameSetting");
+                    Click(Settings + "BGMToggle", 10);
+                    Assert.Equal(!mute, SoundModule.IsBGMMute);
+                    Assert.Equal(!mute, BasicStorage.BGMMute);
+                    Click(Settings + "Language/DE", 10);
+                    Assert.Equal("DE", BasicStorage.LangCode);
+                    Assert.True(Shown(Settings + "Language/DE/Selected"));
+                    Click(Settings + "CloseButton");
+                    Assert.False(Shown(Settings));
+                }
+                finally
+                {
+                    new SoundModule.MuteBGMCall { Value = mute }.Dispatch();
+                    BasicStorage.LangCode = lang;
+                }
+            });
+        }
+
+        [Fact]
+        public void J35_LogoutClearsLocalDataAndReturnsToTitle()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                BasicStorage.FacebookSuggestCount = 3;
+                Click("UIRoot/TownMenuCanvas/GameSetting");
+                Click(Settings + "LogoutButton");
+                Click(Dialogs + "BasicDialog/OkButton", 900);
+                Assert.Equal(AppStateModule.State.Title, JobRun.State);
+                Assert.Equal(0, BasicStorage.FacebookSuggestCount);
+                Assert.True(GameSystem.FindModule<ServerModule>().IsOpened);
+            });
+        }
+
+        [Fact]
+        public void J22_AdGivesAHeart()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Heart.Use(Heart.CurrentState.Count - 2);
+                Click("UIRoot/PlayerStatusCanvas/HeartStatus");
+                Click(Dialogs + "BuyHeartDialog/AdWatchButton", 300);
+                Assert.True(Shown(Dialogs + "AdRewardDialog"));
+                Click(Dialogs + "AdRewardDialog/OkButton", 120);
+                Assert.Equal(3, Heart.CurrentState.Count);
+                Assert.False(GameSystem.FindModule<AdModule>().IsWatching);
+            });
+        }
+
+        [Fact]
+        public void J20_DailyRewardOncePerDay()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var coin = SyncResources.Coin;
+                Chore.Execute(Reply(new AttendanceModule.CheckAttendanceRequest { IgnoreCoolTime = true }));
+                JobRun.Frames(200);
+                Assert.True(Shown(Dialogs + "AttendanceEventDialog"));
+                Click(Dialogs + "AttendanceEventDialog/OkButton", 300);
+                Assert.False(Shown(Dialogs + "AttendanceEventDialog"));
+                Assert.Equal(coin + 100, SyncResources.Coin);
+
+                Chore.Execute(Reply(new AttendanceModule.CheckAttendanceRequest { IgnoreCoolTime = true }));
+                JobRun.Frames(200);
+                Assert.False(Shown(Dialogs + "AttendanceEventDialog"));
+                Assert.Equal(coin + 100, SyncResources.Coin);
+            });
+        }
+    }
+}

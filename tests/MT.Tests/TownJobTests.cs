@@ -1,0 +1,169 @@
+using System.IO;
+using Melvezo;
+using MT.Common;
+using MT.Model;
+using UnityEngine;
+using Xunit;
+
+namespace MT.Tests
+{
+    [Collection("Global")]
+    public class TownJobTests
+    {
+        /// <summary>Logs in, sets the main stage and stars on the server, starts the story afresh and taps the title.</summary>
+        static void Arrive(int stage, int stars = 0)
+        {
+            var server = GameSystem.FindModule<ServerModule>();
+            for (int i = 0; i < 3000 && !server.IsOpened; i++)
+                JobRun.Frames(1);
+            Assert.True(server.IsOpened);
+            new Protocol.DevSetStageReq { StageNumber = stage }.Request();
+            new ServerDevModule.DevSetItemReq { Item = ServerItem.NewStar(stars) }.Request();
+            JobRun.Frames(120);
+            var inventory = GameSystem.FindModule<InventoryModule>();
+            inventory.Server.StageNumber = inventory.Client.StageNumber = stage;
+            StoryStorage.CurrentAreaNumber = StoryStorage.CurrentDayNumber = 1;
+            StoryStorage.CompletedDayQuests.Clear();
+            StoryStorage.CurrentQuests.Clear();
+            StoryStorage.SeenCutscenes.Clear();
+            BasicStorage.FacebookSuggestCount = 0;
+            BasicStorage.LastFacebookSuggestTime = System.DateTime.MinValue;
+            BasicStorage.LastPlayTime = TimeModule.Now();
+            Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
+            for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(300);
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+        }
+
+        /// <summary>Closes the arrival popups one by one until the sequence ends.</summary>
+        static int ClosePopups()
+        {
+            int closed = 0;
+            for (int i = 0; i < 10 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+            {
+                var dialog = DialogModule.CurrentDialog;
+                if (dialog != null && JobRun.Do("click UIRoot/DialogCanvas/" + dialog.Tr.name + "/CloseButton") == null)
+                    closed++;
+                JobRun.Frames(120);
+            }
+            Assert.True(TownPopupSequenceModule.IsSequenceEnd());
+            return closed;
+        }
+
+        static bool Shown(string path) => PlayerLoop.FindActive(path) != null;
+
+        [Fact]
+        public void J4_FirstRunPlaysTheCutsceneThenStageOne()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(1);
+                Assert.Equal(TownTutorial.Kind.FirstCutscene, TownTutorial.GetCurrentKind());
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.False(Shown("UIRoot/DialogCanvas/BasicDialog"));
+                for (int i = 0; i < 20 && JobRun.State == AppStateModule.State.Town; i++)
+                {
+                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
+                    JobRun.Frames(120);
+                }
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                Assert.True(Tutorial.IsCleared(TownTutorial.Kind.FirstCutscene.ToString()));
+            });
+        }
+
+        [Fact]
+        public void J5_DraggingTheTownPansTheCamera()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(8);
+                ClosePopups();
+                var camera = GameObject.Find("2DRoot").transform.Find("Camera");
+                var before = camera.position;
+                Assert.Null(JobRun.Do("drag UIRoot/TownCanvas/TownPanel 200 150"));
+                JobRun.Frames(60);
+                var after = camera.position;
+                Assert.True(after.x < before.x && after.y < before.y);
+                Assert.Equal(before.z, after.z);
+            });
+        }
+
+        [Fact]
+        public void J6_ArrivalPopupsWaitForEachOtherThenEnd()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(8);
+                Assert.False(TownPopupSequenceModule.IsSequenceEnd());
+                Assert.True(ClosePopups() >= 1);
+                Assert.Equal(1, BasicStorage.FacebookSuggestCount);
+                Assert.True(Shown("UIRoot/TownMenuCanvas/StoryQuest"));
+            });
+        }
+
+        [Fact]
+        public void J7_StartingAQuestSpendsItsStars()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(8, 5);
+                ClosePopups();
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/StoryQuest"));
+                JobRun.Frames(120);
+                const string row = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)";
+                var item = PlayerLoop.FindActive(row).GetComponent<ListViewTownStoryComponentV2>();
+                var quest = item.QuestId;
+                int cost = int.Parse(item.StarCost.text);
+                Assert.True(cost > 0);
+                Assert.Null(JobRun.Do("click " + row + "/QuestLayout/StartStoryQuest"));
+                JobRun.Frames(600);
+                Assert.Equal(5 - cost, SyncResources.Star);
+                Assert.Contains(quest, StoryStorage.CompletedDayQuests);
+            });
+        }
+
+        [Fact]
+        public void J8_J9_J37_WardrobePhotoAndBackKey()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(8);
+                ClosePopups();
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/Wardrobe"));
+                JobRun.Frames(300);
+                Assert.True(Shown("UIRoot/RunwayCanvas/WardrobeCanvas/BottomButtons/OkButton"));
+
+                Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/WardrobeCanvas/LeftButtons/ScreenshotButton"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/DefaultLeftButtons/ScreenshotButton"));
+                JobRun.Frames(300);
+                var gallery = Path.Combine(Application.persistentDataPath, "Gallery");
+                int saved = Directory.Exists(gallery) ? Directory.GetFiles(gallery, "*.png", SearchOption.AllDirectories).Length : 0;
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/ScreenshotPreviewDialog/OkButton"));
+                JobRun.Frames(300);
+                Assert.Equal(saved + 1, Directory.GetFiles(gallery, "*.png", SearchOption.AllDirectories).Length);
+
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(300);
+                Assert.False(Shown("UIRoot/RunwayCanvas/ScreenshotMode"));
+                Assert.True(Shown("UIRoot/RunwayCanvas/WardrobeCanvas"));
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(300);
+                Assert.False(Shown("UIRoot/RunwayCanvas/WardrobeCanvas"));
+                for (int i = 0; i < 5 && DialogModule.CurrentDialog != null; i++)
+                {
+                    Assert.Null(JobRun.Do("key Escape"));
+                    JobRun.Frames(120);
+                }
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.True(Shown("UIRoot/DialogCanvas/BasicDialog"));
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.False(Shown("UIRoot/DialogCanvas/BasicDialog"));
+            });
+        }
+    }
+}
