@@ -97,6 +97,19 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J21_MailboxOpensWithTheServersMailsAndCloses()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Click("UIRoot/TownMenuCanvas/MailBox", 120);
+                Assert.True(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog/Empty"));
+                Click("UIRoot/CustomDialogCanvas/MailBoxDialog/CloseButton", 120);
+                Assert.False(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog"));
+            });
+        }
+
+        [Fact]
         public void J18_BatteryPacksBoughtWithCoins()
         {
             InTown(() =>
