@@ -40,7 +40,7 @@ namespace MT
         [SceneObject("UIRoot/InputBlockCanvas/Button/Text")]
         private Text buttonText;
 
-        private int count;
+        private bool blocked;
         private Style style;
         private float showTime;
         private bool shown;
@@ -81,7 +81,7 @@ namespace MT
             var self = instance;
             if (self == null)
                 return;
-            self.count = 1;
+            self.blocked = true;
             self.style = style;
             self.messageText.text = message ?? string.Empty;
             self.buttonText.text = buttonText ?? string.Empty;
@@ -92,20 +92,20 @@ namespace MT
         }
 
         /// <summary>
-        /// Takes back one Block, or all of them.
+        /// Takes the block back; Blocks do not stack, so all (as callers pass it) changes nothing.
         /// </summary>
         public static void Allow(bool all = false)
         {
             var self = instance;
-            if (self == null || self.count == 0)
+            if (self == null || !self.blocked)
                 return;
-            self.count = all ? 0 : self.count - 1;
+            self.blocked = false;
             self.Refresh();
         }
 
         public override void Update()
         {
-            if (0 < count && !shown && showTime <= Time.unscaledTime)
+            if (blocked && !shown && showTime <= Time.unscaledTime)
             {
                 shown = true;
                 Refresh();
@@ -116,10 +116,10 @@ namespace MT
         {
             if (canvasTr == null)
                 return;
-            canvasTr.SetActive(0 < count);
-            if (count == 0)
+            canvasTr.SetActive(blocked);
+            if (!blocked)
                 shown = false;
-            bool show = visible && (shown || (0 < count && showTime <= Time.unscaledTime));
+            bool show = visible && (shown || (blocked && showTime <= Time.unscaledTime));
             backgroundTr.SetActive(show && style.HasFlag(Style.Background));
             waitingTr.SetActive(show && style.HasFlag(Style.Waiting));
             messageText.SetActive(show && !string.IsNullOrEmpty(messageText.text));
