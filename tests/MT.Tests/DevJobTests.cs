@@ -14,10 +14,7 @@ namespace MT.Tests
     {
         static void WaitOpened()
         {
-            var server = GameSystem.FindModule<ServerModule>();
-            for (int i = 0; i < 3000 && !server.IsOpened; i++)
-                JobRun.Frames(1);
-            Assert.True(server.IsOpened);
+            Assert.True(JobRun.WaitForServer());
         }
 
         static void Command(string name)

@@ -21,7 +21,7 @@ namespace MT.Tests
             var saved = File.Exists(data) ? File.ReadAllText(data) : null;
             var saves = Directory.Exists(Application.persistentDataPath) ? Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.ReadAllBytes) : new Dictionary<string, byte[]>();
             if (saved == null)
-                JobRun.Start(Open);
+                JobRun.Start(() => JobRun.WaitForServer());
             var book = PlayerBook.Load(data);
             foreach (var player in book.Players.Values)
             {
@@ -33,7 +33,7 @@ namespace MT.Tests
             {
                 JobRun.Start(() =>
                 {
-                    Open();
+                    JobRun.WaitForServer();
                     Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
                     JobRun.Frames(600);
                     for (int i = 0; i < 20 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
@@ -65,13 +65,6 @@ namespace MT.Tests
             for (var t = GameObject.Find("UIRoot").transform.FindChildByPath(name); t != null; t = t.parent)
                 path = "/" + t.name + path;
             return path;
-        }
-
-        static void Open()
-        {
-            var server = GameSystem.FindModule<ServerModule>();
-            for (int i = 0; i < 3000 && !server.IsOpened; i++)
-                JobRun.Frames(1);
         }
 
         [Fact]

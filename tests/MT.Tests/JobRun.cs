@@ -39,6 +39,25 @@ namespace MT.Tests
             }
         }
 
+        /// <summary>Runs frames until the local server's session is open (at most 3000); whether it opened.</summary>
+        public static bool WaitForServer()
+        {
+            var server = GameSystem.FindModule<ServerModule>();
+            for (int i = 0; i < 3000 && !server.IsOpened; i++)
+                Frames(1);
+            return server.IsOpened;
+        }
+
+        /// <summary>Taps the title, runs frames until the town is reached (at most 1800), then lets the arrival settle; null when the tap was done.</summary>
+        public static string ToTown()
+        {
+            var tapped = Do("click UIRoot/TitleCanvas/Touch");
+            for (int i = 0; i < 30 && State != AppStateModule.State.Town; i++)
+                Frames(60);
+            Frames(300);
+            return tapped;
+        }
+
         /// <summary>A console line (click PATH, drag PATH DX DY, key NAME, frames N…); null when it was done.</summary>
         public static string Do(string line)
         {

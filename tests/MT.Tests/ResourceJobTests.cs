@@ -20,21 +20,17 @@ namespace MT.Tests
             JobRun.Start(() =>
             {
                 atTitle?.Invoke();
+                JobRun.WaitForServer();
                 var setup = Chore.Execute(Setup());
                 for (int i = 0; i < 300 && !setup.IsDone; i++)
                     JobRun.Frames(10);
-                JobRun.Do("click UIRoot/TitleCanvas/Touch");
-                for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
-                    JobRun.Frames(60);
-                JobRun.Frames(300);
+                JobRun.ToTown();
                 check();
             });
         }
 
         static IEnumerator Setup()
         {
-            for (int i = 0; i < 3000 && !GameSystem.FindModule<ServerModule>().IsOpened; i++)
-                yield return WaitFor.Update();
             yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
             yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
             GameSystem.FindModule<ServerModule>().Close();

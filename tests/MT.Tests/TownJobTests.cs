@@ -13,10 +13,7 @@ namespace MT.Tests
         /// <summary>Logs in, sets the main stage and stars on the server, starts the story afresh and taps the title.</summary>
         static void Arrive(int stage, int stars = 0)
         {
-            var server = GameSystem.FindModule<ServerModule>();
-            for (int i = 0; i < 3000 && !server.IsOpened; i++)
-                JobRun.Frames(1);
-            Assert.True(server.IsOpened);
+            Assert.True(JobRun.WaitForServer());
             new Protocol.DevSetStageReq { StageNumber = stage }.Request();
             new ServerDevModule.DevSetItemReq { Item = ServerItem.NewStar(stars) }.Request();
             JobRun.Frames(120);
@@ -29,10 +26,7 @@ namespace MT.Tests
             BasicStorage.FacebookSuggestCount = 0;
             BasicStorage.LastFacebookSuggestTime = System.DateTime.MinValue;
             BasicStorage.LastPlayTime = TimeModule.Now();
-            Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
-            for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
-                JobRun.Frames(60);
-            JobRun.Frames(300);
+            Assert.Null(JobRun.ToTown());
             Assert.Equal(AppStateModule.State.Town, JobRun.State);
         }
 
