@@ -105,21 +105,29 @@ namespace UnityEngine
 
         static bool TryFloat(string s, out float f) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
 
-        /// <summary>The active object at a path from a scene root ("UIRoot/Canvas/OkButton"), or null.</summary>
+        /// <summary>
+        /// The active object at a path from a scene root ("UIRoot/Canvas/OkButton"), or null. "Name#n" is the n-th
+        /// active one of that name among its siblings ("Item(Clone)#2"); a name alone is the first.
+        /// </summary>
         public static GameObject FindActive(string path)
         {
-            var slash = path.Trim('/').IndexOf('/');
-            path = path.Trim('/');
-            var first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (var root in World.roots.ToArray())
+            var names = path.Trim('/').Split('/');
+            var at = Nth(World.roots.Select(r => r.transform), names[0]);
+            for (var i = 1; at != null && i < names.Length; i++)
+                at = Nth(at.children, names[i]);
+            return at?.gameObject;
+        }
+
+        static Transform Nth(System.Collections.Generic.IEnumerable<Transform> among, string name)
+        {
+            var n = 1;
+            var hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out var k) && k > 0)
             {
-                if (root.name != first || !root.activeInHierarchy)
-                    continue;
-                var t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
-                if (t != null && t.gameObject.activeInHierarchy)
-                    return t.gameObject;
+                name = name.Substring(0, hash);
+                n = k;
             }
-            return null;
+            return among.Where(t => t.name == name && t.gameObject.activeInHierarchy).Skip(n - 1).FirstOrDefault();
         }
 
         /// <summary>Where an object is on the screen: canvases are in screen pixels, other objects go through the main camera.</summary>
@@ -187,9 +195,11 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        static void Describe(Transform t, int depth, StringBuilder sb)
+        static void Describe(Transform t, int depth, StringBuilder sb, int nth = 1)
         {
             sb.Append(' ', depth * 2).Append(t.name);
+            if (nth > 1)
+                sb.Append('#').Append(nth);
             if (PointerInput.IsClickable(t.gameObject))
                 sb.Append(" [click]");
             foreach (var c in t.gameObject.components)
@@ -199,9 +209,9 @@ namespace UnityEngine
                     sb.Append(" \"").Append(s.Replace("\n", "\\n")).Append('"');
             }
             sb.AppendLine();
-            foreach (var child in t.children)
-                if (child.gameObject.activeInHierarchy)
-                    Describe(child, depth + 1, sb);
+            var shown = t.children.Where(c => c.gameObject.activeInHierarchy).ToList();
+            for (var i = 0; i < shown.Count; i++)
+                Describe(shown[i], depth + 1, sb, shown.Take(i + 1).Count(c => c.name == shown[i].name));
         }
     }
 }

@@ -16,27 +16,39 @@ namespace UnityEngine.EventSystems
         /// <summary>Whether the object itself takes clicks, and a click on it would be sent.</summary>
         public static bool IsClickable(GameObject go) => go != null && Handles<IPointerClickHandler>(go) && Refusal(go) == null;
 
-        /// <summary>Presses, releases and clicks the object; null when sent, else why not.</summary>
+        /// <summary>
+        /// Presses, releases and clicks at the object's screen point; null when the touch reached it, else why not.
+        /// The touch goes to what is on top there, as on a device: a graphic drawn over the object that covers it
+        /// (an input blocker, a dialog's background) takes it, and an object off the screen cannot be touched.
+        /// </summary>
         public static string Click(GameObject go)
         {
             var reason = Blocked(go);
             if (reason != null)
                 return reason;
-            var target = Takes<IPointerClickHandler>(go) ? go : HitAt(PlayerLoop.ScreenPoint(go));
+            var point = PlayerLoop.ScreenPoint(go);
+            if (point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+                return $"off the screen (at {point.x:0}, {point.y:0})";
+            var ui = go.transform is RectTransform && go.GetComponentInParent<Canvas>() != null;
+            var cover = Cover(ui ? go : null);
+            var target = cover ?? (Takes<IPointerClickHandler>(go) ? go : HitAt(point));
             reason = target == null ? "nothing handles a click" : Refusal(target);
-            if (reason != null)
+            if ((cover == null || !ui) && reason != null)
                 return target == null || target == go ? reason : $"the touch lands on '{target.name}': {reason}";
-            var press = HandlerOf<IPointerDownHandler>(target);
-            var clicked = HandlerOf<IPointerClickHandler>(target);
-            var now = Time.unscaledTime;
-            clickCount = clicked == lastClicked && now - lastClickTime < DoubleClickTime ? clickCount + 1 : 1;
-            lastClicked = clicked;
-            lastClickTime = now;
-            var data = NewData(PlayerLoop.ScreenPoint(go));
-            Send<IPointerDownHandler>(press, data, (h, d) => h.OnPointerDown(d));
-            Send<IPointerUpHandler>(press ?? clicked, data, (h, d) => h.OnPointerUp(d));
-            Send<IPointerClickHandler>(clicked, data, (h, d) => h.OnPointerClick(d));
-            return null;
+            if (reason == null)
+            {
+                var press = HandlerOf<IPointerDownHandler>(target);
+                var clicked = HandlerOf<IPointerClickHandler>(target);
+                var now = Time.unscaledTime;
+                clickCount = clicked == lastClicked && now - lastClickTime < DoubleClickTime ? clickCount + 1 : 1;
+                lastClicked = clicked;
+                lastClickTime = now;
+                var data = NewData(point);
+                Send<IPointerDownHandler>(press, data, (h, d) => h.OnPointerDown(d));
+                Send<IPointerUpHandler>(press ?? clicked, data, (h, d) => h.OnPointerUp(d));
+                Send<IPointerClickHandler>(clicked, data, (h, d) => h.OnPointerClick(d));
+            }
+            return cover == null || !ui ? null : $"the touch lands on '{PathOf(cover)}', which is on top" + (reason != null ? $" ({reason})" : "");
         }
 
         /// <summary>
@@ -185,8 +197,8 @@ namespace UnityEngine.EventSystems
         }
 
         /// <summary>
-        /// The UI object drawn on top at the screen point that a touch reaches: one with a graphic or a pointer handler,
-        /// on the canvas of the highest sorting order, later in the hierarchy drawing over earlier.
+        /// The UI object drawn on top at the screen point that a touch reaches: one with a graphic that is a raycast
+        /// target or a pointer handler, on the canvas of the highest sorting order, later in the hierarchy drawing over earlier.
         /// </summary>
         static GameObject HitAt(Vector2 point)
         {
@@ -194,19 +206,69 @@ namespace UnityEngine.EventSystems
             var order = int.MinValue;
             foreach (var go in World.AllObjects())
             {
-                if (!(go.transform is RectTransform rt) || !go.activeInHierarchy)
+                if (!(go.transform is RectTransform rt) || !go.activeInHierarchy || go.GetComponentInParent<Canvas>() == null)
                     continue;
-                var canvas = go.GetComponentInParent<Canvas>();
-                if (canvas == null || !Array.Exists(go.GetComponents<Component>(), c => (c is Graphic || c is IEventSystemHandler) && Live(c)))
+                if (!Array.Exists(go.GetComponents<Component>(), c => (c is Graphic g && g.raycastTarget || c is IEventSystemHandler) && Live(c)))
                     continue;
-                while (!canvas.isRootCanvas && !canvas.overrideSorting)
-                    canvas = canvas.transform.parent.GetComponentInParent<Canvas>();
-                if (canvas.sortingOrder < order || !RectTransformUtility.RectangleContainsScreenPoint(rt, point) || Blocked(go) != null)
+                var sorting = SortingOrder(go);
+                if (sorting < order || !RectTransformUtility.RectangleContainsScreenPoint(rt, point) || Blocked(go) != null)
                     continue;
                 hit = go;
-                order = canvas.sortingOrder;
+                order = sorting;
             }
             return hit;
         }
+
+        /// <summary>
+        /// The top graphic over the whole screen that takes a touch meant for an object: drawn over a UI object and not
+        /// a part of it (an input blocker, a dialog's background, a transition's foreground), or, for an object of the
+        /// world (go null), the top one of all (the town's panel, a dialog's background). Views stretch over the
+        /// screen what covers it and leave the rest at the default size at their parent's centre, unplaced, so only
+        /// a graphic over the whole screen is taken to lie over another object.
+        /// </summary>
+        static GameObject Cover(GameObject go)
+        {
+            var all = World.AllObjects();
+            var index = go == null ? -1 : all.IndexOf(go);
+            var order = go == null ? int.MinValue : SortingOrder(go);
+            GameObject top = null;
+            for (var i = 0; i < all.Count; i++)
+            {
+                var c = all[i];
+                if (!(c.transform is RectTransform rt) || !c.activeInHierarchy || go != null && c.transform.IsChildOf(go.transform) || c.GetComponentInParent<Canvas>() == null)
+                    continue;
+                var sorting = SortingOrder(c);
+                if (sorting < order || sorting == order && i < index)
+                    continue;
+                if (!Array.Exists(c.GetComponents<Graphic>(), g => g.raycastTarget && Live(g)) || Blocked(c) != null)
+                    continue;
+                var box = ScreenBox(rt);
+                if (box.xMin > 0.5f || box.yMin > 0.5f || box.xMax < Screen.width - 0.5f || box.yMax < Screen.height - 0.5f)
+                    continue;
+                top = c;
+                order = sorting;
+                index = i;
+            }
+            return top;
+        }
+
+        /// <summary>The sorting order of the canvas that draws the object: the nearest root or overriding one.</summary>
+        static int SortingOrder(GameObject go)
+        {
+            var canvas = go.GetComponentInParent<Canvas>();
+            while (!canvas.isRootCanvas && !canvas.overrideSorting)
+                canvas = canvas.transform.parent.GetComponentInParent<Canvas>();
+            return canvas.sortingOrder;
+        }
+
+        static Rect ScreenBox(RectTransform rt)
+        {
+            var corners = new Vector3[4];
+            rt.GetWorldCorners(corners);
+            return Rect.MinMaxRect(Mathf.Min(corners[0].x, corners[2].x), Mathf.Min(corners[0].y, corners[2].y),
+                Mathf.Max(corners[0].x, corners[2].x), Mathf.Max(corners[0].y, corners[2].y));
+        }
+
+        static string PathOf(GameObject go) => go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
     }
 }

@@ -11,6 +11,7 @@ namespace UnityEngine.UI
 
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Material m_Material;
+        [SerializeField] bool m_RaycastTarget = true;
         [System.NonSerialized] UnityAction dirtyVertices;
 
         public virtual Color color
@@ -30,6 +31,13 @@ namespace UnityEngine.UI
         {
             get => m_Material != null ? m_Material : defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default")));
             set => m_Material = value;
+        }
+
+        /// <summary>Whether a touch on it stops here (Unity's default), else passes to what is under it.</summary>
+        public bool raycastTarget
+        {
+            get => m_RaycastTarget;
+            set => m_RaycastTarget = value;
         }
 
         public RectTransform rectTransform => transform as RectTransform;
