@@ -5,25 +5,25 @@ using UnityEngine.UI;
 namespace MT
 {
     /// <summary>
-    /// Asks for a line of text (the dev commands' values): Input holds it, shown in its field.
+    /// Asks for a line of text (the dev commands' values): Input holds what is typed in its field.
     /// </summary>
     public class InputDialog : TextDialogBase
     {
         private string input = string.Empty;
         private string confirmText;
         private string cancelText;
-        private Text inputText;
+        private InputField inputField;
 
         public override string PrefabName { get { return "UI/InputDialog"; } }
 
         public string Input
         {
-            get { return input; }
+            get { return inputField != null ? inputField.text : input; }
             set
             {
                 input = value ?? string.Empty;
-                if (inputText != null)
-                    inputText.text = input;
+                if (inputField != null)
+                    inputField.text = input;
             }
         }
 
@@ -31,8 +31,8 @@ namespace MT
         {
             if (!base.OnSetup(parentTr))
                 return false;
-            inputText = Tr.FindChildByPath<Text>("InputField/Text");
-            inputText.text = input;
+            inputField = Tr.FindChildByPath<InputField>("InputField");
+            inputField.text = input;
             Tr.FindChildByPath<Text>("OkButton/Text").SetText(confirmText);
             var cancelButton = Tr.FindChildByPath<RectTransform>("CancelButton");
             cancelButton.SetActive(!string.IsNullOrEmpty(cancelText));
@@ -42,7 +42,10 @@ namespace MT
 
         protected override void OnCleanup()
         {
-            inputText = null;
+            // What was typed stays the answer once the field is let go.
+            if (inputField != null)
+                input = inputField.text;
+            inputField = null;
             base.OnCleanup();
         }
 

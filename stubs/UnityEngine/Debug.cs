@@ -44,7 +44,12 @@ namespace UnityEngine
         {
             var text = message?.ToString() ?? "Null";
             lock (gate)
+            {
                 Console.Out.WriteLine(type == LogType.Log ? text : type + ": " + text);
+                // As Unity's console does, an exception shows where it was thrown.
+                if (type == LogType.Exception && stackTrace.Length > 0)
+                    Console.Out.WriteLine(stackTrace);
+            }
             Application.RaiseLog(text, stackTrace, type);
         }
     }

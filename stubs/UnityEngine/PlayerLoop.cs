@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    /// <summary>Runs frames, and between them does the typed lines of a console: click, drag, key, frames, wait, screen, quit.</summary>
+    /// <summary>Runs frames, and between them does the typed lines of a console: click, type, drag, key, frames, wait, screen, quit.</summary>
     public static class PlayerLoop
     {
         internal static bool quitRequested;
@@ -47,9 +47,17 @@ namespace UnityEngine
             string line;
             while (!quitRequested && (line = input.ReadLine()) != null)
             {
-                var why = Execute(line);
-                if (why != null)
-                    Console.Out.WriteLine(why);
+                try
+                {
+                    var why = Execute(line);
+                    if (why != null)
+                        Console.Out.WriteLine(why);
+                }
+                catch (Exception e)
+                {
+                    // As in Unity, an exception that nothing catches is logged with its stack and the run goes on.
+                    Debug.LogException(e);
+                }
             }
             Quit();
         }
@@ -76,6 +84,11 @@ namespace UnityEngine
             {
                 case "click":
                     return args.Length >= 1 ? Click(string.Join(" ", args)) : "usage: click PATH";
+                case "type":
+                    if (args.Length < 2)
+                        return "usage: type PATH TEXT";
+                    var rest = line.Trim().Substring(parts[0].Length).TrimStart();
+                    return Type(args[0], rest.Substring(args[0].Length).Trim());
                 case "drag":
                     return args.Length >= 3 && TryFloat(args[args.Length - 2], out var dx) && TryFloat(args[args.Length - 1], out var dy)
                         ? Drag(string.Join(" ", args, 0, args.Length - 2), new Vector2(dx, dy))
@@ -99,7 +112,7 @@ namespace UnityEngine
                     Quit();
                     return null;
                 default:
-                    return $"unknown command '{parts[0]}' (click, drag, key, frames, wait, screen, quit)";
+                    return $"unknown command '{parts[0]}' (click, type, drag, key, frames, wait, screen, quit)";
             }
         }
 
@@ -149,6 +162,21 @@ namespace UnityEngine
             var why = PointerInput.Click(go);
             Press(p, TouchPhase.Ended, false);
             return why == null ? null : "click: " + why;
+        }
+
+        /// <summary>Clicks the field at the path, as a finger does to focus it, then types the text into it.</summary>
+        static string Type(string path, string text)
+        {
+            var field = FindActive(path)?.GetComponent<UI.InputField>();
+            if (field == null)
+                return $"type: no active input field at '{path}'";
+            var why = Click(path);
+            if (why != null)
+                return "type: " + why;
+            if (!field.Type(text))
+                return "type: the field did not take the focus";
+            RunFrame();
+            return null;
         }
 
         static string Drag(string path, Vector2 delta)

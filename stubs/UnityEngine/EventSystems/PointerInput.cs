@@ -13,8 +13,9 @@ namespace UnityEngine.EventSystems
         static float lastClickTime;
         static int clickCount;
 
-        /// <summary>Whether the object itself takes clicks, and a click on it would be sent.</summary>
-        public static bool IsClickable(GameObject go) => go != null && Handles<IPointerClickHandler>(go) && Refusal(go) == null;
+        /// <summary>Whether the object itself takes clicks, and a click on it would be sent: nothing over the whole screen lies on it.</summary>
+        public static bool IsClickable(GameObject go) => go != null && Handles<IPointerClickHandler>(go) && Refusal(go) == null
+            && !(go.transform is RectTransform && go.GetComponentInParent<Canvas>() != null && Cover(go) != null);
 
         /// <summary>
         /// Presses, releases and clicks at the object's screen point; null when the touch reached it, else why not.
