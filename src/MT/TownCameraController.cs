@@ -163,7 +163,8 @@ namespace MT
             isPinching = false;
             CurrentState = State.Idle;
             var inside = ClampPosition(camera.transform.position, camera.orthographicSize);
-            if (needSnap) MoveTo(inside, camera.orthographicSize, ZOOM_DURATION, Easing.SineOut);
+            // A camera already inside has nothing to ease, so a tap's click that follows its release is not blocked.
+            if (needSnap && inside != camera.transform.position) MoveTo(inside, camera.orthographicSize, ZOOM_DURATION, Easing.SineOut);
             else SetPosition(inside);
         }
 

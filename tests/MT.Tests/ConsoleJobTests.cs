@@ -30,6 +30,67 @@ namespace MT.Tests
             });
         }
 
+        public class Listener
+        {
+            [Handler] void H(TownCanvasController.CharacterSelectionStarted m) { log.Add(m.TargetCharacter.CharacterId); }
+        }
+
+        static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+
+        /// <summary>Logs in, sets the main stage to 25 (the to-do list's ad is offered past level 10), taps the title and closes the arrival popups.</summary>
+        static void InTown()
+        {
+            Assert.True(JobRun.WaitForServer());
+            new Protocol.DevSetStageReq { StageNumber = 25 }.Request();
+            JobRun.Frames(120);
+            var inventory = GameSystem.FindModule<InventoryModule>();
+            inventory.Server.StageNumber = inventory.Client.StageNumber = 25;
+            BasicStorage.LastPlayTime = TimeModule.Now();
+            Assert.Null(JobRun.ToTown());
+            for (int i = 0; i < 10 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+            {
+                var dialog = DialogModule.CurrentDialog;
+                if (dialog != null)
+                    JobRun.Do("click UIRoot/DialogCanvas/" + dialog.Tr.name + "/CloseButton");
+                JobRun.Frames(120);
+            }
+        }
+
+        [Fact]
+        public void J5_ClickOnATownCharacterSelectsIt()
+        {
+            JobRun.Start(() =>
+            {
+                InTown();
+                log.Clear();
+                GameSystem.RegisterObject(new Listener());
+                Assert.Null(JobRun.Do("click 2DRoot/CharacterView/jamie"));
+                Assert.Equal(new[] { "jamie" }, log);
+            });
+        }
+
+        [Fact]
+        public void J7_J22_TheSecondToDoRowPlaysItsAd()
+        {
+            JobRun.Start(() =>
+            {
+                // No to-do ad watched yet, as for a new player.
+                BasicStorage.TodoListAdWatchCount = 0;
+                InTown();
+                // The list's ad loads when the list first opens, and is offered from the next opening.
+                const string list = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/";
+                foreach (var line in new[] { "TownMenuCanvas/StoryQuest", "CustomDialogCanvas/TownStoryDialogV2/CloseButton", "TownMenuCanvas/StoryQuest" })
+                {
+                    Assert.Null(JobRun.Do("click UIRoot/" + line));
+                    JobRun.Frames(120);
+                }
+                var watched = BasicStorage.TodoListAdWatchCount;
+                Assert.Null(JobRun.Do("click " + list + "TodoList/Container/Item(Clone)#2/AdLayout/WatchButton"));
+                JobRun.Frames(300);
+                Assert.Equal(watched + 1, BasicStorage.TodoListAdWatchCount);
+            });
+        }
+
         [Fact]
         public void J40_ADevCommandTakesATypedNumberAndRefusesAnEmptyField()
         {
