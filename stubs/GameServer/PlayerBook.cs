@@ -11,7 +11,11 @@ namespace GameServer
     {
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public long LastUserId;
-        public int MainStageLimit = 100;
+        /// <summary>
+        /// The last Main stage of the stage table; past it a player gets the repeat group.
+        /// </summary>
+        public int MainStageLimit = 300;
+        public string RepeatStageGroup = "Repeat01";
         public bool Maintenance;
         /// <summary>
         /// Coin price of each kind a player can buy with coins.

@@ -118,6 +118,7 @@ namespace GameServer
                     r.SpecialOffers = EventSchedule.SpecialOffers(DateTime.UtcNow);
                     r.MainStageNumber = player.MainStageNumber;
                     r.MainStageLimit = book.MainStageLimit;
+                    r.RepeatStageGroup = player.MainStageNumber > book.MainStageLimit ? book.RepeatStageGroup : null;
                     r.TotalItems = TotalItems();
                     r.SnsId = player.SnsId;
                     r.Friends = new List<Friend>();
