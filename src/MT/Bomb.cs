@@ -40,7 +40,7 @@ namespace MT
         protected FSM<State> Fsm = new FSM<State>();
         public PointI Cell { get; protected set; }
         protected int DeployOrderAtStart { get; set; }
-        public bool IsCompleted { get; private set; }
+        public bool IsCompleted { get; internal set; }
 
         List<PointI> locked = new List<PointI>();
         HashSet<PointI> destroyableUsedBombs = new HashSet<PointI>();
@@ -81,7 +81,6 @@ namespace MT
             locked.Clear();
             destroyableUsedBombs.Clear();
             DeployOrderAtStart = 0;
-            IsCompleted = false;
             boomSound = null;
         }
 
@@ -279,6 +278,8 @@ namespace MT
         static T Setup(params object[] args)
         {
             var bomb = pool.Count > 0 ? pool.Pop() : new T();
+            // Completed stays readable after the bomb goes back to its pool, until it is spawned again.
+            bomb.IsCompleted = false;
             foreach (var m in typeof(T).GetMethods(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (m.Name == "Setup" && m.GetParameters().Length == args.Length)

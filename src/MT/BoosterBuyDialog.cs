@@ -14,7 +14,7 @@ namespace MT
     /// </summary>
     public class BoosterBuyDialog : Dialog
     {
-        private static readonly PurchaseKind[] KINDS = { PurchaseKind.BoosterRocketAndButterfly, PurchaseKind.BoosterBomb, PurchaseKind.BoosterCube };
+        private static readonly PurchaseKind[] KINDS = { PurchaseKind.BoosterRocketAndButterfly, PurchaseKind.BoosterCube, PurchaseKind.BoosterBomb };
 
         protected int Index;
 

@@ -25,15 +25,15 @@ namespace MT
         internal static InventoryModule Inventory => GameSystem.FindModule<InventoryModule>() ?? detached;
 
         /// <summary>
-        /// Booster slots of the prepare dialog: 0 rocket and butterfly, 1 bomb, 2 cube.
+        /// Booster slots of the prepare dialog, as StageEnterDirect places them: 0 rocket and butterfly, 1 cube, 2 bomb.
         /// </summary>
         public static ServerItemType BoosterIndexToType(int index)
         {
             switch (index)
             {
                 case 0: return ServerItemType.BoosterRocketAndButterfly;
-                case 1: return ServerItemType.BoosterBomb;
-                case 2: return ServerItemType.BoosterCube;
+                case 1: return ServerItemType.BoosterCube;
+                case 2: return ServerItemType.BoosterBomb;
             }
             return ServerItemType.None;
         }
@@ -43,8 +43,8 @@ namespace MT
             switch (index)
             {
                 case 0: return Inventory.Client.BoosterRnB;
-                case 1: return Inventory.Client.BoosterBomb;
-                case 2: return Inventory.Client.BoosterCube;
+                case 1: return Inventory.Client.BoosterCube;
+                case 2: return Inventory.Client.BoosterBomb;
             }
             return 0;
         }

@@ -57,7 +57,6 @@ namespace MT
         private const float HIDE_DURATION = 0.2f;
 
         [SceneObject("UIRoot/UICharacterCanvas")] private Transform uiRoot;
-        [Injection] private WardrobeModule wardrobeModule;
 
         private GameObject root;
         private CompositeSpineCharacter left;
@@ -178,7 +177,8 @@ namespace MT
                 character.ApplyRow(Model.SpineDB.GetRow(row.Spine));
             }
 
-            wardrobeModule.UpdateCharacterParts(characterId, character);
+            // Looked up here: a stage adds the wardrobe after the module that sets this up, the town has none.
+            GameSystem.FindModule<WardrobeModule>()?.UpdateCharacterParts(characterId, character);
             if (costumes.Count > 0)
             {
                 foreach (var costume in costumes) character.SetCostume(costume);

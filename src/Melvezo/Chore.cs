@@ -232,10 +232,12 @@ namespace Melvezo
                         chain.Clear();
                         chain.Add(((ExitAndContinueInstrution)instruction).Enumerator);
                         break;
+                    case ChoreInstructionType.Exitable:
+                        // Runs outside the routine, which goes on after it unless the work ended the chore.
+                        ((ExitableInstrution)instruction).Execute();
+                        break;
                     default:
                         chain.RemoveAt(chain.Count - 1);
-                        if (instruction.Type == ChoreInstructionType.Exitable)
-                            ((ExitableInstrution)instruction).Execute();
                         break;
                 }
                 return;

@@ -11,7 +11,7 @@ namespace Melvezo
         ExitAllChain,
         /// <summary>Ends the chain and runs another routine in its place.</summary>
         ExitAndContinue,
-        /// <summary>Ends the yielding routine, then runs the instruction.</summary>
+        /// <summary>Runs the instruction outside the routine; the routine goes on unless that ended its chore.</summary>
         Exitable,
     }
 }

@@ -1,7 +1,8 @@
 namespace Melvezo
 {
     /// <summary>
-    /// Instructions that end the yielding routine and then do their work, outside the routine.
+    /// Instructions that do their work outside the yielding routine, so the work may end the routine's chore;
+    /// otherwise the routine goes on.
     /// </summary>
     public static class Exitable
     {

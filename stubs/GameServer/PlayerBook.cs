@@ -19,7 +19,7 @@ namespace GameServer
         public Dictionary<PurchaseKind, int> Prices = new Dictionary<PurchaseKind, int>()
         {
             { PurchaseKind.HeartFull, 900 }, { PurchaseKind.BatteryFull, 900 },
-            { PurchaseKind.BoosterRocketAndButterfly, 1300 }, { PurchaseKind.BoosterBomb, 900 }, { PurchaseKind.BoosterCube, 1900 },
+            { PurchaseKind.BoosterRocketAndButterfly, 1300 }, { PurchaseKind.BoosterCube, 900 }, { PurchaseKind.BoosterBomb, 1900 },
             { PurchaseKind.Eraser, 1900 }, { PurchaseKind.Scissor, 3800 }, { PurchaseKind.Hammer, 3800 },
             { PurchaseKind.MoreTurnLv1, 900 }, { PurchaseKind.MoreTurnLv2, 1200 }, { PurchaseKind.MoreTurnLv3, 2000 },
             { PurchaseKind.MoreTurnLv4, 2800 }, { PurchaseKind.MoreTurnLv5, 3300 },

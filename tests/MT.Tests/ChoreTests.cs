@@ -140,7 +140,7 @@ namespace MT.Tests
             yield return Chore.Execute(Chain());
             log.Add("chain done");
             yield return Exitable.Action(() => log.Add("exited"));
-            log.Add("never");
+            log.Add("goes on");
         }
 
         [Fact]
@@ -217,7 +217,7 @@ namespace MT.Tests
                 Assert.True(pings.IsTriggered);
                 PlayerLoop.RunFrames(1);
                 Assert.True(chore.IsDone);
-                Assert.Equal(new[] { "inner", "value 42", "chain done", "exited" }, log);
+                Assert.Equal(new[] { "inner", "value 42", "chain done", "exited", "goes on" }, log);
             });
         }
 
