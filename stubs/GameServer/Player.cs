@@ -19,6 +19,12 @@ namespace GameServer
         /// Backups of the client's storages (JSON), by solid type name.
         /// </summary>
         public Dictionary<string, string> Solids = new Dictionary<string, string>();
+        /// <summary>
+        /// The player's mailbox, and when hearts were last sent to or asked of each friend (by UserId).
+        /// </summary>
+        public List<Mail> Mails = new List<Mail>();
+        public Dictionary<long, DateTime> HeartsSent = new Dictionary<long, DateTime>();
+        public Dictionary<long, DateTime> HeartsAsked = new Dictionary<long, DateTime>();
         public DateTime BlockedUntilUtc;
         public string BlockReason;
     }

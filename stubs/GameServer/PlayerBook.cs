@@ -11,6 +11,7 @@ namespace GameServer
     {
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public long LastUserId;
+        public long LastMailId;
         public int MainStageLimit = 100;
         public bool Maintenance;
         /// <summary>

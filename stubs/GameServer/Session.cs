@@ -23,6 +23,14 @@ namespace GameServer
         static readonly MTProtocol protocol = new MTProtocol();
         static readonly Dictionary<int, Type> types = protocol.Entries.Values.ToDictionary(e => e.TypeSignature, e => e.Type);
 
+        /// <summary>
+        /// Coins of the ad units whose reward is coins (CoinShopAdUnit, TodoListAdUnit, MailBoxAdUnit).
+        /// </summary>
+        static readonly Dictionary<AdKind, int> AdCoins = new Dictionary<AdKind, int>()
+        {
+            { AdKind.CoinShop, 50 }, { AdKind.TodoList, 50 }, { AdKind.MailBox, 50 },
+        };
+
         readonly PlayerBook book;
         Player player;
 
@@ -120,8 +128,8 @@ namespace GameServer
                     r.MainStageLimit = book.MainStageLimit;
                     r.TotalItems = TotalItems();
                     r.SnsId = player.SnsId;
-                    r.Friends = new List<Friend>();
-                    r.Mails = new List<Mail>();
+                    r.Friends = Mailbox.Friends(book, player);
+                    r.Mails = Mailbox.Mails(player);
                     r.InAppPayInfo = new InAppPayInfo() { BoughtIds = player.BoughtIds };
                     r.DailyRewardSolid = player.DailyReward;
                     return true;
@@ -181,14 +189,21 @@ namespace GameServer
                     r.TotalCoinCount = Count(ServerItemType.Coin);
                     return true;
                 case AdWatchedReqV2 r:
+                    int adCoin;
+                    if (isNew && AdCoins.TryGetValue(r.Kind, out adCoin))
+                        Add(ServerItemType.Coin, adCoin);
                     r.TotalCoinCount = Count(ServerItemType.Coin);
                     return true;
                 case PhotoStudioPlayedReq _:
                 case EventHappened _:
                 case ReportPayFailReq _:
                 case CheckOfferwallReq _:
-                case SendHeartAskingMailsReq _:
-                case SendHeartMailsReq _:
+                    return true;
+                case SendHeartAskingMailsReq r:
+                    Mailbox.Send(book, player, r.ReceiverIds, MailType.HeartAsking);
+                    return true;
+                case SendHeartMailsReq r:
+                    Mailbox.Send(book, player, r.ReceiverIds, MailType.Heart);
                     return true;
                 case ProbeSolidTimestampsReq r:
                     r.StoryTimestamp = SolidTimestamp<StorySolid>();
@@ -224,14 +239,16 @@ namespace GameServer
                     r.AccountState = AccountState.Deleted;
                     return true;
                 case RegisterFriendsReq r:
-                    r.Friends = new List<Friend>();
+                    player.SnsId = r.SnsId ?? player.SnsId;
+                    r.Friends = Mailbox.Friends(book, player);
                     return true;
                 case FetchMailsReq r:
-                    r.Mails = new List<Mail>();
+                    r.Mails = Mailbox.Mails(player);
                     return true;
                 case TakeMailsReq r:
                     r.GainedItems = new List<ServerItem>();
-                    r.TakenResults = (r.MailIds ?? new List<long>()).Distinct().ToDictionary(id => id, id => MailTakenResult.NotExist);
+                    r.TakenResults = Mailbox.Take(player, r.MailIds, r.GainedItems);
+                    Add(r.GainedItems);
                     return true;
                 case ConsoleCommandReq r:
                     r.Code = r.CommandLine == "usercount" ? 0 : -1;

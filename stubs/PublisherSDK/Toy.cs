@@ -251,9 +251,12 @@ namespace NPA
         {
         }
 
+        /// <summary>
+        /// The device has an offerwall.
+        /// </summary>
         public bool IsAvailableOfferwall()
         {
-            return false;
+            return true;
         }
 
         /// <summary>
