@@ -215,10 +215,14 @@ namespace NPA
             Answer(callback, new NXPToyGetPushPolicyResult());
         }
 
+        /// <summary>
+        /// Keeps the push until it is cancelled; nothing is shown on this device.
+        /// </summary>
         public void DispatchLocalPush(NPNotificationData data)
         {
             cancelLocalPush(data.Id);
             localPushes.Add(data);
+            Debug.Log("Toy: local push " + data.Id + " reserved: " + data.Message);
         }
 
         public void DispatchLocalPush(List<NPNotificationData> list)
@@ -243,6 +247,9 @@ namespace NPA
             localPushes.Clear();
         }
 
+        /// <summary>
+        /// This device shows no badge.
+        /// </summary>
         public void ResetBadgeCount(int count)
         {
         }

@@ -68,30 +68,26 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J38_SavedLocalPushesAreReservedAtStartUnlessTurnedOff()
+        public void J38_LeavingWithHeartsShortReservesAHeartFullPushUnlessTurnedOff()
         {
             var pushes = NPA.Toy.Instance.LocalPushes;
-            void Save(bool enabled) => JobRun.Start(() =>
-            {
-                BasicStorage.IsLocalPushEnabled = enabled;
-                BasicStorage.LocalPushes[901] = new LocalPush { Key = 901, Date = DateTime.Now.AddHours(1), StrKey = "desc_connected" };
-                BasicStorage.LocalPushes[902] = new LocalPush { Key = 902, Date = DateTime.Now.AddHours(-1), StrKey = "desc_connected" };
-                StorageModule.Save<BasicStorage>();
-                pushes.Clear();
-            });
-            Save(true);
             JobRun.Start(() =>
             {
-                Assert.Equal(new[] { 901 }, pushes.Select(p => p.Id).Where(id => id > 900));
-                Assert.False(BasicStorage.LocalPushes.ContainsKey(902));
-            });
-            Save(false);
-            JobRun.Start(() =>
-            {
-                Assert.DoesNotContain(pushes, p => p.Id > 900);
+                WaitOpened();
+                Heart.Remove_Dev();
+                new Execution.Focused { Focus = false }.Dispatch();
+                var push = Assert.Single(pushes);
+                Assert.Equal(I18N.GetText("desc_heartFull"), push.Message);
+                Assert.InRange((BasicStorage.LocalPushes[push.Id].Date - DateTime.Now).TotalMinutes, 149, 150);
+                new Execution.Focused { Focus = true }.Dispatch();
+                Assert.Empty(pushes);
+                Assert.Empty(BasicStorage.LocalPushes);
+
+                BasicStorage.IsLocalPushEnabled = false;
+                new Execution.Focused { Focus = false }.Dispatch();
+                Assert.Empty(pushes);
                 BasicStorage.IsLocalPushEnabled = true;
-                BasicStorage.LocalPushes.Remove(901);
-                StorageModule.Save<BasicStorage>();
+                Heart.Charge(Heart.MAX_COUNT);
             });
         }
 
