@@ -121,6 +121,17 @@ public class LogCanvasController : Module, Melvezo.Logger.IOutput
 
     public void Cleanup() { }
 
+    [Handler]
+    void Handler(LoadingController.Completed msg)
+    {
+        // The loading hid every canvas of the UI root, this one too.
+        if (GameSystem.IsConfigOn("ShowLogPanel"))
+        {
+            canvasTr.SetActive(true);
+            UpdateText();
+        }
+    }
+
     [DevCommand("MT", "Log 보기")]
     void ToggleLog()
     {

@@ -160,6 +160,12 @@ namespace MT
             }
         }
 
+        [Handler]
+        private void Handler(BackKeyModule.CloseCostumDialogCall msg)
+        {
+            Close();
+        }
+
         private void Close()
         {
             if (!IsActive())

@@ -7,7 +7,7 @@ namespace Melvezo
 {
     /// <summary>
     /// Collects the [DevCommand] methods of registered modules for the debug menu, and runs those
-    /// with a [KeyBind] when their key goes down.
+    /// with a [KeyBind] when their key goes down. A command's parameters are given as text.
     /// </summary>
     public class DevCommandManager
     {
@@ -44,7 +44,7 @@ namespace Melvezo
                 foreach (var method in type.GetMethods(flags))
                 {
                     var attr = method.GetCustomAttribute<DevCommandAttribute>(false);
-                    if (attr == null || method.GetParameters().Length != 0) continue;
+                    if (attr == null) continue;
                     var bind = method.GetCustomAttribute<KeyBindAttribute>(false);
                     Commands.Add(new Command
                     {
@@ -64,12 +64,20 @@ namespace Melvezo
         }
 
         /// <summary>
-        /// Refused while the manager is disabled. A command returning IEnumerator runs as a chore.
+        /// Refused while the manager is disabled, or when args do not fit the parameters (one text
+        /// each, converted to its type). A command returning IEnumerator runs as a chore.
         /// </summary>
-        public bool Execute(Command command)
+        public bool Execute(Command command, params string[] args)
         {
             if (!IsEnabled) return false;
-            var routine = command.Method.Invoke(command.Owner, null) as IEnumerator;
+            var parameters = command.Method.GetParameters();
+            if (args.Length != parameters.Length) return false;
+            var values = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (!StringConv.TryParse(parameters[i].ParameterType, args[i], out values[i])) return false;
+            }
+            var routine = command.Method.Invoke(command.Owner, values) as IEnumerator;
             if (routine != null) Chore.Execute(routine);
             return true;
         }

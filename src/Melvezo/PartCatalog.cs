@@ -207,7 +207,9 @@ namespace Melvezo
                     return null;
                 }
                 m.Object = UObject.Instantiate(prefab, parent);
-                m.Object.name = instanceName ?? prefab.name;
+                // Without an instance name the object keeps the engine's clone name ("Name(Clone)").
+                if (instanceName != null)
+                    m.Object.name = instanceName;
                 if (initializeTransform)
                 {
                     var tr = m.Object.transform;

@@ -1,7 +1,11 @@
+using System;
+using BestHTTP;
+
 namespace Melvezo
 {
     /// <summary>
-    /// Output for a sheet script at Url. Nothing in this build posts to it, so entries stop here.
+    /// Posts each entry to the sheet script at Url as form fields time, kind and text. Config
+    /// "SheetLogUrl", when set, is the script used instead of the one given.
     /// </summary>
     public class SheetLogOutput : Logger.IOutput
     {
@@ -12,11 +16,17 @@ namespace Melvezo
         public static void Register(string scriptUrl)
         {
             if (GameSystem.Logger.FindOutput<SheetLogOutput>() != null) return;
-            GameSystem.Logger.AddOutput(new SheetLogOutput { Url = scriptUrl });
+            var configured = GameSystem.Config["SheetLogUrl"];
+            GameSystem.Logger.AddOutput(new SheetLogOutput { Url = configured.IsNullOrEmpty() ? scriptUrl : configured });
         }
 
         public void Log(LogEntry entry)
         {
+            var req = new HTTPRequest(new Uri(Url), HTTPMethods.Post);
+            req.AddField("time", entry.Time.ToString("yyyy-MM-dd HH:mm:ss.fff"), System.Text.Encoding.UTF8);
+            req.AddField("kind", entry.Kind.ToString(), System.Text.Encoding.UTF8);
+            req.AddField("text", entry.Format(Formatter), System.Text.Encoding.UTF8);
+            req.Send();
         }
 
         public void Cleanup()
