@@ -9,7 +9,7 @@ namespace MT
 {
     /// <summary>
     /// Sends hearts to the player's friends, or asks them for hearts, as chosen in the heart
-    /// dialog. The friends come with each sync reply; the server keeps the mails.
+    /// dialog. The friends come with each sync reply (MailModule); the server keeps the mails.
     /// </summary>
     public class HeartTransfer : Module
     {
@@ -25,19 +25,13 @@ namespace MT
             public Order Order;
         }
 
-        List<Friend> friends = new List<Friend>();
-
-        [ReplyHandler]
-        void Handler(SyncReqV3 req)
-        {
-            if (req.Success && req.Friends != null)
-                friends = req.Friends;
-        }
+        [Injection]
+        MailModule mailModule;
 
         [Handler]
         IEnumerator Handler(OrderCall call)
         {
-            var receiverIds = friends.Select(friend => friend.UserId).ToList();
+            var receiverIds = mailModule.Friends.Select(friend => friend.UserId).ToList();
             if (receiverIds.Count == 0)
                 yield break;
 

@@ -1,35 +1,45 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Melvezo;
 using MT.Common;
+using MT.Model;
 using MT.Protocol;
 using UnityEngine;
-using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace MT
 {
     /// <summary>
-    /// The mailbox on UIRoot/CustomDialogCanvas: a row per mail of MailModule; a row's receive
-    /// button takes that mail from the server (then a sync brings the gains), and the close
-    /// button or the background closes the box.
+    /// The mailbox on UIRoot/CustomDialogCanvas: a ListViewMailbox of the mails of MailModule,
+    /// fetched again as it opens. Its rows: the mailbox ad (MailBoxAdUnit) while it can be watched,
+    /// one row for every heart mail and one for every heart request, with up to five senders, then
+    /// a row per GM or system mail. Confirming a heart row takes its mails and adds their hearts;
+    /// giving to a request row takes its mails and sends a heart back to each asker; a mail row
+    /// takes its mail (then a sync brings the gains). The close button or the background closes it.
     /// </summary>
     public class MailBoxDialog : Module
     {
         public class Opening : MessageBase { }
         public class Closed : MessageBase { }
 
+        const int MAX_SENDER_ICONS = 5;
+
         [Injection]
         private MailModule mailModule;
+        [Injection]
+        private AdModule adModule;
         [SceneObject("UIRoot/CustomDialogCanvas")]
         private RectTransform canvasTr;
         [SceneObject("UIRoot/CustomDialogCanvas/Background")]
         private CanvasGroup backgroundCg;
 
         private RectTransform dialogTr;
-        private RectTransform contentTr;
-        private RectTransform itemTemplate;
-        private readonly List<Mail> shown = new List<Mail>();
+        private ListViewMailbox listView;
         private Chore chore;
+        [Managed]
+        private Chore fetchChore;
 
         public bool IsActive()
         {
@@ -50,54 +60,131 @@ namespace MT
                 return;
             canvasTr.SetActive(true);
             dialogTr = PrefabPool.Spawn("UI/MailBoxDialog", canvasTr, "MailBoxDialog").transform.RectTransform();
-            contentTr = dialogTr.FindChildByPath<RectTransform>("Content");
-            itemTemplate = contentTr.FindChildByPath<RectTransform>("Item");
-            itemTemplate.SetActive(false);
+            listView = dialogTr.FindChildByPath<ListViewMailbox>("MailList");
             FillRows();
             new Opening().Dispatch();
             SoundModule.PlaySound("PopupOpen");
             chore = Chore.Execute(DialogAnimation.ZoomIn(dialogTr, backgroundCg, true));
+            Smart.Cleanup(ref fetchChore);
+            fetchChore = Chore.Execute(Fetch());
+        }
+
+        private IEnumerator Fetch()
+        {
+            var fetch = new FetchMailsReq();
+            yield return WaitFor.Reply(fetch);
+            if (fetch.Success && fetch.Mails != null)
+                mailModule.Mails = fetch.Mails;
+            if (IsActive())
+                FillRows();
         }
 
         private void FillRows()
         {
-            foreach (var child in contentTr.FindChilds<RectTransform>())
+            var rows = new List<ListViewMailboxDescription>();
+            if (adModule.IsAvailable(AdKind.MailBox))
+                rows.Add(new ListViewMailboxDescription { IsAdItem = true });
+            foreach (var type in new[] { MailType.Heart, MailType.HeartAsking })
             {
-                if (child != itemTemplate)
-                    Object.Destroy(child.gameObject);
+                var mails = mailModule.Mails.FindAll(m => m.Type == type);
+                if (mails.Count == 0)
+                    continue;
+                rows.Add(new ListViewMailboxDescription
+                {
+                    MailType = type,
+                    SenderName = mails[0].SenderDisplayName,
+                    MailIds = mails.Select(m => m.Id).ToList(),
+                    SenderIds = mails.Select(m => m.SenderId).ToList(),
+                    Sprites = mails.Take(MAX_SENDER_ICONS).Select(m => Resources.Load<Sprite>("UI/Icons/facebook_anonymous")).ToList(),
+                });
             }
-            shown.Clear();
-            foreach (var mail in mailModule.Mails)
+            foreach (var mail in mailModule.Mails.FindAll(m => m.Type == MailType.GMMail || m.Type == MailType.SystemMail))
             {
-                var row = Object.Instantiate(itemTemplate, contentTr);
-                row.name = "Mail" + shown.Count;
-                row.FindChildByPath<Text>("TitleText").SetText(mail.SenderDisplayName ?? mail.Title);
-                row.FindChildByPath<Text>("Text").SetText(mail.Content);
-                row.SetActive(true);
-                shown.Add(mail);
+                var item = mail.Attachments.Count > 0 ? mail.Attachments[0] : null;
+                rows.Add(new ListViewMailboxDescription
+                {
+                    MailType = mail.Type,
+                    Mail = mail,
+                    SenderName = mail.Title,
+                    Text = mail.Content,
+                    TimeLeftText = mail.IsExpirable ? I18N.GetLocalizedTimeSpanShort(mail.ExpiredAtUtc - TimeModule.UtcNow()) : string.Empty,
+                    ItemType = item != null ? item.Type : ServerItemType.None,
+                    ItemCount = item != null ? (ServerItemTypeUtil.IsTimeLimited(item.Type) ? item.Minute : item.Count) : 0,
+                    Icon = item != null ? Resources.Load<Sprite>("UI/Icons/" + item.Type) : null,
+                    MailIds = new List<long> { mail.Id },
+                });
             }
-            dialogTr.FindChildByPath<RectTransform>("Empty").SetActive(shown.Count == 0);
+            // Views are reused: buttons disabled while a row was taken come back before SetData.
+            foreach (var view in listView.Container.GetComponentsInChildren<ListViewMailboxComponent>(true))
+            {
+                view.name = view == listView.DefaultItem ? view.name : "Row";
+                view.EnableButton(true);
+            }
+            listView.DataSource.Clear();
+            foreach (var row in rows)
+                listView.DataSource.Add(row);
+            // Rows are named by what they show, so that each can be found by its path.
+            for (int i = 0; i < rows.Count; i++)
+                listView.GetItemComponent(i).name = rows[i].IsAdItem ? "Ad" : rows[i].Mail != null ? "Mail" + rows[i].Mail.Id : rows[i].MailType.ToString();
+            dialogTr.FindChildByPath<RectTransform>("Empty").SetActive(rows.Count == 0);
         }
 
         [Handler(ChoreScheme.Single)]
-        private IEnumerator Handler_Receive(InputAssistant.Clicked msg)
+        private IEnumerator Handler_Row(InputAssistant.Clicked msg)
         {
-            var row = msg.GameObject != null ? msg.GameObject.transform.parent : null;
-            int index;
-            if (!IsActive() || row == null || msg.GameObject.name != "ReceiveButton" || row.parent != contentTr
-                || !row.name.StartsWith("Mail") || !int.TryParse(row.name.Substring(4), out index))
+            var row = IsActive() && msg.GameObject != null ? msg.GameObject.GetComponentInParent<ListViewMailboxComponent>() : null;
+            if (row == null || row.transform.parent != listView.Container
+                || !(row.ConfirmButtons.Exists(b => b.gameObject == msg.GameObject) || row.DeleteMailButton.gameObject == msg.GameObject))
                 yield break;
             SoundModule.PlaySound("ButtonClick");
+            if (row.SelectedPanel == row.AdLayout)
+            {
+                row.ClearAdTutorial();
+                adModule.Show(AdKind.MailBox);
+                yield break;
+            }
+
+            var mailIds = row.MailIds.ToList();
+            var senderIds = row.SenderIds.ToList();
+            var type = row.MailType;
+            row.EnableButton(false);
             InputBlockModule.Block();
-            var take = new TakeMailsReq { MailIds = new List<long> { shown[index].Id } };
+            var take = new TakeMailsReq { MailIds = mailIds };
             yield return WaitFor.Reply(take);
             if (take.Success)
             {
-                mailModule.Mails.Remove(shown[index]);
-                yield return WaitFor.Reply(new SyncReqV3());
+                mailModule.Mails.RemoveAll(m => take.TakenResults.ContainsKey(m.Id));
+                if (type == MailType.HeartAsking)
+                {
+                    var askers = senderIds.Where((id, i) => take.TakenResults[mailIds[i]] == MailTakenResult.Ok).Distinct().ToList();
+                    if (askers.Count > 0)
+                        yield return WaitFor.Reply(new SendHeartMailsReq { ReceiverIds = askers });
+                }
+                TakeGained(take.GainedItems);
+                if (type != MailType.Heart && type != MailType.HeartAsking)
+                    yield return WaitFor.Reply(new SyncReqV3());
             }
             InputBlockModule.Allow();
             if (IsActive())
+                FillRows();
+        }
+
+        /// <summary>
+        /// Hearts and timed items are the client's own; the server counts the rest.
+        /// </summary>
+        private static void TakeGained(List<ServerItem> items)
+        {
+            int hearts = items.Where(i => i.Type == ServerItemType.Heart).Sum(i => i.Count);
+            if (hearts > 0)
+                Heart.Charge(hearts, -Heart.GetChargeElapsedTime());
+            foreach (var item in items.Where(i => ServerItemTypeUtil.IsTimeLimited(i.Type)))
+                SyncResources.Inventory.Client.Add(item);
+        }
+
+        [Handler]
+        private void Handler(AdModule.WatchFinished msg)
+        {
+            if (IsActive() && msg.AdKind == AdKind.MailBox)
                 FillRows();
         }
 

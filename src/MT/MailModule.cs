@@ -7,7 +7,8 @@ using MT.Protocol;
 namespace MT
 {
     /// <summary>
-    /// The player's mails (from sync and fetches) and the signed-in social user with friends.
+    /// The player's mails (from sync and fetches), the game server's friends (from sync) and the
+    /// signed-in social user with friends.
     /// </summary>
     public class MailModule : Module
     {
@@ -21,6 +22,7 @@ namespace MT
         }
 
         public List<Mail> Mails = new List<Mail>();
+        public List<Friend> Friends = new List<Friend>();
         public ToyModule.FacebookUserInfo ToyUser { get; private set; }
 
         List<ToyModule.FacebookUserInfo> toyFriends = new List<ToyModule.FacebookUserInfo>();
@@ -63,6 +65,8 @@ namespace MT
         {
             if (req.Success && req.Mails != null)
                 Mails = req.Mails;
+            if (req.Success && req.Friends != null)
+                Friends = req.Friends;
         }
 
         [Handler]

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Linq;
 using Melvezo;
 using MT.Common;
 using MT.Model;
@@ -92,17 +94,49 @@ namespace MT.Tests
             yield return WaitFor.Reply(req);
         }
 
+        /// <summary>Two players of one server (two guest accounts): the second sends the first a heart and asks one; the first takes the heart and gives one back from the mailbox rows.</summary>
         [Fact]
-        public void J21_MailboxOpensWithTheServersMailsAndCloses()
+        public void J17_J21_FriendsSendAndAskHeartsThroughTheMailbox()
         {
+            var guest = Path.Combine(Application.persistentDataPath, "PublisherSDK", "guest.txt");
+            long first = 0;
+            InTown(() => first = GameSystem.FindModule<ServerModule>().UserId);
+            var account = File.ReadAllText(guest);
+            NPA.Toy.Instance.UnregisterService(_ => { });
+            long second = 0;
             InTown(() =>
             {
                 PassPopups();
+                second = GameSystem.FindModule<ServerModule>().UserId;
+                foreach (var button in new[] { "SendButton", "RequestButton" })
+                {
+                    Click("UIRoot/PlayerStatusCanvas/HeartStatus");
+                    Click(Dialogs + "BuyHeartDialog/" + button, 120);
+                }
+            });
+            NPA.Toy.Instance.UnregisterService(_ => { });
+            File.WriteAllText(guest, account);
+            InTown(() =>
+            {
+                PassPopups();
+                Heart.Use(Heart.CurrentState.Count - 2);
+                const string rows = "UIRoot/CustomDialogCanvas/MailBoxDialog/MailList/Container/";
                 Click("UIRoot/TownMenuCanvas/MailBox", 120);
-                Assert.True(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog/Empty"));
+                var mails = GameSystem.FindModule<MailModule>().Mails;
+                Assert.Contains(mails, m => m.SenderId == second && m.Type == MailType.Heart);
+                Assert.Contains(mails, m => m.SenderId == second && m.Type == MailType.HeartAsking);
+                int hearts = mails.Count(m => m.Type == MailType.Heart);
+                Assert.Equal(hearts.ToString(), PlayerLoop.FindActive(rows + "Heart/HeartLayout/ConfirmObject/ConfirmCount").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal(mails.Count(m => m.Type == MailType.HeartAsking).ToString(), PlayerLoop.FindActive(rows + "HeartAsking/HeartLayout/GiveObject/GiveCount").GetComponent<UnityEngine.UI.Text>().text);
+                Click(rows + "Heart/HeartLayout/ConfirmButton", 120);
+                Assert.Equal(Math.Min(Heart.MAX_COUNT, 2 + hearts), Heart.CurrentState.Count);
+                Click(rows + "HeartAsking/HeartLayout/ConfirmButton", 120);
+                Assert.False(Shown(rows + "Heart") || Shown(rows + "HeartAsking"));
                 Click("UIRoot/CustomDialogCanvas/MailBoxDialog/CloseButton", 120);
                 Assert.False(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog"));
             });
+            var book = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine("LocalServer", "Players.json")));
+            Assert.Contains(((Newtonsoft.Json.Linq.JObject)book["Players"]).PropertyValues().Single(p => (long)p["UserId"] == second)["Mails"], m => (long)m["SenderId"] == first);
         }
 
         [Fact]
