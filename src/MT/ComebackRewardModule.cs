@@ -8,14 +8,19 @@ namespace MT
 {
     /// <summary>
     /// Welcomes back a player who has not come to the town for COMEBACK_DAYS: the arrival date and
-    /// the number of comebacks are kept in the stash, and the welcome notice is shown once per
-    /// comeback. Check succeeds when the notice was shown.
+    /// the number of comebacks are kept in the stash, and each comeback gains the comeback reward
+    /// (EventRewardDB, event EVENT_ID) once, reported to the server as comebackReward_N, and shows
+    /// the welcome notice. Check succeeds when the notice was shown.
     /// </summary>
     public class ComebackRewardModule : Module
     {
         public class Check : SuccessRequestBase { }
 
         public const int COMEBACK_DAYS = 7;
+        public const string EVENT_ID = "comebackReward";
+
+        [Injection]
+        private SyncReportModule syncModule;
 
         [RequestHandler]
         private IEnumerator Handler(Check req)
@@ -31,7 +36,16 @@ namespace MT
                 yield break;
             }
 
-            StashStorage.SetInt(StorageKey.COMEBACK_REWARD_COUNT, StashStorage.GetInt(StorageKey.COMEBACK_REWARD_COUNT) + 1);
+            var count = StashStorage.GetInt(StorageKey.COMEBACK_REWARD_COUNT) + 1;
+            StashStorage.SetInt(StorageKey.COMEBACK_REWARD_COUNT, count);
+            var reward = EventRewardDB.Get(EVENT_ID, EVENT_ID, 1);
+            if (reward.Id != null)
+            {
+                syncModule.GainEventReward(EVENT_ID + "_" + count, reward);
+                foreach (var item in reward.CostumeItems)
+                    CostumeStorage.CollectCostumes.Add(item);
+                StorageModule.SaveNow<CostumeStorage>();
+            }
             StorageModule.Save<StashStorage>();
 
             var dialog = BasicDialog.Show(I18N.GetText("desc_comebackReward"), I18N.GetText("btn_ok"), DialogOptions.AutoClose);

@@ -44,6 +44,7 @@ namespace MT
             // The season-limited slots in this group; each one checks IsDisplayable for itself.
             AddSlotEntities(new LimitedCostumeMenu());
             AddSlotEntities(new HappyEasterOfferMenu());
+            AddSlotEntities(new ChristmasOfferMenu());
             AddSlotEntities(new MothersDayOfferMenu());
             AddSlotEntities(new SpecialCostumeEventMenu());
         }

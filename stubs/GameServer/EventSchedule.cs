@@ -34,8 +34,22 @@ namespace GameServer
             return new List<SpecialOfferRow>()
             {
                 new SpecialOfferRow() { Id = "so0001", ProductId1 = "com.example.mt.specialoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=0,remainTime=48,packageName=pkg_special" },
-                new SpecialOfferRow() { Id = "so0003", ProductId1 = "com.example.mt.limitedoffer", Begin = begin, End = begin.AddDays(14), ArgsForClient = "priority=1,type=HappyEaster,packageName=pkg_happyeaster" },
+                LimitedOffer(new SpecialOfferRow() { Id = "so0003", ProductId1 = "com.example.mt.limitedoffer", ArgsForClient = "priority=1,type=HappyEaster,packageName=pkg_happyeaster" }, week / 2, 0),
+                LimitedOffer(new SpecialOfferRow() { Id = "so0005", ProductId1 = "com.example.mt.christmasoffer1", ProductId2 = "com.example.mt.christmasoffer2", ArgsForClient = "priority=1,type=Christmas" }, week / 2, 1),
+                LimitedOffer(new SpecialOfferRow() { Id = "so0006", ProductId1 = "com.example.mt.mothersdayoffer", ArgsForClient = "priority=1,type=MothersDay,packageName=pkg_mothersday" }, week / 2, 2),
             };
+        }
+
+        /// <summary>
+        /// The limited offers take turns by two-week round (Happy Easter, Christmas, Mother's Day);
+        /// each is listed with the window of its current or next round.
+        /// </summary>
+        static SpecialOfferRow LimitedOffer(SpecialOfferRow offer, int round, int turn)
+        {
+            round += ((turn - round) % 3 + 3) % 3;
+            offer.Begin = epoch.AddDays(14 * round);
+            offer.End = offer.Begin.AddDays(14);
+            return offer;
         }
 
         /// <summary>
@@ -47,6 +61,9 @@ namespace GameServer
             {
                 new PayItemRow() { Id = "specialoffer", ProductId = "com.example.mt.specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = string.Empty, Costumes = string.Empty },
                 new PayItemRow() { Id = "limitedoffer", ProductId = "com.example.mt.limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "christmasoffer1", ProductId = "com.example.mt.christmasoffer1", Price = 9.99f, TotalCoin = 12000, Bomb = 5, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "christmasoffer2", ProductId = "com.example.mt.christmasoffer2", Price = 19.99f, TotalCoin = 25000, Bomb = 5, Cube = 5, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "mothersdayoffer", ProductId = "com.example.mt.mothersdayoffer", Price = 9.99f, TotalCoin = 12000, Cube = 3, Scissors = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
                 new PayItemRow() { Id = "piggybankA", ProductId = MT.PiggyBankModule.TYPE_A_PID, Price = 2.99f, ArgMin = 1500, ArgMax = 6000, ArgsForClient = string.Empty, Costumes = string.Empty },
                 new PayItemRow() { Id = "piggybankB", ProductId = MT.PiggyBankModule.TYPE_B_PID, Price = 4.99f, ArgMin = 3000, ArgMax = 12000, ArgsForClient = string.Empty, Costumes = string.Empty },
             };

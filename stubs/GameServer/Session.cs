@@ -209,7 +209,7 @@ namespace GameServer
                     r.Solid = player.DailyReward;
                     return r.Result == DailyRewardReqResult.OK;
                 case PreparePayReq r:
-                    return book.PayItems.Exists(i => i.ProductId == r.ProductId);
+                    return book.PayItems.Concat(EventSchedule.PayItems()).Any(i => i.ProductId == r.ProductId);
                 case PayReq r:
                     r.Result = r.ToyBillingInfo == null ? PayReqResult.InvalidParameter : PayReqResult.StampInvalid;
                     return false;

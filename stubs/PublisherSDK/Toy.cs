@@ -169,21 +169,46 @@ namespace NPA
         }
 
         /// <summary>
-        /// Lists each asked product as valid; the store knows no prices, so they read zero.
+        /// The store's catalog (ToyProducts.json beside the program): each product with its price in US dollars.
+        /// </summary>
+        private class CatalogProduct
+        {
+            public string productId;
+            public decimal price;
+            public string title;
+        }
+
+        private static Dictionary<string, CatalogProduct> catalog;
+
+        /// <summary>
+        /// Answers each asked product from the store's catalog; one the catalog does not list is not valid.
         /// </summary>
         public void BillingRequestProducts(List<string> productIds, Action<NXPToyRequestProductsResult> callback)
         {
+            if (catalog == null)
+            {
+                catalog = new Dictionary<string, CatalogProduct>();
+                foreach (var product in Newtonsoft.Json.JsonConvert.DeserializeObject<List<CatalogProduct>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ToyProducts.json"))))
+                    catalog[product.productId] = product;
+            }
             var result = new NXPToyRequestProductsResult();
             foreach (var id in productIds)
             {
+                CatalogProduct product;
+                if (!catalog.TryGetValue(id, out product))
+                {
+                    result.result.products.Add(new NXPToyBillingProduct { productId = id, valid = (int)NPAccount.VALID_TYPE.DISABLED });
+                    continue;
+                }
                 result.result.products.Add(new NXPToyBillingProduct
                 {
                     productId = id,
                     valid = (int)NPAccount.VALID_TYPE.ENABLED,
+                    priceAmountMicros = (long)(product.price * 1000000),
                     priceCurrencyCode = "USD",
-                    localizedPrice = "$0.00",
-                    localizedTitle = id,
-                    localizedDescription = string.Empty,
+                    localizedPrice = "$" + product.price.ToString("0.00", CultureInfo.InvariantCulture),
+                    localizedTitle = product.title,
+                    localizedDescription = product.title,
                 });
             }
             Answer(callback, result);

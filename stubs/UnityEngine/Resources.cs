@@ -17,7 +17,8 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
 
         /// <summary>A view (.prefab) as a template GameObject, a text file as a TextAsset, a ScriptableObject from its .json,
-        /// art as a blank placeholder of that name; null when the file is missing.</summary>
+        /// art as a blank placeholder of that name (filled from its .json where the asset's data is read, as an animator
+        /// controller's clips); null when the file is missing.</summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null)
@@ -53,6 +54,8 @@ namespace UnityEngine
                 return null;
             var art = (Object)Activator.CreateInstance(type, true);
             art.name = Name(path);
+            if (File.Exists(file + ".json"))
+                ViewLoader.FillAsset(art, File.ReadAllText(file + ".json"));
             return art;
         }
 

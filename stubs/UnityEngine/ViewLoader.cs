@@ -74,6 +74,15 @@ namespace UnityEngine
             return so;
         }
 
+        /// <summary>Fills an engine asset (an animator controller, an animation clip) from its data; references are Resources paths.</summary>
+        public static void FillAsset(Object asset, string json)
+        {
+            var refs = new List<Action<Func<string, GameObject>>>();
+            Fill(asset, JObject.Parse(json), refs);
+            foreach (var r in refs)
+                r(path => null);
+        }
+
         static JToken Parse(string file)
         {
             using (var reader = new JsonTextReader(new StreamReader(file)))
