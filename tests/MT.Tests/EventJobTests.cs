@@ -14,8 +14,9 @@ namespace MT.Tests
     [Collection("Global")]
     public class EventJobTests
     {
-        /// <summary>Runs the job in the town, its popups closed with the back key, with the player at the given main stage (the local server's record); the record and the local saves are restored after.</summary>
-        static void AtStage(int stage, int coins, Action check)
+        /// <summary>Runs the job in the town, its popups closed with the back key, with the player at the given main stage (the local server's record); the record and the local saves are restored after.
+        /// before runs at the title of an earlier start.</summary>
+        static void AtStage(int stage, int coins, Action check, Action before = null)
         {
             const string data = "LocalServer/Players.json";
             var saved = File.Exists(data) ? File.ReadAllText(data) : null;
@@ -31,6 +32,8 @@ namespace MT.Tests
             book.Save();
             try
             {
+                if (before != null)
+                    JobRun.Start(() => { JobRun.WaitForServer(); before(); });
                 JobRun.Start(() =>
                 {
                     JobRun.WaitForServer();
@@ -67,6 +70,26 @@ namespace MT.Tests
             return path;
         }
 
+        /// <summary>Clicks the group's slot of that name, unfolding the group first when it shows its expand button (more than one slot).</summary>
+        static void ClickSlot(string group, string slot)
+        {
+            var expand = "UIRoot/TownMenuCanvas/" + group + "/ButtonParent/ExpandButton";
+            if (PlayerLoop.FindActive(expand) != null)
+                Assert.Null(JobRun.Do("click " + expand));
+            JobRun.Frames(60);
+            Assert.Null(JobRun.Do("click " + PathOf(slot)));
+            JobRun.Frames(120);
+        }
+
+        /// <summary>Buys through the dialog's button; the payment is refused as unpaid and the screen is free after.</summary>
+        static void BuyUnpaid(string button)
+        {
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/" + button));
+            JobRun.Frames(600);
+            Assert.Null(PlayerLoop.FindActive("UIRoot/InputBlockCanvas/Blocker"));
+            Assert.Empty(SyncResources.InAppPayInfo.BoughtIds);
+        }
+
         [Fact]
         public void J32_LimitedCostumeBundleBoughtWithCoins()
         {
@@ -87,7 +110,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J31_TicketMachineGivesOneTicketThenCoolsDown()
+        public void J31_TicketMachineGivesAFreeAndAnAdTicketThatTheCounterShows()
         {
             AtStage(10, 0, () =>
             {
@@ -95,33 +118,50 @@ namespace MT.Tests
                 int tickets = SyncResources.EventTicket;
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/TicketMachine"));
                 JobRun.Frames(120);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/OkButton"));
-                JobRun.Frames(600);
-                Assert.Equal(tickets + 1, SyncResources.EventTicket);
+                foreach (var button in new[] { "OkButton", "AdWatchButton" })
+                {
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/" + button));
+                    JobRun.Frames(400);
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/Foreground"));
+                    JobRun.Frames(400);
+                }
+                Assert.Equal(tickets + 2, SyncResources.EventTicket);
+                Assert.Equal((tickets + 2).ToString(), PlayerLoop.FindActive("UIRoot/PlayerStatusCanvas/EventTicketStatus/Text").GetComponent<UnityEngine.UI.Text>().text);
                 Assert.False(GameSystem.FindModule<TicketMachineModule>().CanReceiveTicket());
             });
         }
 
         [Fact]
-        public void J24_SpecialOfferOpensFromItsSlotAndStaysUnpaid()
+        public void J24_SpecialOfferFromItsSlotShowsItsStorePriceAndEndsUnpaid()
         {
             AtStage(10, 0, () =>
             {
-                var offers = GameSystem.FindModule<SpecialOfferModule>();
-                Assert.True(offers.IsSpecialOfferOnSale);
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/OfferGroup/ButtonParent/ExpandButton"));
-                JobRun.Frames(60);
-                Assert.Null(JobRun.Do("click " + PathOf("SpecialOffer")));
-                JobRun.Frames(120);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/SpecialOfferDialog/OkButton"));
-                JobRun.Frames(600);
-                Assert.True(offers.IsSpecialOfferOnSale);
-                Assert.Empty(SyncResources.InAppPayInfo.BoughtIds);
+                Assert.True(GameSystem.FindModule<SpecialOfferModule>().IsSpecialOfferOnSale);
+                ClickSlot("OfferGroup", "SpecialOffer");
+                Assert.Equal("$4.99", PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialOfferDialog/BuyText").GetComponent<UnityEngine.UI.Text>().text);
+                BuyUnpaid("SpecialOfferDialog/OkButton");
+                Assert.True(GameSystem.FindModule<SpecialOfferModule>().IsSpecialOfferOnSale);
             });
         }
 
         [Fact]
-        public void J25_PiggyBankSellsOnlyOnceItsMinimumIsSaved()
+        public void J24_ChristmasOfferInItsTurnOpensFromItsSlotAndEndsUnpaid()
+        {
+            // The offers' clock moved into the Christmas offer's window, as the dev command "결제상품 타임머신" moves it.
+            AtStage(20, 0, () =>
+            {
+                Assert.Equal("so0005", GameSystem.FindModule<SpecialOfferModule>().GetCurrentLimitedOfferId());
+                ClickSlot("SeasonEventGroup", "ChristmasOffer");
+                BuyUnpaid("ChristmasOfferDialog/OkButton1");
+            }, () =>
+            {
+                BasicStorage.TimeAdjustForDev = EventSchedule.SpecialOffers(DateTime.UtcNow).Find(o => o.Id == "so0005").Begin.AddHours(1) - DateTime.UtcNow;
+                StorageModule.SaveNow<BasicStorage>();
+            });
+        }
+
+        [Fact]
+        public void J25_PiggyBankSellsOnlyOnceItsMinimumIsSavedAndEndsUnpaid()
         {
             AtStage(20, 0, () =>
             {
@@ -129,17 +169,18 @@ namespace MT.Tests
                 Assert.NotNull(piggy.GetItem());
                 const string dialog = "UIRoot/DialogCanvas/BuyPiggyBankDialog";
                 PiggyBankModule.CurrentCoin = 0;
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/OfferGroup/ButtonParent/ExpandButton"));
-                JobRun.Frames(60);
-                foreach (var coins in new[] { 100, 1000 })
+                foreach (var coins in new[] { 100, piggy.GetItem().ArgMin })
                 {
                     piggy.AddCoin(coins);
-                    Assert.Null(JobRun.Do("click " + PathOf("PiggyBank")));
-                    JobRun.Frames(120);
+                    ClickSlot("OfferGroup", "PiggyBank");
                     Assert.Equal(PiggyBankModule.CurrentCoin < piggy.GetItem().ArgMin, PlayerLoop.FindActive(dialog + "/OkButton/Lock") != null);
-                    Assert.Null(JobRun.Do("click " + dialog + "/CloseButton"));
+                    if (PiggyBankModule.CurrentCoin < piggy.GetItem().ArgMin)
+                        Assert.Null(JobRun.Do("click " + dialog + "/CloseButton"));
                     JobRun.Frames(120);
                 }
+                var saved = PiggyBankModule.CurrentCoin;
+                BuyUnpaid("BuyPiggyBankDialog/OkButton");
+                Assert.Equal(saved, PiggyBankModule.CurrentCoin);
             });
         }
 
@@ -155,6 +196,27 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click " + PathOf("SpecialCostumeEvent")));
                 JobRun.Frames(120);
                 Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialCostumeEventDialog"));
+            });
+        }
+
+        [Fact]
+        public void J33_ComebackAfterTheSetAbsenceGainsItsRewardOnce()
+        {
+            int tickets = 0;
+            AtStage(20, 0, () =>
+            {
+                Assert.Equal(1, StashStorage.GetInt(StorageKey.COMEBACK_REWARD_COUNT));
+                Assert.Equal(tickets + 3, SyncResources.EventTicket);
+                var again = new ComebackRewardModule.Check();
+                Assert.True(again.Request());
+                JobRun.Frames(120);
+                Assert.False(again.Success);
+                Assert.Equal(tickets + 3, SyncResources.EventTicket);
+            }, () =>
+            {
+                tickets = SyncResources.EventTicket;
+                StashStorage.SetDateTime(StorageKey.COMEBACK_REWARD_LAST_DATE, TimeModule.Now().AddDays(-ComebackRewardModule.COMEBACK_DAYS));
+                StorageModule.SaveNow<StashStorage>();
             });
         }
     }
