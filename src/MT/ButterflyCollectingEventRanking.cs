@@ -18,7 +18,7 @@ namespace MT
         /// </summary>
         public void Refresh(string eventId, int playerCount, float elapsed01, List<Friend> friends)
         {
-            AddOrUpdate(new RankingInfo { Id = PLAYER_ID, Score = playerCount });
+            AddOrUpdate(new RankingInfo { Id = PLAYER_ID, DisplayName = string.Empty, Score = playerCount });
 
             var random = new Random(StableHash(eventId));
             for (int i = 0; i < RIVAL_COUNT; ++i)

@@ -8,14 +8,17 @@ namespace GameServer
     /// <summary>
     /// Events recur in weekly rounds counted from Monday 2026-01-05 (UTC); an event's id is its type
     /// and round number. Butterfly collecting and costume design take turns week by week; the
-    /// longer events and the offers run for two weeks.
+    /// longer events and the offers run for two weeks. A schedule set in the player file
+    /// (PlayerBook.Events) takes the place of the weekly events.
     /// </summary>
     public static class EventSchedule
     {
         static readonly DateTime epoch = new DateTime(2026, 1, 5, 0, 0, 0, DateTimeKind.Utc);
 
-        public static List<EventInfoRowV2> Events(DateTime utcNow)
+        public static List<EventInfoRowV2> Events(DateTime utcNow, List<EventInfoRowV2> set)
         {
+            if (set != null)
+                return set;
             int week = (int)Math.Floor((utcNow - epoch).TotalDays / 7);
             var events = new List<EventInfoRowV2>()
             {

@@ -14,6 +14,10 @@ namespace GameServer
         public int MainStageLimit = 100;
         public bool Maintenance;
         /// <summary>
+        /// The events the server runs, when set; null runs the weekly schedule of EventSchedule.
+        /// </summary>
+        public List<EventInfoRowV2> Events;
+        /// <summary>
         /// Coin price of each kind a player can buy with coins.
         /// </summary>
         public Dictionary<PurchaseKind, int> Prices = new Dictionary<PurchaseKind, int>()

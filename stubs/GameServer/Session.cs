@@ -114,7 +114,7 @@ namespace GameServer
                     r.PayItems = book.PayItems.Concat(EventSchedule.PayItems()).ToList();
                     r.StageAdjustRows = new List<StageAdjustRow>();
                     r.StageFixRows = new List<StageFixRow>();
-                    r.EventInfos = EventSchedule.Events(DateTime.UtcNow);
+                    r.EventInfos = EventSchedule.Events(DateTime.UtcNow, book.Events);
                     r.SpecialOffers = EventSchedule.SpecialOffers(DateTime.UtcNow);
                     r.MainStageNumber = player.MainStageNumber;
                     r.MainStageLimit = book.MainStageLimit;
