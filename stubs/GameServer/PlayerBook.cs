@@ -19,6 +19,10 @@ namespace GameServer
         public string RepeatStageGroup = "Repeat01";
         public bool Maintenance;
         /// <summary>
+        /// The events the server runs, when set; null runs the weekly schedule of EventSchedule.
+        /// </summary>
+        public List<EventInfoRowV2> Events;
+        /// <summary>
         /// Coin price of each kind a player can buy with coins.
         /// </summary>
         public Dictionary<PurchaseKind, int> Prices = new Dictionary<PurchaseKind, int>()
