@@ -105,6 +105,9 @@ public class AppStateModule : Module
 		}
 		else
 		{
+			// A boot-to-stage call comes during Loading; the dialog needs the modules Loading adds as it ends.
+			while (fsm.CurrentState == State.Loading)
+				yield return null;
 			playInfo = StagePlayInfo.CreateWithOther(msg.PlayInfo);
 
 			var stageFile = StageFile.Load(playInfo.StageFileName, true, playInfo.LoadFromHdd);

@@ -24,6 +24,21 @@ namespace MT
         [Handler]
         private void Handler(DifficultyController.Changed msg)
         {
+            Show();
+        }
+
+        /// <summary>
+        /// The first Changed comes from the controller's setup, before it can be found; the
+        /// domain's Initialized follows once it can.
+        /// </summary>
+        [Handler]
+        private void Handler(StageDomain.Initialized msg)
+        {
+            Show();
+        }
+
+        private void Show()
+        {
             var controller = EntitySystem.Get<DifficultyController>();
             if (controller == null || !GameSystem.CommandManager.IsEnabled)
                 return;

@@ -13,6 +13,8 @@ namespace MT
         [Injection] StageData stageData;
         [Injection] ItemModule itemModule;
 
+        protected override string LockedTutorial => Model.I18N.GetText(stageData.PlayInfo.Partner == Common.PartnerCharacter.Jamie ? "tutorial_booster6Locked" : "tutorial_jerome_booster6Locked");
+
         protected override bool OnSetup(RectTransform rootTr)
         {
             if (!base.OnSetup(rootTr))
@@ -22,6 +24,7 @@ namespace MT
             IsInfinity = itemModule.IsInfinity(ItemType.Hammer);
             IsLocked = !ItemModule.IsUnlocked(stageData.PlayInfo, ItemType.Hammer);
             IsMasked = false;
+            BuyRequest = new ItemModule.HammerBuyRequest();
             return true;
         }
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using Melvezo;
+using MT.Common;
 using MT.Protocol;
 using UnityEngine;
 
@@ -16,6 +17,7 @@ namespace MT
         public class Cancel : MessageBase { }
         public class EraserBuyRequest : RequestBase { }
         public class ScissorsBuyRequest : RequestBase { }
+        public class HammerBuyRequest : RequestBase { }
 
         public class IsItemUsableQuery : QueryBase
         {
@@ -60,6 +62,13 @@ namespace MT
         IEnumerator Handler(ScissorsBuyRequest req)
         {
             yield return Buy(PurchaseKind.Scissor);
+            yield return Exit.Reply(req);
+        }
+
+        [RequestHandler]
+        IEnumerator Handler(HammerBuyRequest req)
+        {
+            yield return Buy(PurchaseKind.Hammer);
             yield return Exit.Reply(req);
         }
 
@@ -146,14 +155,13 @@ namespace MT
             }
         }
 
+        /// <summary>
+        /// Reported to the game server (ItemUsedReq), which counts it and sends the totals back.
+        /// </summary>
         void Spend(ItemType item)
         {
-            switch (item)
-            {
-                case ItemType.Eraser: Inventory.Eraser = Mathf.Max(Inventory.Eraser - 1, 0); break;
-                case ItemType.Scissors: Inventory.Scissors = Mathf.Max(Inventory.Scissors - 1, 0); break;
-                case ItemType.Hammer: Inventory.Hammer = Mathf.Max(Inventory.Hammer - 1, 0); break;
-            }
+            var type = item == ItemType.Eraser ? ServerItemType.Eraser : item == ItemType.Scissors ? ServerItemType.Scissors : ServerItemType.Hammer;
+            GameSystem.FindModule<SyncReportModule>().UseItem(ServerItem.NewStackable(type, 1));
         }
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace MT
 {
     /// <summary>
-    /// The stage camera ("2DRoot/Camera"): set on a cell position or scrolled to a scene.
+    /// The stage camera ("2DRoot/Camera"): sized to a scene, set on a cell position or scrolled to a scene.
     /// </summary>
     public class StageCameraController : ResettableEntity
     {
@@ -21,13 +21,23 @@ namespace MT
         public Camera Camera { get { return camera; } }
         public Vector2 CellPos { get; private set; }
 
+        float sizeBefore;
+
+        /// <summary>
+        /// Zooms the camera so that one scene of the board (SCENE_WIDTH by SCENE_HEIGHT cells) is
+        /// wholly on screen; the size it had is given back at cleanup.
+        /// </summary>
         protected override bool OnSetup()
         {
+            sizeBefore = camera.orthographicSize;
+            camera.orthographicSize = Mathf.Max(Coordinates.SCENE_HEIGHT * Coordinates.CELL_SIZE,
+                Coordinates.SCENE_WIDTH * Coordinates.CELL_SIZE / camera.aspect) / 2f;
             return true;
         }
 
         protected override void OnCleanup()
         {
+            camera.orthographicSize = sizeBefore;
         }
 
         public void Set(Vector2 cellPos)

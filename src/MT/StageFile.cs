@@ -40,7 +40,8 @@ namespace MT
 
         /// <summary>
         /// With useCache the file last loaded under that name is handed back, so changes made to
-        /// it (StageAdjustModule) reach the stage. loadFromHdd reads fileName as a path on disk.
+        /// it (StageAdjustModule) reach the stage. loadFromHdd reads fileName as a path on disk
+        /// when a file is there; a bare stage name (Scouter's -stageName Main_001) is the stage of that name.
         /// Null, with an error, when it cannot be read.
         /// </summary>
         public static StageFile Load(string fileName, bool useCache, bool loadFromHdd)
@@ -49,10 +50,9 @@ namespace MT
                 return cached;
 
             string text = null;
-            if (loadFromHdd)
+            if (loadFromHdd && File.Exists(fileName))
             {
-                if (File.Exists(fileName))
-                    text = File.ReadAllText(fileName);
+                text = File.ReadAllText(fileName);
             }
             else
             {

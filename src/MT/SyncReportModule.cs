@@ -131,6 +131,12 @@ namespace MT
             return true;
         }
 
+        public void UseItem(ServerItem item)
+        {
+            Client.Remove(item);
+            Post(new ItemUsedReq() { UsedItems = new List<ServerItem>() { item } });
+        }
+
         public void UseStar(int count)
         {
             Client.Star -= count;
