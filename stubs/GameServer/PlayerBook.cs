@@ -11,8 +11,17 @@ namespace GameServer
     {
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public long LastUserId;
-        public int MainStageLimit = 100;
+        public long LastMailId;
+        /// <summary>
+        /// The last Main stage of the stage table; past it a player gets the repeat group.
+        /// </summary>
+        public int MainStageLimit = 300;
+        public string RepeatStageGroup = "Repeat01";
         public bool Maintenance;
+        /// <summary>
+        /// The events the server runs, when set; null runs the weekly schedule of EventSchedule.
+        /// </summary>
+        public List<EventInfoRowV2> Events;
         /// <summary>
         /// Coin price of each kind a player can buy with coins.
         /// </summary>
