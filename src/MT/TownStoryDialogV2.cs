@@ -653,6 +653,9 @@ namespace MT
             if (isChapterCleared)
                 yield return WaitFor.GameSeconds(0.3f);
 
+            // Only the episode-end reopen above takes the cleared-quest path; the quests unlocked
+            // below are taken into the current quests at once, so the next open rebuilds the list.
+            clearedQuestId = null;
             yield return storyQuest.UpdateUnlockableQuest();
             new CharacterViewModule.SetCharacterVisibleCall()
             {

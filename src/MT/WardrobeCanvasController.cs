@@ -528,6 +528,7 @@ namespace MT
 		[Handler("./CustomizeTab")]
 		private void Handler_CustomizeTab(InputAssistant.BoolValueChanged msg)
 		{
+			customizeContentRootTr.SetActive(msg.Value);
 			if (msg.Value)
 			{
 				HapticModule.TriggerHaptic(HapticType.UI);
@@ -539,6 +540,7 @@ namespace MT
 		[Handler("./CosmeticTab")]
 		private void CosmeticTab(InputAssistant.BoolValueChanged msg)
 		{
+			cosmeticContentRootTr.SetActive(msg.Value);
 			if (msg.Value)
 			{
 				HapticModule.TriggerHaptic(HapticType.UI);
@@ -550,6 +552,7 @@ namespace MT
 		[Handler("./JacketTab")]
 		private void Handler_JacketTab(InputAssistant.BoolValueChanged msg)
 		{
+			jacketContentRootTr.SetActive(msg.Value);
 			if (msg.Value)
 			{
 				HapticModule.TriggerHaptic(HapticType.UI);
@@ -561,6 +564,7 @@ namespace MT
 		[Handler("./PantsTab")]
 		private void Handler_PantsTab(InputAssistant.BoolValueChanged msg)
 		{
+			pantsContentRootTr.SetActive(msg.Value);
 			if (msg.Value)
 			{
 				HapticModule.TriggerHaptic(HapticType.UI);

@@ -8,7 +8,7 @@ namespace MT
 {
     /// <summary>
     /// The world map: a button for each region shown on it (RegionTable.WorldMapVisible); an
-    /// unlocked region is moved to, a locked one is reported as UnselectableRegionClicked.
+    /// unlocked region (or the default one) is moved to, a locked one is reported as UnselectableRegionClicked.
     /// </summary>
     public class WorldMapModule : Module
     {
@@ -108,7 +108,8 @@ namespace MT
 
             var regionId = msg.GameObject.name;
             if (!GameDB.RegionTable.IdMap.ContainsKey(regionId)) return;
-            if (StoryStorage.CheckRegionUnlocked(regionId)) selectedRegionId = regionId;
+            // The default region is never stored as unlocked, but the town always falls back to it.
+            if (StoryStorage.CheckRegionUnlocked(regionId) || regionId == TownModule.DEFAULT_REGION_ID) selectedRegionId = regionId;
             else new UnselectableRegionClicked { RegionId = regionId }.Dispatch();
         }
 

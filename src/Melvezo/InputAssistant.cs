@@ -8,6 +8,9 @@ namespace Melvezo
     /// Put on a UI object: its pointer events and value changes are dispatched as messages whose
     /// filter is the object's path, to the DispatcherNodeComponents above it and then to all.
     /// A Button's Clicked comes from its onClick, so only while it is interactable.
+    /// An object that the code names by its data (a list item named "jerome" or "Street") has the
+    /// name its handlers know it by (such as "CharacterShortcut" or "BackgroundItem") set in its view
+    /// as pathName, and that name ends the path instead of its own.
     /// </summary>
     public class InputAssistant : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IScrollHandler
     {
@@ -48,6 +51,9 @@ namespace Melvezo
             public GameObject GameObject;
             public float Value;
         }
+
+        [SerializeField]
+        private string pathName;
 
         private readonly NodeForwarder forwarder = new NodeForwarder();
         private Button button;
@@ -99,7 +105,9 @@ namespace Melvezo
 
         private void Send(MessageBase msg)
         {
-            forwarder.Dispatch(null, msg, transform.GetFullName());
+            var path = string.IsNullOrEmpty(pathName) ? transform.GetFullName()
+                : transform.parent != null ? transform.parent.GetFullName() + "/" + pathName : pathName;
+            forwarder.Dispatch(null, msg, path);
         }
     }
 }
