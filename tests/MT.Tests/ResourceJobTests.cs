@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Melvezo;
@@ -238,6 +239,45 @@ namespace MT.Tests
                 Click(Dialogs + "AdRewardDialog/OkButton", 120);
                 Assert.Equal(3, Heart.CurrentState.Count);
                 Assert.False(GameSystem.FindModule<AdModule>().IsWatching);
+            });
+        }
+
+        [Fact]
+        public void J22_J19_CoinShopAdAddsItsCoinsOnTheServer()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var coin = SyncResources.Coin;
+                Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                Click(Dialogs + "CoinShopDialog/AdWatchButton", 300);
+                Click(Dialogs + "AdRewardDialog/OkButton", 300);
+                Assert.Equal(coin + 50, GameSystem.FindModule<InventoryModule>().Server.Coin);
+                Assert.Equal(coin + 50, SyncResources.Coin);
+            });
+        }
+
+        public class Replies : Module
+        {
+            public readonly List<string> Names = new List<string>();
+
+            [ReplyHandler]
+            void Handler(Protocol.CheckOfferwallReq req) => Names.Add("check " + req.Success);
+
+            [ReplyHandler]
+            void Handler(Protocol.FetchMailsReq req) => Names.Add("fetch " + req.Success);
+        }
+
+        [Fact]
+        public void J23_OfferwallOpensClosesThenTheServerIsCheckedAndMailsFetched()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var replies = new Replies();
+                GameSystem.RegisterModule(replies);
+                Click("UIRoot/TownMenuCanvas/Offerwall", 60 * 12);
+                Assert.Equal(new[] { "check True", "fetch True", "fetch True", "fetch True" }, replies.Names);
             });
         }
 
