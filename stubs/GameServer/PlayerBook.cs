@@ -12,15 +12,23 @@ namespace GameServer
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public long LastUserId;
         public long LastMailId;
-        public int MainStageLimit = 100;
+        /// <summary>
+        /// The last Main stage of the stage table; past it a player gets the repeat group.
+        /// </summary>
+        public int MainStageLimit = 300;
+        public string RepeatStageGroup = "Repeat01";
         public bool Maintenance;
+        /// <summary>
+        /// The events the server runs, when set; null runs the weekly schedule of EventSchedule.
+        /// </summary>
+        public List<EventInfoRowV2> Events;
         /// <summary>
         /// Coin price of each kind a player can buy with coins.
         /// </summary>
         public Dictionary<PurchaseKind, int> Prices = new Dictionary<PurchaseKind, int>()
         {
             { PurchaseKind.HeartFull, 900 }, { PurchaseKind.BatteryFull, 900 },
-            { PurchaseKind.BoosterRocketAndButterfly, 1300 }, { PurchaseKind.BoosterBomb, 900 }, { PurchaseKind.BoosterCube, 1900 },
+            { PurchaseKind.BoosterRocketAndButterfly, 1300 }, { PurchaseKind.BoosterCube, 900 }, { PurchaseKind.BoosterBomb, 1900 },
             { PurchaseKind.Eraser, 1900 }, { PurchaseKind.Scissor, 3800 }, { PurchaseKind.Hammer, 3800 },
             { PurchaseKind.MoreTurnLv1, 900 }, { PurchaseKind.MoreTurnLv2, 1200 }, { PurchaseKind.MoreTurnLv3, 2000 },
             { PurchaseKind.MoreTurnLv4, 2800 }, { PurchaseKind.MoreTurnLv5, 3300 },

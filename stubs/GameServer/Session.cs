@@ -122,10 +122,11 @@ namespace GameServer
                     r.PayItems = book.PayItems.Concat(EventSchedule.PayItems()).ToList();
                     r.StageAdjustRows = new List<StageAdjustRow>();
                     r.StageFixRows = new List<StageFixRow>();
-                    r.EventInfos = EventSchedule.Events(DateTime.UtcNow);
+                    r.EventInfos = EventSchedule.Events(DateTime.UtcNow, book.Events);
                     r.SpecialOffers = EventSchedule.SpecialOffers(DateTime.UtcNow);
                     r.MainStageNumber = player.MainStageNumber;
                     r.MainStageLimit = book.MainStageLimit;
+                    r.RepeatStageGroup = player.MainStageNumber > book.MainStageLimit ? book.RepeatStageGroup : null;
                     r.TotalItems = TotalItems();
                     r.SnsId = player.SnsId;
                     r.Friends = Mailbox.Friends(book, player);
@@ -224,7 +225,7 @@ namespace GameServer
                     r.Solid = player.DailyReward;
                     return r.Result == DailyRewardReqResult.OK;
                 case PreparePayReq r:
-                    return book.PayItems.Exists(i => i.ProductId == r.ProductId);
+                    return book.PayItems.Concat(EventSchedule.PayItems()).Any(i => i.ProductId == r.ProductId);
                 case PayReq r:
                     r.Result = r.ToyBillingInfo == null ? PayReqResult.InvalidParameter : PayReqResult.StampInvalid;
                     return false;
