@@ -1,4 +1,4 @@
-// Stand-in for the publisher SDK's NPA.Toy: a local guest account kept under the persistent data path; billing answers unpaid; nothing is sent anywhere.
+// Stand-in for the publisher SDK's NPA.Toy: a local guest account kept under the persistent data path; billing answers unpaid, with the store's prices from its catalog; nothing is sent anywhere.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
