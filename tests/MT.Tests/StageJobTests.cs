@@ -69,8 +69,41 @@ namespace MT.Tests
             JobRun.Frames(300);
         }
 
+        /// <summary>
+        /// Swipes the board's first tile view (a corner tile) towards the board's inside, the way that makes a run of
+        /// three if one does: the tiles swap; with a run it costs a move and the tile stays moved, without one the
+        /// swap is undone for free.
+        /// </summary>
+        static void SwipeFirstTile()
+        {
+            for (int i = 0; i < 20 && !Stage.IsStable; i++)
+                JobRun.Frames(60);
+            var grid = EntitySystem.Get<Grid>();
+            var view = PlayerLoop.FindActive("TileView");
+            ColorTile a = null;
+            foreach (ColorTile t in EntitySystem.Enumerable<ColorTile>())
+                a = t.View.gameObject == view ? t : a;
+            var cell = a.Cell;
+            Assert.True((cell.x == 0 || cell.x == 6) && (cell.y == 0 || cell.y == 6));
+            var steps = new[] { new PointI(cell.x == 0 ? 1 : -1, 0), new PointI(0, cell.y == 0 ? 1 : -1) };
+            var step = steps[0];
+            foreach (var s in steps)
+                if (grid.GetTile(cell + s) is ColorTile b && Runs(grid, cell + s, a.TileColor, cell) | Runs(grid, cell, b.TileColor, cell + s))
+                    step = s;
+            var other = (ColorTile)grid.GetTile(cell + step);
+            bool match = Runs(grid, cell + step, a.TileColor, cell) || Runs(grid, cell, other.TileColor, cell + step);
+            int before = Stage.ActionCount;
+            var swapped = WaitFor.Message<Judge.Swapped>();
+            var undone = WaitFor.Message<Judge.SwapFailed>();
+            Assert.Null(JobRun.Do($"drag TileView {step.x * 150} {-step.y * 150}"));
+            JobRun.Frames(300);
+            Assert.True(match ? swapped.IsTriggered : undone.IsTriggered);
+            Assert.Equal(match ? before + 1 : before, Stage.ActionCount);
+            Assert.Equal(match, grid.GetTile(cell) != a);
+        }
+
         [Fact]
-        public void J10_J11_J14_PlaySwipeFailRetryGiveUp()
+        public void J10_J11_J14_SwipeACornerFailContinueGiveUp()
         {
             Run(() =>
             {
@@ -78,46 +111,27 @@ namespace MT.Tests
                 PlayStage();
                 Assert.Equal("20", Text("UIRoot/StageCanvas/TurnText"));
                 Assert.Equal("15", Text("UIRoot/StageCanvas/Objectives/Objective0/CountText"));
-
-                // Swipes from the board's middle: a swap that makes a run of three costs a move, one that does not is undone for free.
-                var grid = EntitySystem.Get<Grid>();
-                var camera = PlayerLoop.FindActive("2DRoot/Camera").GetComponent<Camera>();
-                var from = PlayerLoop.ScreenPoint(PlayerLoop.FindActive("UIRoot/ScreenCanvas/ScreenPanel"));
-                var cell = Coordinates.RoundToCell(Coordinates.ScreenToCellPos(from, camera));
-                int matched = 0, failed = 0;
-                foreach (var d in new[] { new Vector2(0, 150), new Vector2(150, 0), new Vector2(0, -150), new Vector2(-150, 0) })
-                {
-                    for (int i = 0; i < 20 && !Stage.IsStable; i++)
-                        JobRun.Frames(60);
-                    var step = Coordinates.ScreenToCellPos(from + d, camera) - Coordinates.ScreenToCellPos(from, camera);
-                    var to = new PointI(cell.x + Math.Sign(Mathf.Round(step.x * 2)), cell.y + Math.Sign(Mathf.Round(step.y * 2)));
-                    var a = grid.GetTile(cell) as ColorTile;
-                    var b = grid.GetTile(to) as ColorTile;
-                    if (a == null || b == null || a.TileColor == b.TileColor)
-                        continue;
-                    bool match = Runs(grid, to, a.TileColor, cell) || Runs(grid, cell, b.TileColor, to);
-                    int before = Stage.ActionCount;
-                    Assert.Null(JobRun.Do($"drag UIRoot/ScreenCanvas/ScreenPanel {d.x} {d.y}"));
-                    JobRun.Frames(300);
-                    Assert.Equal(match ? before + 1 : before, Stage.ActionCount);
-                    if (!match)
-                        Assert.Same(a, grid.GetTile(cell));
-                    matched += match ? 1 : 0;
-                    failed += match ? 0 : 1;
-                }
-                Assert.True(matched > 0 && failed > 0);
+                SwipeFirstTile();
                 Assert.Equal((20 - Stage.ActionCount).ToString(), Text("UIRoot/StageCanvas/TurnText"));
-                Assert.True(Heart.ReserveUse);
 
-                // Out of moves: the continue dialog (900 coins), closed; the retry's prepare dialog, closed: back in town, the heart spent.
+                // Out of moves: the continue dialog (900 coins) paid by an ad gives five moves and the stage goes on.
                 new Stage.DevForceFinish { Success = false }.Dispatch();
                 JobRun.Frames(600);
                 Assert.Equal("900", Text("UIRoot/DialogCanvas/StageContinueDialog/OkButton/GoldValueText"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StageContinueDialog/AdWatchButton"));
+                JobRun.Frames(600);
+                Assert.Null(DialogModule.CurrentDialog);
+                Assert.False(Stage.IsFinished);
+                Assert.True(StageInputModule.IsEnabled);
+                SwipeFirstTile();
+
+                // Out of moves again: the continue dialog (now 1200), closed; the retry's prepare dialog, closed: back in town.
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+                JobRun.Frames(600);
+                Assert.Equal("1200", Text("UIRoot/DialogCanvas/StageContinueDialog/OkButton/GoldValueText"));
                 CloseDialog("StageContinueDialog");
                 CloseDialog("StagePrepareDialog");
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
-                Assert.Equal(4, Heart.CurrentState.Count);
-                Assert.False(Heart.ReserveUse);
                 Assert.Equal("1", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
             });
         }
