@@ -18,13 +18,13 @@ namespace MT.Tests
         const string Settings = "UIRoot/CustomDialogCanvas/GameSettingDialog/";
 
         /// <summary>Starts; the server's dev requests make a fresh player at stage 25 (past the tutorials); then the town.</summary>
-        static void InTown(Action check, Action atTitle = null)
+        static void InTown(Action check, Action atTitle = null, int stage = 25)
         {
             JobRun.Start(() =>
             {
                 atTitle?.Invoke();
                 JobRun.WaitForServer();
-                var setup = Chore.Execute(Setup());
+                var setup = Chore.Execute(Setup(stage));
                 for (int i = 0; i < 300 && !setup.IsDone; i++)
                     JobRun.Frames(10);
                 JobRun.ToTown();
@@ -32,10 +32,10 @@ namespace MT.Tests
             });
         }
 
-        static IEnumerator Setup()
+        static IEnumerator Setup(int stage)
         {
             yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
-            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = stage });
             GameSystem.FindModule<ServerModule>().Close();
             yield return ServerModule.TryOpen();
         }
@@ -155,6 +155,30 @@ namespace MT.Tests
                 Click(Dialogs + "BuyBatteryPackDialog/OkButton", 120);
                 Assert.Equal(BatteryPack.MAX_COUNT, BatteryPack.CurrentCount);
                 Assert.Equal(coin - BatteryPack.BUY_PRICE, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J18_AfterTheStudioEventOpensTheTownLoadsWithItsMenusAndBatteryCounter()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
+                Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "스튜디오 이벤트 오픈"));
+                Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventPlayable());
+            }, stage: 30);
+            JobRun.Start(() =>
+            {
+                JobRun.WaitForServer();
+                JobRun.ToTown();
+                PassPopups();
+                Assert.True(Shown("UIRoot/TownMenuCanvas/MailBox"));
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/HeartStatus"));
+                Assert.True(Shown("UIRoot/TownMenuCanvas/NonstopEventInfo/ProgressBar/Film_0/Case"));
+                new PlayerStatus.SetVisibleCall { VisibleStatus = StatusType.NonstopEventDefault, IsInstant = true }.Dispatch();
+                JobRun.Frames(10);
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/BatteryPackStatus"));
             });
         }
 
