@@ -16,7 +16,7 @@ namespace MT
 		[Injection]
 		private SpecialOfferModule specialOfferModule;
 
-		[Prefab("Town/Menu/ChristmasOffer", null, null)]
+		[Prefab("Town/Menu/ChristmasOffer", "UIRoot/TownMenuCanvas", "ChristmasOffer")]
 		public override RectTransform RectTr { get; protected set; }
 
 		[Prefab("Town/Menu/ChristmasOffer", null, null)]
