@@ -12,7 +12,11 @@ namespace GameServer
         public Dictionary<string, Player> Players = new Dictionary<string, Player>();
         public long LastUserId;
         public long LastMailId;
-        public int MainStageLimit = 100;
+        /// <summary>
+        /// The last Main stage of the stage table; past it a player gets the repeat group.
+        /// </summary>
+        public int MainStageLimit = 300;
+        public string RepeatStageGroup = "Repeat01";
         public bool Maintenance;
         /// <summary>
         /// The events the server runs, when set; null runs the weekly schedule of EventSchedule.
