@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GameServer;
+using Melvezo;
+using MT.Common;
+using MT.Model;
+using UnityEngine;
+using Xunit;
+
+namespace MT.Tests
+{
+    [Collection("Global")]
+    public class EventBeginJobTests
+    {
+        /// <summary>A player at the given main stage (the local server's record) with these events scheduled, from the title into the town, its popups closed.</summary>
+        static void Run(int stage, string[] events, Action check)
+        {
+            foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            JobRun.Start(() => JobRun.WaitForServer());
+            var book = PlayerBook.Load("LocalServer/Players.json");
+            foreach (var player in book.Players.Values)
+                player.MainStageNumber = stage;
+            var begin = DateTime.UtcNow.Date.AddDays(-1);
+            book.Events = new List<EventInfoRowV2>();
+            foreach (var type in events)
+                book.Events.Add(new EventInfoRowV2 { Id = type + "900", Type = type, Begin = begin, End = begin.AddDays(10), Active = true, ArgsForClient = string.Empty });
+            book.Save();
+            UnityEngine.Random.InitState(2);
+            JobRun.Start(() =>
+            {
+                JobRun.WaitForServer();
+                Assert.Null(JobRun.ToTown());
+                CloseAll();
+                check();
+            });
+        }
+
+        /// <summary>Closes the popups with the back key until the town's popup sequence ends; the dialogs seen.</summary>
+        static List<string> CloseAll()
+        {
+            var seen = new List<string>();
+            for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+            {
+                var dialog = DialogModule.CurrentDialog;
+                if (dialog != null && GameSystem.FindModule<DialogModule>().AnyVisible())
+                {
+                    seen.Add(dialog is PrefabDialog p ? p.Tr.name : dialog.GetType().Name);
+                    JobRun.Do(dialog is DailyRewardDialog ? "click UIRoot/DialogCanvas/" + dialog.Tr.name + "/OkButton" : "key Escape");
+                }
+                JobRun.Frames(120);
+            }
+            return seen;
+        }
+
+        /// <summary>Plays the next main stage to a clear and comes back to the town; the popups seen there.</summary>
+        static List<string> ClearStage()
+        {
+            PlayStage();
+            return CloseAll();
+        }
+
+        /// <summary>Plays the next main stage to a clear (the dev finish) and taps the result's OK.</summary>
+        static void PlayStage()
+        {
+            Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+            Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+            for (int i = 0; i < 20 && !(JobRun.State == AppStateModule.State.Stage && EntitySystem.Get<Stage>()?.IsStable == true); i++)
+                JobRun.Frames(60);
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            Until("UIRoot/StageResultCanvas/Summary/OkButton");
+            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            for (int i = 0; i < 20 && JobRun.State != AppStateModule.State.Town; i++)
+                JobRun.Frames(60);
+        }
+
+        /// <summary>Runs frames until the object at the path is active (at most 3600), then lets it settle.</summary>
+        static void Until(string path)
+        {
+            for (int i = 0; i < 60 && PlayerLoop.FindActive(path) == null; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(120);
+        }
+
+        static string Text(string path) => PlayerLoop.FindActive(path)?.GetComponent<UnityEngine.UI.Text>()?.text;
+
+        [Fact]
+        public void J26_J28_J29_EventsBeginAfterAStageAndCountItsClears()
+        {
+            Run(26, new[] { "ButterflyCollectingEvent", "CostumeDesignEvent", "tailorClassEvent", "SpecialCostumeEvent" }, () =>
+            {
+                var butterfly = GameSystem.FindModule<ButterflyCollectingEventModule>();
+                var tailor = GameSystem.FindModule<TailorClassEventModule>();
+                var costume = GameSystem.FindModule<SpecialCostumeEventModule>();
+                Assert.False(tailor.IsEventOn());
+
+                // The first clear: the butterfly event's ranking and the special costume event begin; costume design waits while butterflies are collected.
+                PlayStage();
+                Until("UIRoot/DialogCanvas/ButterflyCollectingEventRankingDialog");
+                Assert.Equal(I18N.GetText("desc_butterflyCollectionEnter"), Text("UIRoot/DialogCanvas/ButterflyCollectingEventRankingDialog/Description"));
+                Assert.Equal(10, PlayerLoop.FindActive("UIRoot/DialogCanvas/ButterflyCollectingEventRankingDialog/List").transform.childCount);
+                Assert.Contains("SpecialCostumeEventDialog", CloseAll());
+                Assert.Equal(ButterflyCollectingEventModule.State.Enter, butterfly.GetEventState());
+                Assert.Null(GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>());
+                Assert.Equal(1, costume.StageClearCount);
+
+                // The next clear begins the tailoring class; the one after counts a win.
+                Assert.Contains("TailoringClassInfoDialog", ClearStage());
+                Assert.True(tailor.IsEventOn());
+                Assert.Equal(0, tailor.TailorClassWinCount);
+                ClearStage();
+                Assert.Equal(1, tailor.TailorClassWinCount);
+                Assert.Equal(3, costume.StageClearCount);
+            });
+        }
+
+        [Fact]
+        public void J27_CostumeDesignBeginsAndCountsTheBombsOfAStage()
+        {
+            Run(26, new[] { "CostumeDesignEvent" }, () =>
+            {
+                var design = GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>();
+                Assert.NotNull(design);
+                Assert.Equal(0, design.RemainUsedBombCount);
+                ClearStage();
+                Assert.True(design.RemainUsedBombCount > 0);
+            });
+        }
+    }
+}
