@@ -1,11 +1,18 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Melvezo;
 using MT.Model;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace MT.Tests
 {
@@ -24,6 +31,92 @@ namespace MT.Tests
             Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == name)));
             JobRun.Frames(2);
             Assert.Null(PlayerLoop.FindActive("UIRoot/DebugMenuCanvas/Panel"));
+        }
+
+        /// <summary>Starts; the server's dev requests put a fresh player at stage 25 (past the tutorials); the town with its popups closed by Escape.</summary>
+        static void InTown(Action check)
+        {
+            JobRun.Start(() =>
+            {
+                WaitOpened();
+                var setup = Chore.Execute(Setup());
+                for (int i = 0; i < 300 && !setup.IsDone; i++)
+                    JobRun.Frames(10);
+                JobRun.ToTown();
+                for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+                {
+                    if (DialogModule.CurrentDialog != null)
+                        JobRun.Do("key Escape");
+                    JobRun.Frames(60);
+                }
+                check();
+            });
+        }
+
+        static IEnumerator Setup()
+        {
+            yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
+            GameSystem.FindModule<ServerModule>().Close();
+            yield return ServerModule.TryOpen();
+        }
+
+        [Fact]
+        public void J1_J42_TheSplashShowsBeforeTheTitleAndShowLogPanelTheLog()
+        {
+            GameSystem.Config["ShowLogPanel"] = "True";
+            StoryQuestDB.Data.Clear();
+            SceneManager.LoadScene("Main");
+            try
+            {
+                JobRun.Frames(30);
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas(Clone)/Logo"));
+                Assert.Null(PlayerLoop.FindActive("UIRoot/TitleCanvas"));
+                JobRun.Frames(570);
+                Assert.Null(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas(Clone)"));
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/TitleCanvas/Touch"));
+                Debug.Log("J42");
+                JobRun.Frames(2);
+                Assert.Contains(PlayerLoop.FindActive("UIRoot/LogCanvas/Content").GetComponentsInChildren<Text>(), t => t.text == "J42");
+            }
+            finally
+            {
+                foreach (var name in new[] { "Execution", "EventSystem", "UIRoot", "2DRoot", "Data" })
+                    Object.DestroyImmediate(GameObject.Find(name));
+                GameSystem.Cleanup();
+            }
+        }
+
+        [Fact]
+        public void J37_EscapeClosesTheSettings()
+        {
+            InTown(() =>
+            {
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/GameSetting"));
+                JobRun.Frames(60);
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/CustomDialogCanvas/GameSettingDialog"));
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.Null(PlayerLoop.FindActive("UIRoot/CustomDialogCanvas"));
+                Assert.Null(DialogModule.CurrentDialog);
+            });
+        }
+
+        [Fact]
+        public void J40_RegionCommandMovesTheTownToTheTypedRegion()
+        {
+            InTown(() =>
+            {
+                var town = GameSystem.FindModule<TownModule>();
+                Assert.NotEqual("RunwayHall", town.GetCurrentRegionId());
+                Command("지역맵 로드");
+                var dialog = Assert.IsType<InputDialog>(DialogModule.CurrentDialog);
+                dialog.Input = "RunwayHall";
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                JobRun.Frames(300);
+                Assert.Equal("RunwayHall", town.GetCurrentRegionId());
+            });
         }
 
         [Fact]
@@ -146,6 +239,82 @@ namespace MT.Tests
                     JobRun.Frames(1);
                 Assert.Equal(coin + 3000, SyncResources.Coin);
             });
+        }
+
+        [Fact]
+        public void J41_ShowFpsAndShowMemoryShowTheFrameRateAndMemory()
+        {
+            GameSystem.Config["UIOptions.ShowFps"] = "True";
+            GameSystem.Config["UIOptions.ShowMemory"] = "True";
+            try
+            {
+                JobRun.Start(() =>
+                {
+                    Assert.StartsWith("FPS 6", PlayerLoop.FindActive("UIRoot/DebugMenuCanvas/FpsText").GetComponent<Text>().text);
+                    Assert.StartsWith("MEM ", PlayerLoop.FindActive("UIRoot/DebugMenuCanvas/MemoryText").GetComponent<Text>().text);
+                    UIOptions.ShowFps = false;
+                    JobRun.Frames(2);
+                    Assert.Null(PlayerLoop.FindActive("UIRoot/DebugMenuCanvas/FpsText"));
+                });
+            }
+            finally
+            {
+                UIOptions.ShowFps = UIOptions.ShowMemory = false;
+                EditorLocalPrefsAccess.DeleteKey("DevVariable.UIOptions.ShowFps");
+                EditorLocalPrefsAccess.DeleteKey("DevVariable.UIOptions.ShowMemory");
+            }
+        }
+
+        [Fact]
+        public void J42_RemoteLogsReachLocalListenersAndTheEditorsCommandRuns()
+        {
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:18101/");
+            http.Start();
+            var posted = new System.Collections.Concurrent.ConcurrentBag<string>();
+            Task.Run(() =>
+            {
+                while (http.IsListening)
+                {
+                    var context = http.GetContext();
+                    posted.Add(context.Request.Url.AbsolutePath + " " + WebUtility.UrlDecode(new StreamReader(context.Request.InputStream).ReadToEnd()));
+                    context.Response.Close();
+                }
+            });
+            var editor = new TcpListener(IPAddress.Loopback, 54321);
+            editor.Start();
+            GameSystem.Config["EnableSlackLog"] = GameSystem.Config["EnableSheetLog"] = GameSystem.Config["EnableEditorCommandClient"] = "True";
+            GameSystem.Config["SlackLogHookUrl"] = "http://127.0.0.1:18101/slack";
+            GameSystem.Config["SheetLogUrl"] = "http://127.0.0.1:18101/sheet";
+            GameSystem.Config["BuildHostIP"] = "127.0.0.1";
+            try
+            {
+                JobRun.Start(() =>
+                {
+                    var accepted = editor.AcceptTcpClientAsync();
+                    Assert.True(accepted.Wait(10000));
+                    using (var client = accepted.Result)
+                    {
+                        var stream = client.GetStream();
+                        stream.ReadTimeout = 10000;
+                        stream.Write(Encoding.UTF8.GetBytes("테스트 로그\n"));
+                        JobRun.Frames(60);
+                        var reader = new StreamReader(stream);
+                        string line;
+                        while ((line = reader.ReadLine()) != "[Info] TEST LOG~!! 0")
+                            Assert.NotNull(line);
+                    }
+                    for (int i = 0; i < 300 && posted.Count(p => p.Contains("TEST LOG~!! 0")) < 2; i++)
+                        JobRun.Frames(1);
+                    Assert.Contains(posted, p => p.StartsWith("/slack ") && p.Contains("\"text\": \"[Info] TEST LOG~!! 0\""));
+                    Assert.Contains(posted, p => p.StartsWith("/sheet ") && p.Contains("kind=Info&text=TEST LOG~!! 0"));
+                });
+            }
+            finally
+            {
+                editor.Stop();
+                http.Close();
+            }
         }
 
         [Fact]
