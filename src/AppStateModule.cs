@@ -310,13 +310,14 @@ public class AppStateModule : Module
         Funnel.Send("AppLaunch", funnelOption);
 
         inputBlockModule.Visible = false;
+        MTModuleGroup.Loading.Add(new LoadingController());
+        MTModuleGroup.Loading.Add(new LoadingCanvasController());
+
+        // After the LoadingController, which hides every canvas of the UI root as it registers.
         if (!GameSystem.IsConfigOn("SkipSplashScreen") && !UnityPlatform.IsStandalone)
         {
             GameSystem.RegisterModule(new SplashScreenController());
         }
-
-        MTModuleGroup.Loading.Add(new LoadingController());
-        MTModuleGroup.Loading.Add(new LoadingCanvasController());
     }
 
     [FSM(State.Loading)]

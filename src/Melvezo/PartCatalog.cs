@@ -207,9 +207,7 @@ namespace Melvezo
                     return null;
                 }
                 m.Object = UObject.Instantiate(prefab, parent);
-                // Without an instance name the object keeps the engine's clone name ("Name(Clone)").
-                if (instanceName != null)
-                    m.Object.name = instanceName;
+                m.Object.name = instanceName ?? prefab.name;
                 if (initializeTransform)
                 {
                     var tr = m.Object.transform;

@@ -70,10 +70,10 @@ namespace MT.Tests
             try
             {
                 JobRun.Frames(30);
-                Assert.NotNull(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas(Clone)/Logo"));
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas/Logo"));
                 Assert.Null(PlayerLoop.FindActive("UIRoot/TitleCanvas"));
                 JobRun.Frames(570);
-                Assert.Null(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas(Clone)"));
+                Assert.Null(PlayerLoop.FindActive("UIRoot/SplashScreenCanvas"));
                 Assert.NotNull(PlayerLoop.FindActive("UIRoot/TitleCanvas/Touch"));
                 Debug.Log("J42");
                 JobRun.Frames(2);
