@@ -1,4 +1,4 @@
-// Stand-in for the publisher SDK's NPA.Toy: a local guest account kept under the persistent data path; billing answers unpaid; nothing is sent anywhere.
+// Stand-in for the publisher SDK's NPA.Toy: a local guest account kept under the persistent data path; billing answers unpaid, with the store's prices from its catalog; nothing is sent anywhere.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -169,21 +169,46 @@ namespace NPA
         }
 
         /// <summary>
-        /// Lists each asked product as valid; the store knows no prices, so they read zero.
+        /// The store's catalog (ToyProducts.json beside the program): each product with its price in US dollars.
+        /// </summary>
+        private class CatalogProduct
+        {
+            public string productId;
+            public decimal price;
+            public string title;
+        }
+
+        private static Dictionary<string, CatalogProduct> catalog;
+
+        /// <summary>
+        /// Answers each asked product from the store's catalog; one the catalog does not list is not valid.
         /// </summary>
         public void BillingRequestProducts(List<string> productIds, Action<NXPToyRequestProductsResult> callback)
         {
+            if (catalog == null)
+            {
+                catalog = new Dictionary<string, CatalogProduct>();
+                foreach (var product in Newtonsoft.Json.JsonConvert.DeserializeObject<List<CatalogProduct>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ToyProducts.json"))))
+                    catalog[product.productId] = product;
+            }
             var result = new NXPToyRequestProductsResult();
             foreach (var id in productIds)
             {
+                CatalogProduct product;
+                if (!catalog.TryGetValue(id, out product))
+                {
+                    result.result.products.Add(new NXPToyBillingProduct { productId = id, valid = (int)NPAccount.VALID_TYPE.DISABLED });
+                    continue;
+                }
                 result.result.products.Add(new NXPToyBillingProduct
                 {
                     productId = id,
                     valid = (int)NPAccount.VALID_TYPE.ENABLED,
+                    priceAmountMicros = (long)(product.price * 1000000),
                     priceCurrencyCode = "USD",
-                    localizedPrice = "$0.00",
-                    localizedTitle = id,
-                    localizedDescription = string.Empty,
+                    localizedPrice = "$" + product.price.ToString("0.00", CultureInfo.InvariantCulture),
+                    localizedTitle = product.title,
+                    localizedDescription = product.title,
                 });
             }
             Answer(callback, result);
@@ -215,10 +240,14 @@ namespace NPA
             Answer(callback, new NXPToyGetPushPolicyResult());
         }
 
+        /// <summary>
+        /// Keeps the push until it is cancelled; nothing is shown on this device.
+        /// </summary>
         public void DispatchLocalPush(NPNotificationData data)
         {
             cancelLocalPush(data.Id);
             localPushes.Add(data);
+            Debug.Log("Toy: local push " + data.Id + " reserved: " + data.Message);
         }
 
         public void DispatchLocalPush(List<NPNotificationData> list)
@@ -243,6 +272,9 @@ namespace NPA
             localPushes.Clear();
         }
 
+        /// <summary>
+        /// This device shows no badge.
+        /// </summary>
         public void ResetBadgeCount(int count)
         {
         }
@@ -251,9 +283,12 @@ namespace NPA
         {
         }
 
+        /// <summary>
+        /// The device has an offerwall.
+        /// </summary>
         public bool IsAvailableOfferwall()
         {
-            return false;
+            return true;
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Melvezo;
 using MT.Common;
 using MT.Model;
@@ -15,13 +18,13 @@ namespace MT.Tests
         const string Settings = "UIRoot/CustomDialogCanvas/GameSettingDialog/";
 
         /// <summary>Starts; the server's dev requests make a fresh player at stage 25 (past the tutorials); then the town.</summary>
-        static void InTown(Action check, Action atTitle = null)
+        static void InTown(Action check, Action atTitle = null, int stage = 25)
         {
             JobRun.Start(() =>
             {
                 atTitle?.Invoke();
                 JobRun.WaitForServer();
-                var setup = Chore.Execute(Setup());
+                var setup = Chore.Execute(Setup(stage));
                 for (int i = 0; i < 300 && !setup.IsDone; i++)
                     JobRun.Frames(10);
                 JobRun.ToTown();
@@ -29,10 +32,10 @@ namespace MT.Tests
             });
         }
 
-        static IEnumerator Setup()
+        static IEnumerator Setup(int stage)
         {
             yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
-            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = stage });
             GameSystem.FindModule<ServerModule>().Close();
             yield return ServerModule.TryOpen();
         }
@@ -92,17 +95,49 @@ namespace MT.Tests
             yield return WaitFor.Reply(req);
         }
 
+        /// <summary>Two players of one server (two guest accounts): the second sends the first a heart and asks one; the first takes the heart and gives one back from the mailbox rows.</summary>
         [Fact]
-        public void J21_MailboxOpensWithTheServersMailsAndCloses()
+        public void J17_J21_FriendsSendAndAskHeartsThroughTheMailbox()
         {
+            var guest = Path.Combine(Application.persistentDataPath, "PublisherSDK", "guest.txt");
+            long first = 0;
+            InTown(() => first = GameSystem.FindModule<ServerModule>().UserId);
+            var account = File.ReadAllText(guest);
+            NPA.Toy.Instance.UnregisterService(_ => { });
+            long second = 0;
             InTown(() =>
             {
                 PassPopups();
+                second = GameSystem.FindModule<ServerModule>().UserId;
+                foreach (var button in new[] { "SendButton", "RequestButton" })
+                {
+                    Click("UIRoot/PlayerStatusCanvas/HeartStatus");
+                    Click(Dialogs + "BuyHeartDialog/" + button, 120);
+                }
+            });
+            NPA.Toy.Instance.UnregisterService(_ => { });
+            File.WriteAllText(guest, account);
+            InTown(() =>
+            {
+                PassPopups();
+                Heart.Use(Heart.CurrentState.Count - 2);
+                const string rows = "UIRoot/CustomDialogCanvas/MailBoxDialog/MailList/Container/";
                 Click("UIRoot/TownMenuCanvas/MailBox", 120);
-                Assert.True(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog/Empty"));
+                var mails = GameSystem.FindModule<MailModule>().Mails;
+                Assert.Contains(mails, m => m.SenderId == second && m.Type == MailType.Heart);
+                Assert.Contains(mails, m => m.SenderId == second && m.Type == MailType.HeartAsking);
+                int hearts = mails.Count(m => m.Type == MailType.Heart);
+                Assert.Equal(hearts.ToString(), PlayerLoop.FindActive(rows + "Heart/HeartLayout/ConfirmObject/ConfirmCount").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal(mails.Count(m => m.Type == MailType.HeartAsking).ToString(), PlayerLoop.FindActive(rows + "HeartAsking/HeartLayout/GiveObject/GiveCount").GetComponent<UnityEngine.UI.Text>().text);
+                Click(rows + "Heart/HeartLayout/ConfirmButton", 120);
+                Assert.Equal(Math.Min(Heart.MAX_COUNT, 2 + hearts), Heart.CurrentState.Count);
+                Click(rows + "HeartAsking/HeartLayout/ConfirmButton", 120);
+                Assert.False(Shown(rows + "Heart") || Shown(rows + "HeartAsking"));
                 Click("UIRoot/CustomDialogCanvas/MailBoxDialog/CloseButton", 120);
                 Assert.False(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog"));
             });
+            var book = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine("LocalServer", "Players.json")));
+            Assert.Contains(((Newtonsoft.Json.Linq.JObject)book["Players"]).PropertyValues().Single(p => (long)p["UserId"] == second)["Mails"], m => (long)m["SenderId"] == first);
         }
 
         [Fact]
@@ -120,6 +155,30 @@ namespace MT.Tests
                 Click(Dialogs + "BuyBatteryPackDialog/OkButton", 120);
                 Assert.Equal(BatteryPack.MAX_COUNT, BatteryPack.CurrentCount);
                 Assert.Equal(coin - BatteryPack.BUY_PRICE, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J18_AfterTheStudioEventOpensTheTownLoadsWithItsMenusAndBatteryCounter()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
+                Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "스튜디오 이벤트 오픈"));
+                Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventPlayable());
+            }, stage: 30);
+            JobRun.Start(() =>
+            {
+                JobRun.WaitForServer();
+                JobRun.ToTown();
+                PassPopups();
+                Assert.True(Shown("UIRoot/TownMenuCanvas/MailBox"));
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/HeartStatus"));
+                Assert.True(Shown("UIRoot/TownMenuCanvas/NonstopEventInfo/ProgressBar/Film_0/Case"));
+                new PlayerStatus.SetVisibleCall { VisibleStatus = StatusType.NonstopEventDefault, IsInstant = true }.Dispatch();
+                JobRun.Frames(10);
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/BatteryPackStatus"));
             });
         }
 
@@ -204,6 +263,45 @@ namespace MT.Tests
                 Click(Dialogs + "AdRewardDialog/OkButton", 120);
                 Assert.Equal(3, Heart.CurrentState.Count);
                 Assert.False(GameSystem.FindModule<AdModule>().IsWatching);
+            });
+        }
+
+        [Fact]
+        public void J22_J19_CoinShopAdAddsItsCoinsOnTheServer()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var coin = SyncResources.Coin;
+                Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                Click(Dialogs + "CoinShopDialog/AdWatchButton", 300);
+                Click(Dialogs + "AdRewardDialog/OkButton", 300);
+                Assert.Equal(coin + 50, GameSystem.FindModule<InventoryModule>().Server.Coin);
+                Assert.Equal(coin + 50, SyncResources.Coin);
+            });
+        }
+
+        public class Replies : Module
+        {
+            public readonly List<string> Names = new List<string>();
+
+            [ReplyHandler]
+            void Handler(Protocol.CheckOfferwallReq req) => Names.Add("check " + req.Success);
+
+            [ReplyHandler]
+            void Handler(Protocol.FetchMailsReq req) => Names.Add("fetch " + req.Success);
+        }
+
+        [Fact]
+        public void J23_OfferwallOpensClosesThenTheServerIsCheckedAndMailsFetched()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var replies = new Replies();
+                GameSystem.RegisterModule(replies);
+                Click("UIRoot/TownMenuCanvas/Offerwall", 60 * 12);
+                Assert.Equal(new[] { "check True", "fetch True", "fetch True", "fetch True" }, replies.Names);
             });
         }
 
