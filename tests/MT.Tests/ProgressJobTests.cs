@@ -1,0 +1,85 @@
+using System.IO;
+using Melvezo;
+using UnityEngine;
+using Xunit;
+
+namespace MT.Tests
+{
+    [Collection("Global")]
+    public class ProgressJobTests
+    {
+        static string Text(string path) => PlayerLoop.FindActive(path)?.GetComponent<UnityEngine.UI.Text>()?.text;
+
+        /// <summary>One start of the game, from the title into the town, the cutscenes and popups of the arrival tapped away; the saves and the server's players stay.</summary>
+        static void Run(System.Action check)
+        {
+            JobRun.Start(() =>
+            {
+                Assert.True(JobRun.WaitForServer());
+                Assert.Null(JobRun.ToTown());
+                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+                {
+                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
+                    var dialog = "click UIRoot/DialogCanvas/" + DialogModule.CurrentDialog?.Tr.name;
+                    if (DialogModule.CurrentDialog != null && JobRun.Do(dialog + "/CloseButton") != null)
+                        JobRun.Do(dialog + "/OkButton");
+                    JobRun.Frames(120);
+                }
+                JobRun.Frames(300);
+                check();
+            });
+        }
+
+        /// <summary>The prepare dialog's OK, the stage, a clear, its result, back in the town.</summary>
+        static void PlayAndClear(string group, int number)
+        {
+            JobRun.Frames(120);
+            Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+            JobRun.Frames(600);
+            Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+            var info = EntitySystem.Get<StageData>().PlayInfo;
+            Assert.Equal((group, number), (info.Group, info.StageNumber));
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            for (int i = 0; i < 60 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
+            {
+                JobRun.Frames(60);
+                JobRun.Do("click UIRoot/StageResultCanvas/SkipButton");
+            }
+            JobRun.Frames(120);
+            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            JobRun.Frames(600);
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+        }
+
+        [Fact]
+        public void J16_PastTheLastMainStageTheRepeatLevelPlays()
+        {
+            foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            JobRun.Start(() =>
+            {
+                Assert.True(JobRun.WaitForServer());
+                new Protocol.DevSetStageReq { StageNumber = 300 }.Request();
+                JobRun.Frames(120);
+            });
+            Run(() =>
+            {
+                Assert.Null(Model.BasicStorage.RepeatStageGroup);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                PlayAndClear("Main", 300);
+                Assert.Equal("301", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+            });
+            Run(() =>
+            {
+                Assert.Equal(300, GameSystem.FindModule<StageProgressModule>().MainStageNumberLimit);
+                Assert.Equal("Repeat01", Model.BasicStorage.RepeatStageGroup);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayRepeatStage"));
+                PlayAndClear("Repeat01", 1);
+                Assert.Equal(2, Model.BasicStorage.RepeatStageCurrent);
+            });
+        }
+    }
+}
