@@ -36,7 +36,7 @@ namespace MT.Tests
         {
             Assert.True(GameDB.Initialize());
             Assert.Equal("Main_002", GameDB.FindStage(2).File);
-            Assert.Null(GameDB.FindStage(99));
+            Assert.Null(GameDB.FindStage(301));
             Assert.Equal("jamie", GameDB.CharacterTable["jamie"].Spine);
             Assert.Equal("no_such_text", I18N.GetText("no_such_text"));
             Assert.Equal(ServerItemType.FreeCoin, GameDB.GetFirstDailyRewardItems(1)[ServerItemType.FreeCoin].Type);
