@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Melvezo;
 using UnityEngine;
@@ -136,8 +137,42 @@ namespace MT.Tests
             });
         }
 
+        /// <summary>The dev clear (moves left) runs to its result: its coins, then OK back to the town and its next stage.</summary>
+        static void ClearToTown(string gold, string next)
+        {
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            for (int i = 0; i < 120 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(120);
+            if (gold != null)
+                Assert.Equal(gold, Text("UIRoot/StageResultCanvas/Summary/GoldText"));
+            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(300);
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+            Assert.Equal(next, Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+        }
+
+        static void BuyBooster(int slot, string price)
+        {
+            Assert.Null(JobRun.Do($"click UIRoot/DialogCanvas/StagePrepareDialog/BoosterGroup/Booster{slot}"));
+            JobRun.Frames(120);
+            Assert.Equal(price, Text("UIRoot/DialogCanvas/BoosterBuyDialog/OkButton/GoldValueText"));
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BoosterBuyDialog/OkButton"));
+            JobRun.Frames(180);
+        }
+
+        static int Bombs(Func<BombType, bool> kind)
+        {
+            int count = 0;
+            foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
+                count += kind(tile.BombType) ? 1 : 0;
+            return count;
+        }
+
         [Fact]
-        public void J12_J15_BoosterBuyCanceledThenClearTheStage()
+        public void J12_J15_StagesOneToThreeClearWithMovesLeftBoostersPlaceWhatWasBought()
         {
             Run(() =>
             {
@@ -156,16 +191,47 @@ namespace MT.Tests
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
 
                 // Cleared: 50 coins in the result, then the town with the coins and the next stage; no heart spent.
-                new Stage.DevForceFinish { Success = true }.Dispatch();
-                JobRun.Frames(600);
-                Assert.Equal("50", Text("UIRoot/StageResultCanvas/Summary/GoldText"));
-                Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
-                JobRun.Frames(600);
-                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                ClearToTown("50", "2");
                 Assert.Equal(50, SyncResources.Coin);
-                Assert.Equal("2", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
                 Assert.Equal(5, Heart.CurrentState.Count);
+
+                // Stages 2 and 3 cleared with all their moves left: the moves become bombs that go off before the result.
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "3");
+
+                // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
+                var add = Chore.Execute(Coins());
+                for (int i = 0; i < 30 && !add.IsDone; i++)
+                    JobRun.Frames(10);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                BuyBooster(1, "1300");
+                BuyBooster(2, "900");
+                var inventory = GameSystem.FindModule<InventoryModule>().Client;
+                Assert.Equal(new[] { 1, 1, 0 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(1500);
+                Assert.Equal(new[] { 2, 0, 2, 3 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing),
+                    Bombs(t => t != BombType.Cube && t != BombType.Round && t != BombType.Homing) });
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+                JobRun.Frames(600);
+                CloseDialog("StageContinueDialog");
+                CloseDialog("StagePrepareDialog");
+
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "4");
             });
+        }
+
+        static IEnumerator Coins()
+        {
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(5000) });
         }
 
         [Fact]
