@@ -248,6 +248,31 @@ namespace MT.Tests
             });
         }
 
+        [Fact]
+        public void J44_BootToStageThroughThePrepareDialog()
+        {
+            GameSystem.Config["StageStart"] = "True";
+            GameSystem.Config["StartStage"] = "Main_002";
+            try
+            {
+                JobRun.Start(() =>
+                {
+                    Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                    JobRun.Frames(600);
+                    Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                    Assert.Equal("Main_002", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
+                    Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
+                    new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
+                    JobRun.Frames(300);
+                });
+            }
+            finally
+            {
+                GameSystem.Config["StageStart"] = "False";
+            }
+        }
+
         /// <summary>Whether a tile of this colour put at cell makes a run of three (the cell it came from left out).</summary>
         static bool Runs(Grid grid, PointI cell, TileColor color, PointI from)
         {
