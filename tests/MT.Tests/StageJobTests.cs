@@ -243,9 +243,51 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/EraserButton/ItemButton"));
                 JobRun.Frames(200);
                 Assert.IsType<TutorialTextBoxDialog>(DialogModule.CurrentDialog);
-                Assert.Equal("tutorial_booster1Locked", Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
+                Assert.Equal(Model.I18N.GetText("tutorial_booster1Locked"), Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
                 Assert.Equal(0, Stage.ActionCount);
             });
+        }
+
+        [Fact]
+        public void J13_HammerBoughtAndUsedOnTheBoardIsCountedOnTheServer()
+        {
+            Run(() =>
+            {
+                // The server's dev requests jump the player to stage 21, where the hammer opens, and give coins.
+                var setup = Chore.Execute(JumpTo21());
+                for (int i = 0; i < 300 && !setup.IsDone; i++)
+                    JobRun.Frames(10);
+                JobRun.Frames(600);
+                for (int i = 0; i < 10 && DialogModule.CurrentDialog != null; i++)
+                    CloseDialog(DialogModule.CurrentDialog.Tr.name);
+                Assert.Equal("21", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+                PlayStage();
+                JobRun.Frames(600);
+
+                // None left: a tap buys one (3800 coins); the next tap takes it up, a tap on a tile uses it there.
+                var inventory = GameSystem.FindModule<InventoryModule>();
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(300);
+                Assert.Equal(1, inventory.Server.Hammer);
+                Assert.Equal(10000 - 3800, inventory.Server.Coin);
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(60);
+                var used = WaitFor.Message<ItemModule.UseFinished>();
+                Assert.Null(JobRun.Do("click TileView"));
+                JobRun.Frames(300);
+                Assert.True(used.IsTriggered);
+                Assert.Equal(0, inventory.Client.Hammer);
+                Assert.Equal(0, inventory.Server.Hammer);
+                Assert.Empty(Model.SyncStorage.Requests);
+            });
+        }
+
+        static IEnumerator JumpTo21()
+        {
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 21 });
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(10000) });
+            GameSystem.FindModule<ServerModule>().Close();
+            yield return ServerModule.TryOpen();
         }
 
         [Fact]
