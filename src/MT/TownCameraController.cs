@@ -156,13 +156,15 @@ namespace MT
         }
 
         /// <summary>
-        /// With needSnap the camera eases back inside the border; otherwise it is put there at once.
+        /// With needSnap a camera outside the border eases back inside; otherwise it is put there at once.
         /// </summary>
         public void EndPanCamera(bool needSnap)
         {
             isPinching = false;
             CurrentState = State.Idle;
             var inside = ClampPosition(camera.transform.position, camera.orthographicSize);
+            // A camera already inside does not move, so a tap's click right after its release is not blocked.
+            if (inside == camera.transform.position) return;
             if (needSnap) MoveTo(inside, camera.orthographicSize, ZOOM_DURATION, Easing.SineOut);
             else SetPosition(inside);
         }

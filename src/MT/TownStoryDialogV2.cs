@@ -622,6 +622,8 @@ namespace MT
 
             var isEpisodeCleared = storyQuest.IsCurrentEpisodeCleared();
             var isChapterCleared = storyQuest.IsCurrentChapterCleared();
+            // Read before ShowDialogImpl moves the story on to the next chapter.
+            var clearedChapterNumber = StoryStorage.CurrentAreaNumber;
 
             // When the episode ends, the dialog is reopened to fill the bar to 100 and then closes
             // itself. After that the clear dialog shows its reward.
@@ -639,7 +641,7 @@ namespace MT
 
             if (isChapterCleared)
             {
-                yield return storyQuest.ShowChapterClearDialog(StoryStorage.CurrentAreaNumber);
+                yield return storyQuest.ShowChapterClearDialog(clearedChapterNumber);
             }
             else
             {

@@ -10,12 +10,14 @@ namespace MT.Tests
     [Collection("Global")]
     public class TownJobTests
     {
-        /// <summary>Logs in, sets the main stage and stars on the server, starts the story afresh and taps the title.</summary>
-        static void Arrive(int stage, int stars = 0)
+        /// <summary>Logs in, sets the main stage, stars (and coins) on the server, starts the story afresh and taps the title.</summary>
+        static void Arrive(int stage, int stars = 0, int coins = 0)
         {
             Assert.True(JobRun.WaitForServer());
             new Protocol.DevSetStageReq { StageNumber = stage }.Request();
             new ServerDevModule.DevSetItemReq { Item = ServerItem.NewStar(stars) }.Request();
+            if (coins > 0)
+                new ServerDevModule.DevSetItemReq { Item = ServerItem.NewCoin(coins) }.Request();
             JobRun.Frames(120);
             var inventory = GameSystem.FindModule<InventoryModule>();
             inventory.Server.StageNumber = inventory.Client.StageNumber = stage;
@@ -97,24 +99,127 @@ namespace MT.Tests
             });
         }
 
+        /// <summary>Opens the to-do list, starts its first quest and answers what follows; the quest started.</summary>
+        static string PlayQuest(System.Action<string> onScreen = null)
+        {
+            Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/StoryQuest"));
+            JobRun.Frames(120);
+            const string row = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)";
+            var quest = PlayerLoop.FindActive(row).GetComponent<ListViewTownStoryComponentV2>().QuestId;
+            Assert.Null(JobRun.Do("click " + row + "/QuestLayout/StartStoryQuest"));
+            for (int i = 0; i < 12; i++)
+            {
+                JobRun.Frames(150);
+                onScreen?.Invoke(quest);
+                var dialog = DialogModule.CurrentDialog;
+                if (dialog != null && JobRun.Do("click UIRoot/DialogCanvas/" + dialog.Tr.name + "/CloseButton") != null)
+                    JobRun.Do("click UIRoot/DialogCanvas/" + dialog.Tr.name + "/OkButton");
+                if (Shown("UIRoot/CustomDialogCanvas/TownStoryDialogV2/CloseButton"))
+                    JobRun.Do("click UIRoot/CustomDialogCanvas/TownStoryDialogV2/CloseButton");
+            }
+            return quest;
+        }
+
         [Fact]
-        public void J7_StartingAQuestSpendsItsStars()
+        public void J5_J7_QuestsClearAChapterItsEndingShowsAndTheWorldMapMovesOn()
         {
             JobRun.Start(() =>
             {
-                Arrive(8, 5);
+                Arrive(8, 10);
                 ClosePopups();
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/StoryQuest"));
+                Assert.Equal("q_1_1_1", PlayQuest());
+                Assert.Equal(9, SyncResources.Star);
+                Assert.Equal("q_1_1_2", PlayQuest());
+                Assert.Equal("q_1_2_1", PlayQuest());
+                bool ending = false;
+                Assert.Equal("q_1_2_2", PlayQuest(quest =>
+                {
+                    const string dialog = "UIRoot/CustomDialogCanvas/ChapterClearDialog";
+                    if (!Shown(dialog))
+                        return;
+                    ending |= Shown(dialog + "/Chapter1Ending(Clone)");
+                    Assert.Null(JobRun.Do("click " + dialog + "/CancelButton"));
+                }));
+                Assert.True(ending);
+                Assert.True(EntitySystem.Get<StoryQuestMenu>().IsVisible);
+                Assert.False(WorldMapMenu.IsWorldMapUnlocked());
+
+                Assert.Equal("q_2_1_1", PlayQuest());
+                var town = GameSystem.FindModule<TownModule>();
+                Assert.Equal("RunwayHall", town.GetCurrentRegionId());
+                Assert.Null(JobRun.Do("click UIRoot/TownCanvas/TownPanel/PortalIndicator_BackstageDoor/Arrow"));
                 JobRun.Frames(120);
-                const string row = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)";
-                var item = PlayerLoop.FindActive(row).GetComponent<ListViewTownStoryComponentV2>();
-                var quest = item.QuestId;
-                int cost = int.Parse(item.StarCost.text);
-                Assert.True(cost > 0);
-                Assert.Null(JobRun.Do("click " + row + "/QuestLayout/StartStoryQuest"));
-                JobRun.Frames(600);
-                Assert.Equal(5 - cost, SyncResources.Star);
-                Assert.Contains(quest, StoryStorage.CompletedDayQuests);
+                Assert.Equal("RunwayHall_Backstage", town.GetCurrentMap());
+                Assert.True(EntitySystem.Get<WorldMapMenu>().IsVisible);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/WorldMap"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/TownCanvas/WorldMap/Regions/JamieHouse"));
+                JobRun.Frames(300);
+                Assert.Equal("JamieHouse", town.GetCurrentRegionId());
+            });
+        }
+
+        /// <summary>Clicks the shown costume of the wardrobe tab whose price tag reads price.</summary>
+        static string ClickCostume(string tab, string price)
+        {
+            var content = PlayerLoop.FindActive("UIRoot/RunwayCanvas/WardrobeCanvas/" + tab + "Content/Content").transform;
+            foreach (Transform item in content)
+                if (item.Find("PriceTag/Text")?.GetComponent<UnityEngine.UI.Text>().text == price)
+                    item.name = "Priced" + price;
+            return JobRun.Do("click UIRoot/RunwayCanvas/WardrobeCanvas/" + tab + "Content/Content/Priced" + price + "/Collider");
+        }
+
+        [Fact]
+        public void J8_AnotherCharactersCostumeIsRefusedThenBoughtWornAndSaved()
+        {
+            JobRun.Start(() =>
+            {
+                Arrive(8, 0, 500);
+                ClosePopups();
+                const string wardrobe = "UIRoot/RunwayCanvas/WardrobeCanvas/";
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/Wardrobe"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click " + wardrobe + "LeftButtons/CharacterSelectButton"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click " + wardrobe + "LeftButtons/CharacterSelectButton/List/jerome"));
+                JobRun.Frames(300);
+                Assert.Equal("Jerome", PlayerLoop.FindActive(wardrobe + "LeftButtons/CharacterSelectButton/Name").GetComponent<UnityEngine.UI.Text>().text);
+
+                Assert.Null(JobRun.Do("click " + wardrobe + "Tabs/PantsTab"));
+                JobRun.Frames(60);
+                Assert.True(Shown(wardrobe + "PantsContent") && !Shown(wardrobe + "JacketContent"));
+                Assert.Null(JobRun.Do("click " + wardrobe + "Tabs/JacketTab"));
+                JobRun.Frames(60);
+                Assert.True(Shown(wardrobe + "JacketContent") && !Shown(wardrobe + "PantsContent"));
+
+                int coins = SyncResources.Coin;
+                Assert.Null(ClickCostume("Jacket", "9000"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click " + wardrobe + "BottomButtons/OkButton"));
+                JobRun.Frames(200);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CostumeBuyDialog/OkButton"));
+                JobRun.Frames(200);
+                Assert.True(Shown("UIRoot/DialogCanvas/BasicDialog"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BasicDialog/OkButton"));
+                JobRun.Frames(200);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CoinShopDialog/CloseButton"));
+                JobRun.Frames(200);
+                var jacket = new CostumeItem(CostumeItemType.Jacket, "jerome", "jerome_jacket02");
+                Assert.Equal(coins, SyncResources.Coin);
+                Assert.DoesNotContain(jacket, CostumeStorage.CollectCostumes);
+
+                Assert.Null(ClickCostume("Jacket", "300"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click " + wardrobe + "BottomButtons/OkButton"));
+                JobRun.Frames(200);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CostumeBuyDialog/OkButton"));
+                JobRun.Frames(60);
+                Assert.Equal(coins - 300, SyncResources.Coin);
+                JobRun.Frames(300);
+                Assert.Contains(jacket, CostumeStorage.CollectCostumes);
+                Assert.Equal(jacket, GameSystem.FindModule<WardrobeModule>().Get(CostumeItemType.Jacket, "jerome"));
+                var saved = Directory.GetFiles(Application.persistentDataPath, "CustomizeStorage*", SearchOption.AllDirectories);
+                Assert.Contains("jerome_jacket02", File.ReadAllText(saved[0]));
             });
         }
 
@@ -131,6 +236,11 @@ namespace MT.Tests
 
                 Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/WardrobeCanvas/LeftButtons/ScreenshotButton"));
                 JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/DefaultRightButtons/BackgroundButton"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/ScreenshotMode/DetailMenu/BackgroundMenu/Viewport/List/Street"));
+                JobRun.Frames(120);
+                Assert.Equal("Street", PlayerLoop.FindActive("UIRoot/RunwayCanvas/Background/Image").GetComponent<UnityEngine.UI.Image>().sprite.name);
                 Assert.Null(JobRun.Do("click UIRoot/RunwayCanvas/DefaultLeftButtons/ScreenshotButton"));
                 JobRun.Frames(300);
                 var gallery = Path.Combine(Application.persistentDataPath, "Gallery");
