@@ -46,6 +46,12 @@ namespace MT.Tests
             JobRun.Frames(frames);
         }
 
+        static void DevCommand(string name)
+        {
+            Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
+            Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == name));
+        }
+
         static bool Shown(string path) => PlayerLoop.FindActive(path) != null;
 
         /// <summary>Closes the town's popups (offers, suggestions) until the popup sequence ends or the named dialog is on top.</summary>
@@ -101,8 +107,12 @@ namespace MT.Tests
         {
             var guest = Path.Combine(Application.persistentDataPath, "PublisherSDK", "guest.txt");
             long first = 0;
-            InTown(() => first = GameSystem.FindModule<ServerModule>().UserId);
-            var account = File.ReadAllText(guest);
+            string account = null;
+            InTown(() =>
+            {
+                first = GameSystem.FindModule<ServerModule>().UserId;
+                account = GameSystem.FindModule<ToyModule>().Npsn;
+            });
             NPA.Toy.Instance.UnregisterService(_ => { });
             long second = 0;
             InTown(() =>
@@ -116,6 +126,7 @@ namespace MT.Tests
                 }
             });
             NPA.Toy.Instance.UnregisterService(_ => { });
+            Directory.CreateDirectory(Path.GetDirectoryName(guest));
             File.WriteAllText(guest, account);
             InTown(() =>
             {
@@ -164,8 +175,7 @@ namespace MT.Tests
             InTown(() =>
             {
                 PassPopups();
-                Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
-                Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "스튜디오 이벤트 오픈"));
+                DevCommand("스튜디오 이벤트 오픈");
                 Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventPlayable());
             }, stage: 30);
             JobRun.Start(() =>
@@ -272,12 +282,13 @@ namespace MT.Tests
             InTown(() =>
             {
                 PassPopups();
-                var coin = SyncResources.Coin;
+                Chore.Execute(Reply(new ServerDevModule.DevSetItemReq { Item = ServerItem.NewCoin(100) }));
+                DevCommand("광고 시청 시간 초기화");
                 Click("UIRoot/PlayerStatusCanvas/CoinStatus");
                 Click(Dialogs + "CoinShopDialog/AdWatchButton", 300);
                 Click(Dialogs + "AdRewardDialog/OkButton", 300);
-                Assert.Equal(coin + 50, GameSystem.FindModule<InventoryModule>().Server.Coin);
-                Assert.Equal(coin + 50, SyncResources.Coin);
+                Assert.Equal(150, GameSystem.FindModule<InventoryModule>().Server.Coin);
+                Assert.Equal(150, SyncResources.Coin);
             });
         }
 
