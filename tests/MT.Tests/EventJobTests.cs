@@ -21,7 +21,8 @@ namespace MT.Tests
             const string data = "LocalServer/Players.json";
             var saved = File.Exists(data) ? File.ReadAllText(data) : null;
             var saves = Directory.Exists(Application.persistentDataPath) ? Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.ReadAllBytes) : new Dictionary<string, byte[]>();
-            if (saved == null)
+            // The device's account and its player are made first where either is missing.
+            if (saved == null || !saves.Keys.Any(f => f.EndsWith("guest.txt")))
                 JobRun.Start(() => JobRun.WaitForServer());
             var book = PlayerBook.Load(data);
             foreach (var player in book.Players.Values)
@@ -70,11 +71,11 @@ namespace MT.Tests
             return path;
         }
 
-        /// <summary>Clicks the group's slot of that name, unfolding the group first when it shows its expand button (more than one slot).</summary>
+        /// <summary>Clicks the group's slot of that name, unfolding the group first when it is folded with more than one slot.</summary>
         static void ClickSlot(string group, string slot)
         {
             var expand = "UIRoot/TownMenuCanvas/" + group + "/ButtonParent/ExpandButton";
-            if (PlayerLoop.FindActive(expand) != null)
+            if (PlayerLoop.FindActive(expand + "/Folded") != null)
                 Assert.Null(JobRun.Do("click " + expand));
             JobRun.Frames(60);
             Assert.Null(JobRun.Do("click " + PathOf(slot)));
