@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Melvezo;
@@ -17,13 +18,13 @@ namespace MT.Tests
         const string Settings = "UIRoot/CustomDialogCanvas/GameSettingDialog/";
 
         /// <summary>Starts; the server's dev requests make a fresh player at stage 25 (past the tutorials); then the town.</summary>
-        static void InTown(Action check, Action atTitle = null)
+        static void InTown(Action check, Action atTitle = null, int stage = 25)
         {
             JobRun.Start(() =>
             {
                 atTitle?.Invoke();
                 JobRun.WaitForServer();
-                var setup = Chore.Execute(Setup());
+                var setup = Chore.Execute(Setup(stage));
                 for (int i = 0; i < 300 && !setup.IsDone; i++)
                     JobRun.Frames(10);
                 JobRun.ToTown();
@@ -31,10 +32,10 @@ namespace MT.Tests
             });
         }
 
-        static IEnumerator Setup()
+        static IEnumerator Setup(int stage)
         {
             yield return WaitFor.Reply(new Protocol.DevResetPlayRecordReq());
-            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 25 });
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = stage });
             GameSystem.FindModule<ServerModule>().Close();
             yield return ServerModule.TryOpen();
         }
@@ -158,6 +159,30 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J18_AfterTheStudioEventOpensTheTownLoadsWithItsMenusAndBatteryCounter()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
+                Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "스튜디오 이벤트 오픈"));
+                Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventPlayable());
+            }, stage: 30);
+            JobRun.Start(() =>
+            {
+                JobRun.WaitForServer();
+                JobRun.ToTown();
+                PassPopups();
+                Assert.True(Shown("UIRoot/TownMenuCanvas/MailBox"));
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/HeartStatus"));
+                Assert.True(Shown("UIRoot/TownMenuCanvas/NonstopEventInfo/ProgressBar/Film_0/Case"));
+                new PlayerStatus.SetVisibleCall { VisibleStatus = StatusType.NonstopEventDefault, IsInstant = true }.Dispatch();
+                JobRun.Frames(10);
+                Assert.True(Shown("UIRoot/PlayerStatusCanvas/BatteryPackStatus"));
+            });
+        }
+
+        [Fact]
         public void J19_CoinPurchaseRefusedAndRestoreFindsNothing()
         {
             InTown(() =>
@@ -238,6 +263,45 @@ namespace MT.Tests
                 Click(Dialogs + "AdRewardDialog/OkButton", 120);
                 Assert.Equal(3, Heart.CurrentState.Count);
                 Assert.False(GameSystem.FindModule<AdModule>().IsWatching);
+            });
+        }
+
+        [Fact]
+        public void J22_J19_CoinShopAdAddsItsCoinsOnTheServer()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var coin = SyncResources.Coin;
+                Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                Click(Dialogs + "CoinShopDialog/AdWatchButton", 300);
+                Click(Dialogs + "AdRewardDialog/OkButton", 300);
+                Assert.Equal(coin + 50, GameSystem.FindModule<InventoryModule>().Server.Coin);
+                Assert.Equal(coin + 50, SyncResources.Coin);
+            });
+        }
+
+        public class Replies : Module
+        {
+            public readonly List<string> Names = new List<string>();
+
+            [ReplyHandler]
+            void Handler(Protocol.CheckOfferwallReq req) => Names.Add("check " + req.Success);
+
+            [ReplyHandler]
+            void Handler(Protocol.FetchMailsReq req) => Names.Add("fetch " + req.Success);
+        }
+
+        [Fact]
+        public void J23_OfferwallOpensClosesThenTheServerIsCheckedAndMailsFetched()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                var replies = new Replies();
+                GameSystem.RegisterModule(replies);
+                Click("UIRoot/TownMenuCanvas/Offerwall", 60 * 12);
+                Assert.Equal(new[] { "check True", "fetch True", "fetch True", "fetch True" }, replies.Names);
             });
         }
 
