@@ -36,7 +36,16 @@ namespace MT
         {
             SoundModule.PlaySound("ButtonClick");
             Confirm(DialogConfirmType.Ok);
-            if (type == DialogType.Begin)
+        }
+
+        /// <summary>
+        /// A confirmed begin notice moves the player to the studio once it has closed, after
+        /// NonstopEventModule.NoticeEventBegin has marked the event begun and waits for the move.
+        /// </summary>
+        protected override void OnCleanup()
+        {
+            base.OnCleanup();
+            if (type == DialogType.Begin && IsConfirmed)
                 new NonstopEventModule.MoveToEventRegionCall().Dispatch();
         }
 

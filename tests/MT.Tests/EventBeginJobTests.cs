@@ -129,5 +129,21 @@ namespace MT.Tests
                 Assert.True(design.RemainUsedBombCount > 0);
             });
         }
+
+        [Fact]
+        public void J30_StudioBeginsAfterAStageAndAsksForTheWorldMap()
+        {
+            Run(26, new[] { "NonstopEvent" }, () =>
+            {
+                Assert.False(GameSystem.FindModule<NonstopEventModule>().IsEventAvailable());
+                PlayStage();
+                Until("UIRoot/DialogCanvas/PhotoStudioInfoDialog/Begin");
+                Assert.Equal(I18N.GetText("desc_studioBegin"), Text("UIRoot/DialogCanvas/PhotoStudioInfoDialog/Begin/Desc"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/PhotoStudioInfoDialog/OkButton"));
+                Until("UIRoot/DialogCanvas/BasicDialog");
+                Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventAvailable());
+                Assert.Equal(I18N.GetText("desc_studioUnlock_2"), Text("UIRoot/DialogCanvas/BasicDialog/DescText"));
+            });
+        }
     }
 }
