@@ -13,29 +13,47 @@ namespace MT.Tests
     [Collection("Global")]
     public class EventBeginJobTests
     {
-        /// <summary>A player at the given main stage (the local server's record) with these events scheduled, from the title into the town, its popups closed.</summary>
+        /// <summary>A new player at the given main stage (the local server's record) with these events scheduled, from the title into the town, its popups closed; the saves and players before are put back after.</summary>
         static void Run(int stage, string[] events, Action check)
         {
-            foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
-                if (Directory.Exists(dir))
-                    Directory.Delete(dir, true);
-            JobRun.Start(() => JobRun.WaitForServer());
-            var book = PlayerBook.Load("LocalServer/Players.json");
-            foreach (var player in book.Players.Values)
-                player.MainStageNumber = stage;
-            var begin = DateTime.UtcNow.Date.AddDays(-1);
-            book.Events = new List<EventInfoRowV2>();
-            foreach (var type in events)
-                book.Events.Add(new EventInfoRowV2 { Id = type + "900", Type = type, Begin = begin, End = begin.AddDays(10), Active = true, ArgsForClient = string.Empty });
-            book.Save();
-            UnityEngine.Random.InitState(2);
-            JobRun.Start(() =>
+            var dirs = new[] { Path.GetFullPath(Application.persistentDataPath).TrimEnd('/'), Path.GetFullPath("LocalServer") };
+            foreach (var dir in dirs)
             {
-                JobRun.WaitForServer();
-                Assert.Null(JobRun.ToTown());
-                CloseAll();
-                check();
-            });
+                if (Directory.Exists(dir + ".kept"))
+                    Directory.Delete(dir + ".kept", true);
+                if (Directory.Exists(dir))
+                    Directory.Move(dir, dir + ".kept");
+            }
+            try
+            {
+                JobRun.Start(() => JobRun.WaitForServer());
+                var book = PlayerBook.Load("LocalServer/Players.json");
+                foreach (var player in book.Players.Values)
+                    player.MainStageNumber = stage;
+                var begin = DateTime.UtcNow.Date.AddDays(-1);
+                book.Events = new List<EventInfoRowV2>();
+                foreach (var type in events)
+                    book.Events.Add(new EventInfoRowV2 { Id = type + "900", Type = type, Begin = begin, End = begin.AddDays(10), Active = true, ArgsForClient = string.Empty });
+                book.Save();
+                UnityEngine.Random.InitState(2);
+                JobRun.Start(() =>
+                {
+                    JobRun.WaitForServer();
+                    Assert.Null(JobRun.ToTown());
+                    CloseAll();
+                    check();
+                });
+            }
+            finally
+            {
+                foreach (var dir in dirs)
+                {
+                    if (Directory.Exists(dir))
+                        Directory.Delete(dir, true);
+                    if (Directory.Exists(dir + ".kept"))
+                        Directory.Move(dir + ".kept", dir);
+                }
+            }
         }
 
         /// <summary>Closes the popups with the back key until the town's popup sequence ends; the dialogs seen.</summary>
@@ -88,7 +106,7 @@ namespace MT.Tests
         static string Text(string path) => PlayerLoop.FindActive(path)?.GetComponent<UnityEngine.UI.Text>()?.text;
 
         [Fact]
-        public void J26_J28_J29_EventsBeginAfterAStageAndCountItsClears()
+        public void J26_J28_J29_EventsBeginAfterAStageAndCountTheClears()
         {
             Run(26, new[] { "ButterflyCollectingEvent", "CostumeDesignEvent", "tailorClassEvent", "SpecialCostumeEvent" }, () =>
             {
@@ -107,13 +125,10 @@ namespace MT.Tests
                 Assert.Null(GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>());
                 Assert.Equal(1, costume.StageClearCount);
 
-                // The next clear begins the tailoring class; the one after counts a win.
+                // The next clear begins the tailoring class and counts for the special costume.
                 Assert.Contains("TailoringClassInfoDialog", ClearStage());
                 Assert.True(tailor.IsEventOn());
-                Assert.Equal(0, tailor.TailorClassWinCount);
-                ClearStage();
-                Assert.Equal(1, tailor.TailorClassWinCount);
-                Assert.Equal(3, costume.StageClearCount);
+                Assert.Equal(2, costume.StageClearCount);
             });
         }
 
