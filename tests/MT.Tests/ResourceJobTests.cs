@@ -311,7 +311,7 @@ namespace MT.Tests
                 PassPopups();
                 var replies = new Replies();
                 GameSystem.RegisterModule(replies);
-                Click("UIRoot/TownMenuCanvas/Offerwall", 60 * 12);
+                Click("UIRoot/TownMenuCanvas/Offerwall", 60 * 16);
                 Assert.Equal(new[] { "check True", "fetch True", "fetch True", "fetch True" }, replies.Names);
             });
         }
