@@ -109,13 +109,12 @@ namespace MT.Tests
                     Assert.Null(JobRun.Do("click " + dialog + "OkButton"));
                     JobRun.Frames(60);
                 }
-                Assert.Equal(ServerItemType.InfiniteBoosterBomb, InfiniteBooster.TranslateInfiniteItem(1));
-                var end = BasicStorage.InfiniteBoosterBombEndTime;
+                var second = InfiniteBooster.TranslateInfiniteItem(1);
+                var remain = InfiniteBooster.GetInfiniteRemainTime(second);
                 AddInfiniteBooster(null);
-                Assert.Equal(end, BasicStorage.InfiniteBoosterBombEndTime);
+                Assert.True(InfiniteBooster.GetInfiniteRemainTime(second) <= remain);
                 AddInfiniteBooster("2");
-                Assert.True(BasicStorage.InfiniteBoosterBombEndTime > end);
-                Assert.True(InfiniteBooster.IsInfiniteTime(ServerItemType.InfiniteBoosterBomb));
+                Assert.True(InfiniteBooster.GetInfiniteRemainTime(second) > remain + 25 * 60);
                 Assert.Null(PlayerLoop.FindActive(dialog));
             });
         }

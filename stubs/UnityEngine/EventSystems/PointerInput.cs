@@ -20,7 +20,8 @@ namespace UnityEngine.EventSystems
         /// <summary>
         /// Presses, releases and clicks at the object's screen point; null when the touch reached it, else why not.
         /// The touch goes to what is on top there, as on a device: a graphic drawn over the object that covers it
-        /// (an input blocker, a dialog's background) takes it, and an object off the screen cannot be touched.
+        /// (an input blocker, a dialog's background) takes it; a UI object is pressed on the part of it that is on
+        /// the screen, and one wholly off the screen cannot be touched.
         /// </summary>
         public static string Click(GameObject go)
         {
@@ -28,9 +29,17 @@ namespace UnityEngine.EventSystems
             if (reason != null)
                 return reason;
             var point = PlayerLoop.ScreenPoint(go);
+            var ui = go.transform is RectTransform && go.GetComponentInParent<Canvas>() != null;
+            if (ui)
+            {
+                // A finger presses the part of it that is on the screen.
+                var box = ScreenBox((RectTransform)go.transform);
+                var seen = Rect.MinMaxRect(Mathf.Max(box.xMin, 0f), Mathf.Max(box.yMin, 0f), Mathf.Min(box.xMax, Screen.width), Mathf.Min(box.yMax, Screen.height));
+                if (seen.width > 0f && seen.height > 0f)
+                    point = seen.center;
+            }
             if (point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
                 return $"off the screen (at {point.x:0}, {point.y:0})";
-            var ui = go.transform is RectTransform && go.GetComponentInParent<Canvas>() != null;
             var cover = Cover(ui ? go : null);
             var target = cover ?? (Takes<IPointerClickHandler>(go) ? go : HitAt(point));
             reason = target == null ? "nothing handles a click" : Refusal(target);
