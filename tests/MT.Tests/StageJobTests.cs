@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Melvezo;
 using UnityEngine;
@@ -136,8 +137,42 @@ namespace MT.Tests
             });
         }
 
+        /// <summary>The dev clear (moves left) runs to its result: its coins, then OK back to the town and its next stage.</summary>
+        static void ClearToTown(string gold, string next)
+        {
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            for (int i = 0; i < 120 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(120);
+            if (gold != null)
+                Assert.Equal(gold, Text("UIRoot/StageResultCanvas/Summary/GoldText"));
+            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(300);
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+            Assert.Equal(next, Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+        }
+
+        static void BuyBooster(int slot, string price)
+        {
+            Assert.Null(JobRun.Do($"click UIRoot/DialogCanvas/StagePrepareDialog/BoosterGroup/Booster{slot}"));
+            JobRun.Frames(120);
+            Assert.Equal(price, Text("UIRoot/DialogCanvas/BoosterBuyDialog/OkButton/GoldValueText"));
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BoosterBuyDialog/OkButton"));
+            JobRun.Frames(180);
+        }
+
+        static int Bombs(Func<BombType, bool> kind)
+        {
+            int count = 0;
+            foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
+                count += kind(tile.BombType) ? 1 : 0;
+            return count;
+        }
+
         [Fact]
-        public void J12_J15_BoosterBuyCanceledThenClearTheStage()
+        public void J12_J15_StagesOneToThreeClearWithMovesLeftBoostersPlaceWhatWasBought()
         {
             Run(() =>
             {
@@ -156,16 +191,47 @@ namespace MT.Tests
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
 
                 // Cleared: 50 coins in the result, then the town with the coins and the next stage; no heart spent.
-                new Stage.DevForceFinish { Success = true }.Dispatch();
-                JobRun.Frames(600);
-                Assert.Equal("50", Text("UIRoot/StageResultCanvas/Summary/GoldText"));
-                Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
-                JobRun.Frames(600);
-                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                ClearToTown("50", "2");
                 Assert.Equal(50, SyncResources.Coin);
-                Assert.Equal("2", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
                 Assert.Equal(5, Heart.CurrentState.Count);
+
+                // Stages 2 and 3 cleared with all their moves left: the moves become bombs that go off before the result.
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "3");
+
+                // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
+                var add = Chore.Execute(Coins());
+                for (int i = 0; i < 30 && !add.IsDone; i++)
+                    JobRun.Frames(10);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                BuyBooster(1, "1300");
+                BuyBooster(2, "900");
+                var inventory = GameSystem.FindModule<InventoryModule>().Client;
+                Assert.Equal(new[] { 1, 1, 0 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(1500);
+                Assert.Equal(new[] { 2, 0, 2, 3 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing),
+                    Bombs(t => t != BombType.Cube && t != BombType.Round && t != BombType.Homing) });
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+                JobRun.Frames(600);
+                CloseDialog("StageContinueDialog");
+                CloseDialog("StagePrepareDialog");
+
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "4");
             });
+        }
+
+        static IEnumerator Coins()
+        {
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(5000) });
         }
 
         [Fact]
@@ -177,9 +243,76 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/EraserButton/ItemButton"));
                 JobRun.Frames(200);
                 Assert.IsType<TutorialTextBoxDialog>(DialogModule.CurrentDialog);
-                Assert.Equal("tutorial_booster1Locked", Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
+                Assert.Equal(Model.I18N.GetText("tutorial_booster1Locked"), Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
                 Assert.Equal(0, Stage.ActionCount);
             });
+        }
+
+        [Fact]
+        public void J13_HammerBoughtAndUsedOnTheBoardIsCountedOnTheServer()
+        {
+            Run(() =>
+            {
+                // The server's dev requests jump the player to stage 21, where the hammer opens, and give coins.
+                var setup = Chore.Execute(JumpTo21());
+                for (int i = 0; i < 300 && !setup.IsDone; i++)
+                    JobRun.Frames(10);
+                JobRun.Frames(600);
+                for (int i = 0; i < 10 && DialogModule.CurrentDialog != null; i++)
+                    CloseDialog(DialogModule.CurrentDialog.Tr.name);
+                Assert.Equal("21", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+                PlayStage();
+                JobRun.Frames(600);
+
+                // None left: a tap buys one (3800 coins); the next tap takes it up, a tap on a tile uses it there.
+                var inventory = GameSystem.FindModule<InventoryModule>();
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(300);
+                Assert.Equal(1, inventory.Server.Hammer);
+                Assert.Equal(10000 - 3800, inventory.Server.Coin);
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(60);
+                var used = WaitFor.Message<ItemModule.UseFinished>();
+                Assert.Null(JobRun.Do("click TileView"));
+                JobRun.Frames(300);
+                Assert.True(used.IsTriggered);
+                Assert.Equal(0, inventory.Client.Hammer);
+                Assert.Equal(0, inventory.Server.Hammer);
+                Assert.Empty(Model.SyncStorage.Requests);
+            });
+        }
+
+        static IEnumerator JumpTo21()
+        {
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 21 });
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(10000) });
+            GameSystem.FindModule<ServerModule>().Close();
+            yield return ServerModule.TryOpen();
+        }
+
+        [Fact]
+        public void J44_BootToStageThroughThePrepareDialog()
+        {
+            GameSystem.Config["StageStart"] = "True";
+            GameSystem.Config["StartStage"] = "Main_002";
+            try
+            {
+                JobRun.Start(() =>
+                {
+                    Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                    JobRun.Frames(600);
+                    Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                    Assert.Equal("Main_002", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
+                    Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
+                    new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
+                    JobRun.Frames(300);
+                });
+            }
+            finally
+            {
+                GameSystem.Config["StageStart"] = "False";
+            }
         }
 
         /// <summary>Whether a tile of this colour put at cell makes a run of three (the cell it came from left out).</summary>
