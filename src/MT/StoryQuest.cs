@@ -296,9 +296,9 @@ namespace MT
 		{
 			if (UpdateUnlockableQuestImpl())
 			{
+				yield return PlayCutscene(NewUnlockableQuests.SelectMany(x => GetUnlockCutscenes(x.Id)).ToList());
 				UpdateCurrentQuestImpl();
 			}
-			yield break;
 		}
 
 		public void UpdateQuest()

@@ -36,6 +36,7 @@ namespace MT.Tests
                     JobRun.WaitForServer();
                     Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
                     JobRun.Frames(600);
+                    JobRun.SkipCutscene();
                     for (int i = 0; i < 20 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
                     {
                         if (GameSystem.FindModule<DialogModule>().AnyVisible())

@@ -55,7 +55,18 @@ namespace MT.Tests
             for (int i = 0; i < 30 && State != AppStateModule.State.Town; i++)
                 Frames(60);
             Frames(300);
+            SkipCutscene();
             return tapped;
+        }
+
+        /// <summary>Skips the town cutscene playing (a quest's unlock cutscene on arrival) and takes its costume reward.</summary>
+        public static void SkipCutscene()
+        {
+            if (Do("click UIRoot/TownCanvas/CutsceneForeground/SkipButton") != null)
+                return;
+            Frames(120);
+            Do("click UIRoot/DialogCanvas/CostumeDialog/OkButton");
+            Frames(300);
         }
 
         /// <summary>A console line (click PATH, drag PATH DX DY, key NAME, frames N…); null when it was done.</summary>

@@ -32,6 +32,8 @@ namespace MT.Tests
                         JobRun.Frames(150);
                     }
                     JobRun.Frames(300);
+                    JobRun.SkipCutscene();
+                    UnityEngine.Random.InitState(2);
                     Assert.Equal(AppStateModule.State.Town, JobRun.State);
                     try
                     {

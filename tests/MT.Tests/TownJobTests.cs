@@ -23,6 +23,8 @@ namespace MT.Tests
             StoryStorage.CompletedDayQuests.Clear();
             StoryStorage.CurrentQuests.Clear();
             StoryStorage.SeenCutscenes.Clear();
+            if (stage > 1)
+                StoryStorage.SeenCutscenes.Add("tc_st01e01s01");
             BasicStorage.FacebookSuggestCount = 0;
             BasicStorage.LastFacebookSuggestTime = System.DateTime.MinValue;
             BasicStorage.LastPlayTime = TimeModule.Now();
