@@ -50,22 +50,86 @@ namespace MT.Tests
         static bool Shown(string path) => PlayerLoop.FindActive(path) != null;
 
         [Fact]
-        public void J4_FirstRunPlaysTheCutsceneThenStageOne()
+        public void J4_FirstRunTutorialRunsToItsEnd()
         {
+            static TownTutorial.Kind Kind() => TownTutorial.GetCurrentKind();
+            static void Tap(string path, int frames = 120)
+            {
+                Assert.Null(JobRun.Do("click " + path));
+                JobRun.Frames(frames);
+            }
+            static void Try(string line)
+            {
+                JobRun.Do(line);
+                JobRun.Frames(120);
+            }
+            static void ClearStage()
+            {
+                new Stage.DevForceFinish { Success = true }.Dispatch();
+                for (int i = 0; i < 60 && !Shown("UIRoot/StageResultCanvas/Summary/OkButton"); i++)
+                    JobRun.Frames(60);
+                JobRun.Frames(120);
+                Tap("UIRoot/StageResultCanvas/Summary/OkButton", 600);
+                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+            }
+            foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
             JobRun.Start(() =>
             {
                 Arrive(1);
-                Assert.Equal(TownTutorial.Kind.FirstCutscene, TownTutorial.GetCurrentKind());
+                Assert.Equal(TownTutorial.Kind.FirstCutscene, Kind());
                 Assert.Null(JobRun.Do("key Escape"));
                 JobRun.Frames(60);
                 Assert.False(Shown("UIRoot/DialogCanvas/BasicDialog"));
                 for (int i = 0; i < 20 && JobRun.State == AppStateModule.State.Town; i++)
-                {
-                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
-                    JobRun.Frames(120);
-                }
+                    Try("click UIRoot/TownCanvas/CutsceneForeground");
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
                 Assert.True(Tutorial.IsCleared(TownTutorial.Kind.FirstCutscene.ToString()));
+                ClearStage();
+
+                // The second cutscene is the unlock cutscene of the first quest; then the quest menu is the only way on.
+                Assert.Equal(TownTutorial.Kind.SecondCutscene, Kind());
+                for (int i = 0; i < 30 && Kind() == TownTutorial.Kind.SecondCutscene; i++)
+                {
+                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
+                    Try("click UIRoot/DialogCanvas/CostumeDialog/OkButton");
+                }
+                Assert.Contains("tc_st01e01s01", StoryStorage.SeenCutscenes);
+                JobRun.Frames(300);
+                Assert.Equal(TownTutorial.Kind.QuestMenuFocusStartForced, Kind());
+                Tap("UIRoot/TownMenuCanvas/StoryQuest", 300);
+                Assert.Equal(TownTutorial.Kind.QuestSelectForced, Kind());
+                Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)/QuestLayout/StartStoryQuest", 600);
+                Assert.Contains("q_1_1_1", StoryStorage.CompletedDayQuests);
+            });
+            // The next start goes on with the wardrobe and the play button, as TownTutorial.CheckTutorial does at stage 2.
+            JobRun.Start(() =>
+            {
+                Assert.True(JobRun.WaitForServer());
+                JobRun.ToTown();
+                JobRun.Frames(300);
+                Assert.Equal(TownTutorial.Kind.WardrobeMenuFocusStartForced, Kind());
+                Tap("UIRoot/TownMenuCanvas/Wardrobe", 600);
+                Assert.Equal(TownTutorial.Kind.SelectWardrobe, Kind());
+                Tap("UIRoot/DialogCanvas/TutorialTextBox/Touch");
+                const string wardrobe = "UIRoot/RunwayCanvas/WardrobeCanvas/";
+                Tap(wardrobe + "JacketContent/Content/CostumeItem/Collider");
+                Tap(wardrobe + "BottomButtons/OkButton", 600);
+                Assert.Equal(TownTutorial.Kind.StagePlayButtonFocusStartForced, Kind());
+                Tap("UIRoot/TownMenuCanvas/PlayStage", 300);
+                Assert.Equal(TownTutorial.Kind.HideStagePrepareDialogExit, Kind());
+                Assert.False(Shown("UIRoot/DialogCanvas/StagePrepareDialog/CloseButton"));
+                Tap("UIRoot/DialogCanvas/StagePrepareDialog/OkButton", 600);
+                Assert.Equal(TownTutorial.Kind.None, Kind());
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                ClearStage();
+
+                // Back in the town at stage 3 the tutorial's next part leads to the quest menu, which opens the quests.
+                JobRun.Frames(300);
+                Assert.Equal(TownTutorial.Kind.QuestMenuFocusStartForced, Kind());
+                Tap("UIRoot/TownMenuCanvas/StoryQuest", 300);
+                Assert.True(Shown("UIRoot/CustomDialogCanvas/TownStoryDialogV2"));
             });
         }
 
