@@ -105,6 +105,9 @@ public class AppStateModule : Module
 		}
 		else
 		{
+			// A boot-to-stage call comes during Loading; the dialog needs the modules Loading adds as it ends.
+			while (fsm.CurrentState == State.Loading)
+				yield return null;
 			playInfo = StagePlayInfo.CreateWithOther(msg.PlayInfo);
 
 			var stageFile = StageFile.Load(playInfo.StageFileName, true, playInfo.LoadFromHdd);
@@ -307,13 +310,14 @@ public class AppStateModule : Module
         Funnel.Send("AppLaunch", funnelOption);
 
         inputBlockModule.Visible = false;
+        MTModuleGroup.Loading.Add(new LoadingController());
+        MTModuleGroup.Loading.Add(new LoadingCanvasController());
+
+        // After the LoadingController, which hides every canvas of the UI root as it registers.
         if (!GameSystem.IsConfigOn("SkipSplashScreen") && !UnityPlatform.IsStandalone)
         {
             GameSystem.RegisterModule(new SplashScreenController());
         }
-
-        MTModuleGroup.Loading.Add(new LoadingController());
-        MTModuleGroup.Loading.Add(new LoadingCanvasController());
     }
 
     [FSM(State.Loading)]

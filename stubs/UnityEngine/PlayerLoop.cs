@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    /// <summary>Runs frames, and between them does the typed lines of a console: click, drag, key, frames, wait, screen, quit.</summary>
+    /// <summary>Runs frames, and between them does the typed lines of a console: click, type, drag, key, frames, wait, screen, quit.</summary>
     public static class PlayerLoop
     {
         internal static bool quitRequested;
@@ -47,9 +47,17 @@ namespace UnityEngine
             string line;
             while (!quitRequested && (line = input.ReadLine()) != null)
             {
-                var why = Execute(line);
-                if (why != null)
-                    Console.Out.WriteLine(why);
+                try
+                {
+                    var why = Execute(line);
+                    if (why != null)
+                        Console.Out.WriteLine(why);
+                }
+                catch (Exception e)
+                {
+                    // As in Unity, an exception that nothing catches is logged with its stack and the run goes on.
+                    Debug.LogException(e);
+                }
             }
             Quit();
         }
@@ -76,6 +84,11 @@ namespace UnityEngine
             {
                 case "click":
                     return args.Length >= 1 ? Click(string.Join(" ", args)) : "usage: click PATH";
+                case "type":
+                    if (args.Length < 2)
+                        return "usage: type PATH TEXT";
+                    var rest = line.Trim().Substring(parts[0].Length).TrimStart();
+                    return Type(args[0], rest.Substring(args[0].Length).Trim());
                 case "drag":
                     return args.Length >= 3 && TryFloat(args[args.Length - 2], out var dx) && TryFloat(args[args.Length - 1], out var dy)
                         ? Drag(string.Join(" ", args, 0, args.Length - 2), new Vector2(dx, dy))
@@ -99,27 +112,35 @@ namespace UnityEngine
                     Quit();
                     return null;
                 default:
-                    return $"unknown command '{parts[0]}' (click, drag, key, frames, wait, screen, quit)";
+                    return $"unknown command '{parts[0]}' (click, type, drag, key, frames, wait, screen, quit)";
             }
         }
 
         static bool TryFloat(string s, out float f) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
 
-        /// <summary>The active object at a path from a scene root ("UIRoot/Canvas/OkButton"), or null.</summary>
+        /// <summary>
+        /// The active object at a path from a scene root ("UIRoot/Canvas/OkButton"), or null. "Name#n" is the n-th
+        /// active one of that name among its siblings ("Item(Clone)#2"); a name alone is the first.
+        /// </summary>
         public static GameObject FindActive(string path)
         {
-            var slash = path.Trim('/').IndexOf('/');
-            path = path.Trim('/');
-            var first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (var root in World.roots.ToArray())
+            var names = path.Trim('/').Split('/');
+            var at = Nth(World.roots.Select(r => r.transform), names[0]);
+            for (var i = 1; at != null && i < names.Length; i++)
+                at = Nth(at.children, names[i]);
+            return at?.gameObject;
+        }
+
+        static Transform Nth(System.Collections.Generic.IEnumerable<Transform> among, string name)
+        {
+            var n = 1;
+            var hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out var k) && k > 0)
             {
-                if (root.name != first || !root.activeInHierarchy)
-                    continue;
-                var t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
-                if (t != null && t.gameObject.activeInHierarchy)
-                    return t.gameObject;
+                name = name.Substring(0, hash);
+                n = k;
             }
-            return null;
+            return among.Where(t => t.name == name && t.gameObject.activeInHierarchy).Skip(n - 1).FirstOrDefault();
         }
 
         /// <summary>Where an object is on the screen: canvases are in screen pixels, other objects go through the main camera.</summary>
@@ -141,6 +162,21 @@ namespace UnityEngine
             var why = PointerInput.Click(go);
             Press(p, TouchPhase.Ended, false);
             return why == null ? null : "click: " + why;
+        }
+
+        /// <summary>Clicks the field at the path, as a finger does to focus it, then types the text into it.</summary>
+        static string Type(string path, string text)
+        {
+            var field = FindActive(path)?.GetComponent<UI.InputField>();
+            if (field == null)
+                return $"type: no active input field at '{path}'";
+            var why = Click(path);
+            if (why != null)
+                return "type: " + why;
+            if (!field.Type(text))
+                return "type: the field did not take the focus";
+            RunFrame();
+            return null;
         }
 
         static string Drag(string path, Vector2 delta)
@@ -187,9 +223,11 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        static void Describe(Transform t, int depth, StringBuilder sb)
+        static void Describe(Transform t, int depth, StringBuilder sb, int nth = 1)
         {
             sb.Append(' ', depth * 2).Append(t.name);
+            if (nth > 1)
+                sb.Append('#').Append(nth);
             if (PointerInput.IsClickable(t.gameObject))
                 sb.Append(" [click]");
             foreach (var c in t.gameObject.components)
@@ -199,9 +237,9 @@ namespace UnityEngine
                     sb.Append(" \"").Append(s.Replace("\n", "\\n")).Append('"');
             }
             sb.AppendLine();
-            foreach (var child in t.children)
-                if (child.gameObject.activeInHierarchy)
-                    Describe(child, depth + 1, sb);
+            var shown = t.children.Where(c => c.gameObject.activeInHierarchy).ToList();
+            for (var i = 0; i < shown.Count; i++)
+                Describe(shown[i], depth + 1, sb, shown.Take(i + 1).Count(c => c.name == shown[i].name));
         }
     }
 }

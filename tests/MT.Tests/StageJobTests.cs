@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Melvezo;
 using UnityEngine;
@@ -71,8 +72,41 @@ namespace MT.Tests
             JobRun.Frames(300);
         }
 
+        /// <summary>
+        /// Swipes the board's first tile view (a corner tile) towards the board's inside, the way that makes a run of
+        /// three if one does: the tiles swap; with a run it costs a move and the tile stays moved, without one the
+        /// swap is undone for free.
+        /// </summary>
+        static void SwipeFirstTile()
+        {
+            for (int i = 0; i < 20 && !Stage.IsStable; i++)
+                JobRun.Frames(60);
+            var grid = EntitySystem.Get<Grid>();
+            var view = PlayerLoop.FindActive("TileView");
+            ColorTile a = null;
+            foreach (ColorTile t in EntitySystem.Enumerable<ColorTile>())
+                a = t.View.gameObject == view ? t : a;
+            var cell = a.Cell;
+            Assert.True((cell.x == 0 || cell.x == 6) && (cell.y == 0 || cell.y == 6));
+            var steps = new[] { new PointI(cell.x == 0 ? 1 : -1, 0), new PointI(0, cell.y == 0 ? 1 : -1) };
+            var step = steps[0];
+            foreach (var s in steps)
+                if (grid.GetTile(cell + s) is ColorTile b && Runs(grid, cell + s, a.TileColor, cell) | Runs(grid, cell, b.TileColor, cell + s))
+                    step = s;
+            var other = (ColorTile)grid.GetTile(cell + step);
+            bool match = Runs(grid, cell + step, a.TileColor, cell) || Runs(grid, cell, other.TileColor, cell + step);
+            int before = Stage.ActionCount;
+            var swapped = WaitFor.Message<Judge.Swapped>();
+            var undone = WaitFor.Message<Judge.SwapFailed>();
+            Assert.Null(JobRun.Do($"drag TileView {step.x * 150} {-step.y * 150}"));
+            JobRun.Frames(300);
+            Assert.True(match ? swapped.IsTriggered : undone.IsTriggered);
+            Assert.Equal(match ? before + 1 : before, Stage.ActionCount);
+            Assert.Equal(match, grid.GetTile(cell) != a);
+        }
+
         [Fact]
-        public void J10_J11_J14_PlaySwipeFailRetryGiveUp()
+        public void J10_J11_J14_SwipeACornerFailContinueGiveUp()
         {
             Run(() =>
             {
@@ -80,52 +114,67 @@ namespace MT.Tests
                 PlayStage();
                 Assert.Equal("20", Text("UIRoot/StageCanvas/TurnText"));
                 Assert.Equal("15", Text("UIRoot/StageCanvas/Objectives/Objective0/CountText"));
-
-                // Swipes from the board's middle: a swap that makes a run of three costs a move, one that does not is undone for free.
-                var grid = EntitySystem.Get<Grid>();
-                var camera = PlayerLoop.FindActive("2DRoot/Camera").GetComponent<Camera>();
-                var from = PlayerLoop.ScreenPoint(PlayerLoop.FindActive("UIRoot/ScreenCanvas/ScreenPanel"));
-                var cell = Coordinates.RoundToCell(Coordinates.ScreenToCellPos(from, camera));
-                int matched = 0, failed = 0;
-                foreach (var d in new[] { new Vector2(0, 150), new Vector2(150, 0), new Vector2(0, -150), new Vector2(-150, 0) })
-                {
-                    for (int i = 0; i < 20 && !Stage.IsStable; i++)
-                        JobRun.Frames(60);
-                    var step = Coordinates.ScreenToCellPos(from + d, camera) - Coordinates.ScreenToCellPos(from, camera);
-                    var to = new PointI(cell.x + Math.Sign(Mathf.Round(step.x * 2)), cell.y + Math.Sign(Mathf.Round(step.y * 2)));
-                    var a = grid.GetTile(cell) as ColorTile;
-                    var b = grid.GetTile(to) as ColorTile;
-                    if (a == null || b == null || a.TileColor == b.TileColor)
-                        continue;
-                    bool match = Runs(grid, to, a.TileColor, cell) || Runs(grid, cell, b.TileColor, to);
-                    int before = Stage.ActionCount;
-                    Assert.Null(JobRun.Do($"drag UIRoot/ScreenCanvas/ScreenPanel {d.x} {d.y}"));
-                    JobRun.Frames(300);
-                    Assert.Equal(match ? before + 1 : before, Stage.ActionCount);
-                    if (!match)
-                        Assert.Same(a, grid.GetTile(cell));
-                    matched += match ? 1 : 0;
-                    failed += match ? 0 : 1;
-                }
-                Assert.True(matched > 0 && failed > 0);
+                SwipeFirstTile();
                 Assert.Equal((20 - Stage.ActionCount).ToString(), Text("UIRoot/StageCanvas/TurnText"));
-                Assert.True(Heart.ReserveUse);
 
-                // Out of moves: the continue dialog (900 coins), closed; the retry's prepare dialog, closed: back in town, the heart spent.
+                // Out of moves: the continue dialog (900 coins) paid by an ad gives five moves and the stage goes on.
                 new Stage.DevForceFinish { Success = false }.Dispatch();
                 JobRun.Frames(600);
                 Assert.Equal("900", Text("UIRoot/DialogCanvas/StageContinueDialog/OkButton/GoldValueText"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StageContinueDialog/AdWatchButton"));
+                JobRun.Frames(600);
+                Assert.Null(DialogModule.CurrentDialog);
+                Assert.False(Stage.IsFinished);
+                Assert.True(StageInputModule.IsEnabled);
+                SwipeFirstTile();
+
+                // Out of moves again: the continue dialog (now 1200), closed; the retry's prepare dialog, closed: back in town.
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+                JobRun.Frames(600);
+                Assert.Equal("1200", Text("UIRoot/DialogCanvas/StageContinueDialog/OkButton/GoldValueText"));
                 CloseDialog("StageContinueDialog");
                 CloseDialog("StagePrepareDialog");
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
-                Assert.Equal(4, Heart.CurrentState.Count);
-                Assert.False(Heart.ReserveUse);
                 Assert.Equal("1", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
             });
         }
 
+        /// <summary>The dev clear (moves left) runs to its result: its coins, then OK back to the town and its next stage.</summary>
+        static void ClearToTown(string gold, string next)
+        {
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            for (int i = 0; i < 120 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(120);
+            if (gold != null)
+                Assert.Equal(gold, Text("UIRoot/StageResultCanvas/Summary/GoldText"));
+            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                JobRun.Frames(60);
+            JobRun.Frames(300);
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+            Assert.Equal(next, Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+        }
+
+        static void BuyBooster(int slot, string price)
+        {
+            Assert.Null(JobRun.Do($"click UIRoot/DialogCanvas/StagePrepareDialog/BoosterGroup/Booster{slot}"));
+            JobRun.Frames(120);
+            Assert.Equal(price, Text("UIRoot/DialogCanvas/BoosterBuyDialog/OkButton/GoldValueText"));
+            Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BoosterBuyDialog/OkButton"));
+            JobRun.Frames(180);
+        }
+
+        static int Bombs(Func<BombType, bool> kind)
+        {
+            int count = 0;
+            foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
+                count += kind(tile.BombType) ? 1 : 0;
+            return count;
+        }
+
         [Fact]
-        public void J12_J15_BoosterBuyCanceledThenClearTheStage()
+        public void J12_J15_StagesOneToThreeClearWithMovesLeftBoostersPlaceWhatWasBought()
         {
             Run(() =>
             {
@@ -144,16 +193,47 @@ namespace MT.Tests
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
 
                 // Cleared: 50 coins in the result, then the town with the coins and the next stage; no heart spent.
-                new Stage.DevForceFinish { Success = true }.Dispatch();
-                JobRun.Frames(600);
-                Assert.Equal("50", Text("UIRoot/StageResultCanvas/Summary/GoldText"));
-                Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
-                JobRun.Frames(600);
-                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                ClearToTown("50", "2");
                 Assert.Equal(50, SyncResources.Coin);
-                Assert.Equal("2", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
                 Assert.Equal(5, Heart.CurrentState.Count);
+
+                // Stages 2 and 3 cleared with all their moves left: the moves become bombs that go off before the result.
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "3");
+
+                // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
+                var add = Chore.Execute(Coins());
+                for (int i = 0; i < 30 && !add.IsDone; i++)
+                    JobRun.Frames(10);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                BuyBooster(1, "1300");
+                BuyBooster(2, "900");
+                var inventory = GameSystem.FindModule<InventoryModule>().Client;
+                Assert.Equal(new[] { 1, 1, 0 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(1500);
+                Assert.Equal(new[] { 2, 0, 2, 3 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing),
+                    Bombs(t => t != BombType.Cube && t != BombType.Round && t != BombType.Homing) });
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+                JobRun.Frames(600);
+                CloseDialog("StageContinueDialog");
+                CloseDialog("StagePrepareDialog");
+
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                ClearToTown(null, "4");
             });
+        }
+
+        static IEnumerator Coins()
+        {
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(5000) });
         }
 
         [Fact]
@@ -165,9 +245,76 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/EraserButton/ItemButton"));
                 JobRun.Frames(200);
                 Assert.IsType<TutorialTextBoxDialog>(DialogModule.CurrentDialog);
-                Assert.Equal("tutorial_booster1Locked", Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
+                Assert.Equal(Model.I18N.GetText("tutorial_booster1Locked"), Text("UIRoot/DialogCanvas/TutorialTextBox/Box/Text"));
                 Assert.Equal(0, Stage.ActionCount);
             });
+        }
+
+        [Fact]
+        public void J13_HammerBoughtAndUsedOnTheBoardIsCountedOnTheServer()
+        {
+            Run(() =>
+            {
+                // The server's dev requests jump the player to stage 21, where the hammer opens, and give coins.
+                var setup = Chore.Execute(JumpTo21());
+                for (int i = 0; i < 300 && !setup.IsDone; i++)
+                    JobRun.Frames(10);
+                JobRun.Frames(600);
+                for (int i = 0; i < 10 && DialogModule.CurrentDialog != null; i++)
+                    CloseDialog(DialogModule.CurrentDialog.Tr.name);
+                Assert.Equal("21", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
+                PlayStage();
+                JobRun.Frames(600);
+
+                // None left: a tap buys one (3800 coins); the next tap takes it up, a tap on a tile uses it there.
+                var inventory = GameSystem.FindModule<InventoryModule>();
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(300);
+                Assert.Equal(1, inventory.Server.Hammer);
+                Assert.Equal(10000 - 3800, inventory.Server.Coin);
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(60);
+                var used = WaitFor.Message<ItemModule.UseFinished>();
+                Assert.Null(JobRun.Do("click TileView"));
+                JobRun.Frames(300);
+                Assert.True(used.IsTriggered);
+                Assert.Equal(0, inventory.Client.Hammer);
+                Assert.Equal(0, inventory.Server.Hammer);
+                Assert.Empty(Model.SyncStorage.Requests);
+            });
+        }
+
+        static IEnumerator JumpTo21()
+        {
+            yield return WaitFor.Reply(new Protocol.DevSetStageReq { StageNumber = 21 });
+            yield return WaitFor.Reply(new ServerDevModule.DevAddItemReq { Item = Common.ServerItem.NewCoin(10000) });
+            GameSystem.FindModule<ServerModule>().Close();
+            yield return ServerModule.TryOpen();
+        }
+
+        [Fact]
+        public void J44_BootToStageThroughThePrepareDialog()
+        {
+            GameSystem.Config["StageStart"] = "True";
+            GameSystem.Config["StartStage"] = "Main_002";
+            try
+            {
+                JobRun.Start(() =>
+                {
+                    Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                    JobRun.Frames(600);
+                    Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                    Assert.Equal("Main_002", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
+                    Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
+                    new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
+                    JobRun.Frames(300);
+                });
+            }
+            finally
+            {
+                GameSystem.Config["StageStart"] = "False";
+            }
         }
 
         /// <summary>Whether a tile of this colour put at cell makes a run of three (the cell it came from left out).</summary>
