@@ -176,6 +176,15 @@ namespace MT
             return tile != null && tile.IsKindOfIdleState() && !grid.IsLocked(cell) && (tile.IsSwapable() || tile is BombTile);
         }
 
+        /// <summary>
+        /// A used round bomb with levels left goes off again by itself when its timer runs out.
+        /// </summary>
+        [Handler]
+        void Handler(BombTile.BurstSelf msg)
+        {
+            Bomb.Spawn(this, msg.Tile.BombType, msg.Tile.Cell);
+        }
+
         void Fire(BombTile bombTile, PointI cell)
         {
             if (bombTile.Use())
