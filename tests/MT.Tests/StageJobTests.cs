@@ -195,23 +195,27 @@ namespace MT.Tests
                 Assert.Equal(50, SyncResources.Coin);
                 Assert.Equal(5, Heart.CurrentState.Count);
 
-                // Stages 2 and 3 cleared with all their moves left: the moves become bombs that go off before the result.
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
-                JobRun.Frames(120);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
-                JobRun.Frames(600);
-                ClearToTown(null, "3");
-
-                // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
+                // Stage 2 with booster 3 (a bomb) bought: a second round bomb, of level 2, is placed. Stages 2 and 3 cleared
+                // with all their moves left: the moves become bombs that go off, the level 2 bomb twice, before the result.
                 var add = Chore.Execute(Coins());
                 for (int i = 0; i < 30 && !add.IsDone; i++)
                     JobRun.Frames(10);
+                var inventory = GameSystem.FindModule<InventoryModule>().Client;
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                BuyBooster(3, "1900");
+                Assert.Equal(new[] { 0, 0, 1 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(1500);
+                Assert.Equal(new[] { 0, 2, 0 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing) });
+                ClearToTown(null, "3");
+
+                // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
                 JobRun.Frames(120);
                 BuyBooster(1, "1300");
                 BuyBooster(2, "900");
-                var inventory = GameSystem.FindModule<InventoryModule>().Client;
-                Assert.Equal(new[] { 1, 1, 0 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { inventory.BoosterRnB, inventory.BoosterCube, inventory.BoosterBomb });
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
                 JobRun.Frames(1500);
                 Assert.Equal(new[] { 2, 0, 2, 3 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing),
