@@ -109,11 +109,11 @@ namespace MT.Tests
                     Assert.Null(JobRun.Do("click " + dialog + "OkButton"));
                     JobRun.Frames(60);
                 }
-                Assert.Equal(ServerItemType.InfiniteBoosterBomb, InfiniteBooster.TranslateInfiniteItem(1));
+                Assert.Equal(ServerItemType.InfiniteBoosterBomb, InfiniteBooster.TranslateInfiniteItem(2));
                 var end = BasicStorage.InfiniteBoosterBombEndTime;
                 AddInfiniteBooster(null);
                 Assert.Equal(end, BasicStorage.InfiniteBoosterBombEndTime);
-                AddInfiniteBooster("2");
+                AddInfiniteBooster("3");
                 Assert.True(BasicStorage.InfiniteBoosterBombEndTime > end);
                 Assert.True(InfiniteBooster.IsInfiniteTime(ServerItemType.InfiniteBoosterBomb));
                 Assert.Null(PlayerLoop.FindActive(dialog));
