@@ -110,9 +110,8 @@ namespace MT.Tests
                 var town = GameSystem.FindModule<TownModule>();
                 Assert.NotEqual("RunwayHall", town.GetCurrentRegionId());
                 Command("지역맵 로드");
-                var dialog = Assert.IsType<InputDialog>(DialogModule.CurrentDialog);
-                dialog.Input = "RunwayHall";
                 JobRun.Frames(60);
+                Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField RunwayHall"));
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
                 JobRun.Frames(300);
                 Assert.Equal("RunwayHall", town.GetCurrentRegionId());
