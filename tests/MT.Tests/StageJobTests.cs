@@ -34,7 +34,6 @@ namespace MT.Tests
                     }
                     JobRun.Frames(300);
                     JobRun.SkipCutscene();
-                    UnityEngine.Random.InitState(2);
                     Assert.Equal(AppStateModule.State.Town, JobRun.State);
                     try
                     {

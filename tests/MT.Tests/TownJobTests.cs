@@ -115,9 +115,7 @@ namespace MT.Tests
                 Tap("UIRoot/TownMenuCanvas/Wardrobe", 600);
                 Assert.Equal(TownTutorial.Kind.SelectWardrobe, Kind());
                 Tap("UIRoot/DialogCanvas/TutorialTextBox/Touch");
-                const string wardrobe = "UIRoot/RunwayCanvas/WardrobeCanvas/";
-                Tap(wardrobe + "JacketContent/Content/CostumeItem/Collider");
-                Tap(wardrobe + "BottomButtons/OkButton", 600);
+                Tap("UIRoot/RunwayCanvas/WardrobeCanvas/BottomButtons/OkButton", 600);
                 Assert.Equal(TownTutorial.Kind.StagePlayButtonFocusStartForced, Kind());
                 Tap("UIRoot/TownMenuCanvas/PlayStage", 300);
                 Assert.Equal(TownTutorial.Kind.HideStagePrepareDialogExit, Kind());
