@@ -108,6 +108,7 @@ namespace MT.Tests
             InTown(() =>
             {
                 var town = GameSystem.FindModule<TownModule>();
+                var last = BasicStorage.LastVisitStoryId;
                 Assert.NotEqual("RunwayHall", town.GetCurrentRegionId());
                 Command("지역맵 로드");
                 JobRun.Frames(60);
@@ -115,6 +116,8 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
                 JobRun.Frames(300);
                 Assert.Equal("RunwayHall", town.GetCurrentRegionId());
+                BasicStorage.LastVisitStoryId = last;
+                StorageModule.Save<BasicStorage>();
             });
         }
 
