@@ -81,15 +81,21 @@ namespace MT.Tests
         }
 
         /// <summary>Plays the next main stage to a clear (the dev finish) and taps the result's OK.</summary>
-        static void PlayStage()
+        static void PlayStage(string menu = "PlayStage")
         {
-            Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+            Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/" + menu));
             Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
             Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
             for (int i = 0; i < 20 && !(JobRun.State == AppStateModule.State.Stage && EntitySystem.Get<Stage>()?.IsStable == true); i++)
                 JobRun.Frames(60);
             new Stage.DevForceFinish { Success = true }.Dispatch();
-            Until("UIRoot/StageResultCanvas/Summary/OkButton");
+            // The result's bonus can be skipped once its skip button shows, as a user taps it.
+            for (int i = 0; i < 60 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
+            {
+                JobRun.Frames(60);
+                JobRun.Do("click UIRoot/StageResultCanvas/SkipButton");
+            }
+            JobRun.Frames(120);
             Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
             for (int i = 0; i < 20 && JobRun.State != AppStateModule.State.Town; i++)
                 JobRun.Frames(60);
@@ -146,7 +152,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J30_StudioBeginsAfterAStageAndAsksForTheWorldMap()
+        public void J30_StudioBeginsAfterAStageAsksForTheWorldMapThenCountsAStudioStage()
         {
             Run(26, new[] { "NonstopEvent" }, () =>
             {
@@ -158,6 +164,30 @@ namespace MT.Tests
                 Until("UIRoot/DialogCanvas/BasicDialog");
                 Assert.True(GameSystem.FindModule<NonstopEventModule>().IsEventAvailable());
                 Assert.Equal(I18N.GetText("desc_studioUnlock_2"), Text("UIRoot/DialogCanvas/BasicDialog/DescText"));
+                CloseAll();
+
+                // The second chapter's first quest done (the dev command), the world map leads to the studio; a studio stage's clear is counted.
+                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
+                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "퀘스트 진척도 변경하기")));
+                Until("UIRoot/DialogCanvas/InputDialog/OkButton");
+                Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField q_2_1_2"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                JobRun.Frames(120);
+                ClearStage();
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/WorldMap"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/TownCanvas/WorldMap/Regions/JustinStudio"));
+                JobRun.Frames(600);
+                Assert.Equal("JustinStudio", GameSystem.FindModule<TownModule>().GetCurrentRegionId());
+                for (int i = 0; i < 20 && PlayerLoop.FindActive("UIRoot/TownCanvas/CutsceneForeground") != null; i++)
+                {
+                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground/SkipButton");
+                    JobRun.Frames(120);
+                }
+                CloseAll();
+                PlayStage("PlayNonstopEvent");
+                JobRun.Frames(600);
+                Assert.Equal(1, GameSystem.FindModule<NonstopEventDataManager>().CurrentProgress.Level);
             });
         }
     }
