@@ -81,13 +81,14 @@ namespace MT.Tests
         }
 
         /// <summary>Plays the next main stage to a clear (the dev finish) and taps the result's OK.</summary>
-        static void PlayStage(string menu = "PlayStage")
+        static void PlayStage(string menu = "PlayStage", Action inStage = null)
         {
             Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/" + menu));
             Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
             Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
             for (int i = 0; i < 20 && !(JobRun.State == AppStateModule.State.Stage && EntitySystem.Get<Stage>()?.IsStable == true); i++)
                 JobRun.Frames(60);
+            inStage?.Invoke();
             new Stage.DevForceFinish { Success = true }.Dispatch();
             // The result's bonus can be skipped once its skip button shows, as a user taps it.
             for (int i = 0; i < 60 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
@@ -131,10 +132,24 @@ namespace MT.Tests
                 Assert.Null(GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>());
                 Assert.Equal(1, costume.StageClearCount);
 
-                // The next clear begins the tailoring class and counts for the special costume.
-                Assert.Contains("TailoringClassInfoDialog", ClearStage());
+                // The next clear, with a butterfly swiped on its board, begins the tailoring class and counts for the special costume and the butterflies.
+                PlayStage(inStage: () =>
+                {
+                    foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
+                        if (tile.BombType == BombType.Homing)
+                            tile.View.name = "Butterfly";
+                    Assert.Null(JobRun.Do("drag 2DRoot/Stage/Butterfly 0 -100"));
+                    JobRun.Frames(600);
+                    Assert.Equal(1, EntitySystem.Get<StageData>().UsedButterflyCountOnStage);
+                });
+                Assert.Contains("TailoringClassInfoDialog", CloseAll());
+                Assert.Equal(1, butterfly.CollectedCount);
                 Assert.True(tailor.IsEventOn());
                 Assert.Equal(2, costume.StageClearCount);
+
+                // A clear while the class runs is its first win.
+                ClearStage();
+                Assert.Equal(1, tailor.TailorClassWinCount);
             });
         }
 
