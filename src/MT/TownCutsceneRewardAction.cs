@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Melvezo;
 using MT.Common;
 using MT.Model;
 
@@ -31,7 +32,18 @@ namespace MT
         public override IEnumerator Play(TownCutscene cutscene)
         {
             var items = GetRewardItems();
-            if (items.Count > 0) yield return TownUtility.CostumeRewardDialogChore(items);
+            if (items.Count == 0) yield break;
+
+            // In the first-run tutorial the dialog is the clothes step, its OK the confirm, and the
+            // runway's cutscene mode (left by its exit button) the exit step.
+            new TownTutorial.FinishCall { Kind = TownTutorial.Kind.SelectClothes }.Dispatch();
+            yield return TownUtility.CostumeRewardDialogChore(items);
+            new TownTutorial.FinishCall { Kind = TownTutorial.Kind.SelectClothesConfirm }.Dispatch();
+            if (TownTutorial.GetCurrentKind() != TownTutorial.Kind.SelectClothesExit) yield break;
+
+            new RunwayCanvasController.ShowCall { CharacterId = GetCharacterId(), Immediately = true }.Dispatch();
+            yield return WaitFor.Reply(new RunwayCanvasController.ScreenshotModeReqeust { Type = RunwayCanvasController.ScreenshotModeType.Cutscene });
+            new RunwayCanvasController.HideCall { Immediately = true }.Dispatch();
         }
     }
 }

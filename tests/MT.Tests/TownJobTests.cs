@@ -93,24 +93,21 @@ namespace MT.Tests
                 // The second cutscene is the unlock cutscene of the first quest; then the quest menu is the only way on.
                 Assert.Equal(TownTutorial.Kind.SecondCutscene, Kind());
                 for (int i = 0; i < 30 && Kind() == TownTutorial.Kind.SecondCutscene; i++)
-                {
-                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
-                    Try("click UIRoot/DialogCanvas/CostumeDialog/OkButton");
-                }
+                    Try("click UIRoot/TownCanvas/CutsceneForeground");
                 Assert.Contains("tc_st01e01s01", StoryStorage.SeenCutscenes);
                 JobRun.Frames(300);
                 Assert.Equal(TownTutorial.Kind.QuestMenuFocusStartForced, Kind());
                 Tap("UIRoot/TownMenuCanvas/StoryQuest", 300);
                 Assert.Equal(TownTutorial.Kind.QuestSelectForced, Kind());
                 Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)/QuestLayout/StartStoryQuest", 600);
+
+                // Its clear cutscene gives the clothes: the dialog's OK confirms them, the runway's exit ends the step.
+                Assert.Equal(TownTutorial.Kind.SelectClothesConfirm, Kind());
+                Tap("UIRoot/DialogCanvas/CostumeDialog/OkButton", 300);
+                Assert.Equal(TownTutorial.Kind.SelectClothesExit, Kind());
+                Tap("UIRoot/RunwayCanvas/CutsceneRightButtons/ExitButton", 600);
+                Tap("UIRoot/DialogCanvas/EvaluationDialog/CloseButton", 300);
                 Assert.Contains("q_1_1_1", StoryStorage.CompletedDayQuests);
-            });
-            // The next start goes on with the wardrobe and the play button, as TownTutorial.CheckTutorial does at stage 2.
-            JobRun.Start(() =>
-            {
-                Assert.True(JobRun.WaitForServer());
-                JobRun.ToTown();
-                JobRun.Frames(300);
                 Assert.Equal(TownTutorial.Kind.WardrobeMenuFocusStartForced, Kind());
                 Tap("UIRoot/TownMenuCanvas/Wardrobe", 600);
                 Assert.Equal(TownTutorial.Kind.SelectWardrobe, Kind());
