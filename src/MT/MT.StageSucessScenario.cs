@@ -556,6 +556,10 @@ namespace MT
 		private IEnumerator DeployRandomBomb(PointI cell)
 		{
 			Tile tile = grid.GetTile(cell);
+			// The cells are gathered before the deploys start 0.2 s apart, so by its turn the
+			// cell's tile may be gone; no bomb is placed there then.
+			if (tile == null)
+				yield break;
 			// The cell is locked so that nothing else fills or hits it while the old tile fades
 			// and the bomb takes its place.
 			grid.Lock(cell, stage);
