@@ -90,13 +90,7 @@ namespace MT.Tests
                 JobRun.Frames(60);
             inStage?.Invoke();
             new Stage.DevForceFinish { Success = true }.Dispatch();
-            // The result's bonus can be skipped once its skip button shows, as a user taps it.
-            for (int i = 0; i < 60 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
-            {
-                JobRun.Frames(60);
-                JobRun.Do("click UIRoot/StageResultCanvas/SkipButton");
-            }
-            JobRun.Frames(120);
+            Until("UIRoot/StageResultCanvas/Summary/OkButton");
             Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
             for (int i = 0; i < 20 && JobRun.State != AppStateModule.State.Town; i++)
                 JobRun.Frames(60);
