@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Melvezo;
 using MT.Common;
@@ -89,9 +90,8 @@ namespace MT.Tests
             for (int i = 0; i < 20 && !(JobRun.State == AppStateModule.State.Stage && EntitySystem.Get<Stage>()?.IsStable == true); i++)
                 JobRun.Frames(60);
             inStage?.Invoke();
-            new Stage.DevForceFinish { Success = true }.Dispatch();
-            Until("UIRoot/StageResultCanvas/Summary/OkButton");
-            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            Assert.True(JobRun.ClearToSummary());
+            Assert.Null(JobRun.Do("click " + JobRun.SummaryOk));
             for (int i = 0; i < 20 && JobRun.State != AppStateModule.State.Town; i++)
                 JobRun.Frames(60);
         }
@@ -129,10 +129,13 @@ namespace MT.Tests
                 // The next clear, with a butterfly swiped on its board, begins the tailoring class and counts for the special costume and the butterflies.
                 PlayStage(inStage: () =>
                 {
-                    foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
-                        if (tile.BombType == BombType.Homing)
-                            tile.View.name = "Butterfly";
-                    Assert.Null(JobRun.Do("drag 2DRoot/Stage/Butterfly 0 -100"));
+                    // The butterfly's view, named as the screen shows it: the n-th active child of its name.
+                    var view = EntitySystem.Enumerable<BombTile>().First(tile => tile.BombType == BombType.Homing).View.transform;
+                    int nth = 0;
+                    for (int i = 0; i <= view.GetSiblingIndex(); i++)
+                        if (view.parent.GetChild(i).name == view.name && view.parent.GetChild(i).gameObject.activeInHierarchy)
+                            nth++;
+                    Assert.Null(JobRun.Do($"drag 2DRoot/Stage/{view.name}#{nth} 0 -100"));
                     JobRun.Frames(600);
                     Assert.Equal(1, EntitySystem.Get<StageData>().UsedButterflyCountOnStage);
                 });

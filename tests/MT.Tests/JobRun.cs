@@ -69,6 +69,18 @@ namespace MT.Tests
             Frames(300);
         }
 
+        public const string SummaryOk = "UIRoot/StageResultCanvas/Summary/OkButton";
+
+        /// <summary>Clears the stage with the dev finish (moves left), runs frames until its result's summary shows (at most 7200), then lets it settle; whether it showed.</summary>
+        public static bool ClearToSummary()
+        {
+            new Stage.DevForceFinish { Success = true }.Dispatch();
+            for (int i = 0; i < 120 && PlayerLoop.FindActive(SummaryOk) == null; i++)
+                Frames(60);
+            Frames(120);
+            return PlayerLoop.FindActive(SummaryOk) != null;
+        }
+
         /// <summary>A console line (click PATH, drag PATH DX DY, key NAME, frames N…); null when it was done.</summary>
         public static string Do(string line)
         {

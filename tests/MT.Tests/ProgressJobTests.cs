@@ -41,14 +41,8 @@ namespace MT.Tests
             Assert.Equal(AppStateModule.State.Stage, JobRun.State);
             var info = EntitySystem.Get<StageData>().PlayInfo;
             Assert.Equal((group, number), (info.Group, info.StageNumber));
-            new Stage.DevForceFinish { Success = true }.Dispatch();
-            for (int i = 0; i < 60 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
-            {
-                JobRun.Frames(60);
-                JobRun.Do("click UIRoot/StageResultCanvas/SkipButton");
-            }
-            JobRun.Frames(120);
-            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            Assert.True(JobRun.ClearToSummary());
+            Assert.Null(JobRun.Do("click " + JobRun.SummaryOk));
             JobRun.Frames(600);
             Assert.Equal(AppStateModule.State.Town, JobRun.State);
         }

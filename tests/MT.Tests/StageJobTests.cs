@@ -141,13 +141,10 @@ namespace MT.Tests
         /// <summary>The dev clear (moves left) runs to its result: its coins, then OK back to the town and its next stage.</summary>
         static void ClearToTown(string gold, string next)
         {
-            new Stage.DevForceFinish { Success = true }.Dispatch();
-            for (int i = 0; i < 120 && PlayerLoop.FindActive("UIRoot/StageResultCanvas/Summary/OkButton") == null; i++)
-                JobRun.Frames(60);
-            JobRun.Frames(120);
+            Assert.True(JobRun.ClearToSummary());
             if (gold != null)
                 Assert.Equal(gold, Text("UIRoot/StageResultCanvas/Summary/GoldText"));
-            Assert.Null(JobRun.Do("click UIRoot/StageResultCanvas/Summary/OkButton"));
+            Assert.Null(JobRun.Do("click " + JobRun.SummaryOk));
             for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
                 JobRun.Frames(60);
             JobRun.Frames(300);

@@ -67,11 +67,8 @@ namespace MT.Tests
             }
             static void ClearStage()
             {
-                new Stage.DevForceFinish { Success = true }.Dispatch();
-                for (int i = 0; i < 60 && !Shown("UIRoot/StageResultCanvas/Summary/OkButton"); i++)
-                    JobRun.Frames(60);
-                JobRun.Frames(120);
-                Tap("UIRoot/StageResultCanvas/Summary/OkButton", 600);
+                Assert.True(JobRun.ClearToSummary());
+                Tap(JobRun.SummaryOk, 600);
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
             }
             foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
