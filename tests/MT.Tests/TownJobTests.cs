@@ -250,13 +250,18 @@ namespace MT.Tests
                 JobRun.Frames(60);
                 Assert.True(Shown(wardrobe + "JacketContent") && !Shown(wardrobe + "PantsContent"));
 
+                // The jacket of that price picked, the wardrobe's OK, then the buy dialog's OK.
+                void Buy(string price, int frames)
+                {
+                    Assert.Null(ClickCostume("Jacket", price));
+                    JobRun.Frames(60);
+                    Assert.Null(JobRun.Do("click " + wardrobe + "BottomButtons/OkButton"));
+                    JobRun.Frames(200);
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CostumeBuyDialog/OkButton"));
+                    JobRun.Frames(frames);
+                }
                 int coins = SyncResources.Coin;
-                Assert.Null(ClickCostume("Jacket", "9000"));
-                JobRun.Frames(60);
-                Assert.Null(JobRun.Do("click " + wardrobe + "BottomButtons/OkButton"));
-                JobRun.Frames(200);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CostumeBuyDialog/OkButton"));
-                JobRun.Frames(200);
+                Buy("9000", 200);
                 Assert.True(Shown("UIRoot/DialogCanvas/BasicDialog"));
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BasicDialog/OkButton"));
                 JobRun.Frames(200);
@@ -266,12 +271,7 @@ namespace MT.Tests
                 Assert.Equal(coins, SyncResources.Coin);
                 Assert.DoesNotContain(jacket, CostumeStorage.CollectCostumes);
 
-                Assert.Null(ClickCostume("Jacket", "300"));
-                JobRun.Frames(60);
-                Assert.Null(JobRun.Do("click " + wardrobe + "BottomButtons/OkButton"));
-                JobRun.Frames(200);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CostumeBuyDialog/OkButton"));
-                JobRun.Frames(60);
+                Buy("300", 60);
                 Assert.Equal(coins - 300, SyncResources.Coin);
                 JobRun.Frames(300);
                 Assert.Contains(jacket, CostumeStorage.CollectCostumes);
