@@ -41,6 +41,8 @@ namespace MT
         {
             base.OnSetup(parentTr);
             Tr.FindChildByPath<RectTransform>("CloseButton").SetActive(false);
+            // Its callers wait for a confirm, so the back key answers as the OK button does.
+            Options |= DialogOptions.ConfirmWhenEscpae;
             var addBonusButtonTr = Tr.FindChildByPath<RectTransform>("ButtonArea/AddBonusButton");
             addBonusButtonTr.SetActive(ShowAdButton);
             // The tutorial arrow appears only while the ad tutorial is uncleared. The null check

@@ -97,6 +97,15 @@ namespace MT
             activeItem = ItemType.Unknown;
         }
 
+        /// <summary>
+        /// The back key, or a press off the board, puts the chosen item down.
+        /// </summary>
+        [Handler]
+        void Handler(StageInputModule.Canceled msg)
+        {
+            new Cancel().Dispatch();
+        }
+
         [Handler]
         bool Handler(IsItemUsableQuery query)
         {

@@ -200,6 +200,12 @@ namespace MT
             Close();
         }
 
+        [Handler]
+        private void Handler(BackKeyModule.CloseCostumDialogCall msg)
+        {
+            Close();
+        }
+
         private void Close()
         {
             if (!IsActive() || (chore != null && chore.IsExecuting))
