@@ -144,7 +144,8 @@ namespace MT.Tests
                 Assert.Equal(Math.Min(Heart.MAX_COUNT, 2 + hearts), Heart.CurrentState.Count);
                 Click(rows + "HeartAsking/HeartLayout/ConfirmButton", 120);
                 Assert.False(Shown(rows + "Heart") || Shown(rows + "HeartAsking"));
-                Click("UIRoot/CustomDialogCanvas/MailBoxDialog/CloseButton", 120);
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(120);
                 Assert.False(Shown("UIRoot/CustomDialogCanvas/MailBoxDialog"));
             });
             var book = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine("LocalServer", "Players.json")));

@@ -272,6 +272,17 @@ namespace MT.Tests
                 JobRun.Frames(300);
                 Assert.Equal(1, inventory.Server.Hammer);
                 Assert.Equal(10000 - 3800, inventory.Server.Coin);
+                // Escape puts it down (its count shows again) and a tap on a tile leaves it unused.
+                const string count = "UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton/CountPanel";
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
+                JobRun.Frames(60);
+                Assert.Null(PlayerLoop.FindActive(count));
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.NotNull(PlayerLoop.FindActive(count));
+                Assert.Null(JobRun.Do("click TileView"));
+                JobRun.Frames(120);
+                Assert.Equal(1, inventory.Client.Hammer);
                 Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/HammerButton/ItemButton"));
                 JobRun.Frames(60);
                 var used = WaitFor.Message<ItemModule.UseFinished>();

@@ -284,6 +284,9 @@ namespace MT.Tests
         [Fact]
         public void J8_J9_J37_WardrobePhotoAndBackKey()
         {
+            foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
             JobRun.Start(() =>
             {
                 Arrive(8);
@@ -311,14 +314,23 @@ namespace MT.Tests
                 JobRun.Frames(300);
                 Assert.False(Shown("UIRoot/RunwayCanvas/ScreenshotMode"));
                 Assert.True(Shown("UIRoot/RunwayCanvas/WardrobeCanvas"));
+                int rewards = UserRecord.Get(UserRecordType.GetAttendanceReward).IntArg;
                 Assert.Null(JobRun.Do("key Escape"));
                 JobRun.Frames(300);
                 Assert.False(Shown("UIRoot/RunwayCanvas/WardrobeCanvas"));
+                // Its close checks attendance: today's reward, given once, is taken by Escape, and the check answers.
+                Assert.IsType<DailyRewardDialog>(DialogModule.CurrentDialog);
                 for (int i = 0; i < 5 && DialogModule.CurrentDialog != null; i++)
                 {
                     Assert.Null(JobRun.Do("key Escape"));
                     JobRun.Frames(120);
                 }
+                Assert.Equal(rewards + 1, UserRecord.Get(UserRecordType.GetAttendanceReward).IntArg);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/Wardrobe"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(300);
+                Assert.False(Shown("UIRoot/RunwayCanvas/WardrobeCanvas"));
                 Assert.Null(JobRun.Do("key Escape"));
                 JobRun.Frames(60);
                 Assert.True(Shown("UIRoot/DialogCanvas/BasicDialog"));
