@@ -34,17 +34,25 @@ namespace MT
         }
 
         /// <summary>
-        /// An offer of type "Christmas" has its own dialog with two products.
+        /// An offer of type "Christmas" has its own dialog with two products. The dialog of a
+        /// limited offer closes when that offer ends.
         /// </summary>
         public static IEnumerator SpecialOffer(SpecialOfferRow offer, DialogOptions options = DialogOptions.AutoClose)
         {
-            var args = GameSystem.FindModule<SpecialOfferModule>().FindSpecialOfferArgsById(offer.Id);
+            var module = GameSystem.FindModule<SpecialOfferModule>();
+            var args = module.FindSpecialOfferArgsById(offer.Id);
+            var limited = offer.Id == module.GetCurrentLimitedOfferId();
             Dialog dialog;
             if (args != null && args.Type == "Christmas")
                 dialog = ChristmasOfferDialog.Show(offer, options);
             else
                 dialog = SpecialOfferDialog.Show(offer, options);
-            yield return dialog.WaitForClose();
+            while (!dialog.IsClosed)
+            {
+                if (limited && !module.IsLimitedOfferOnSale)
+                    dialog.Cancel(DialogCancelType.Close);
+                yield return WaitFor.Update();
+            }
             yield return Buy(dialog);
         }
 

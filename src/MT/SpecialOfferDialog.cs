@@ -287,7 +287,7 @@ namespace MT
         /// </summary>
         private bool UpdateTime()
         {
-            string textKey = specialOfferModule.GetSpecialOfferRemainTimeText();
+            string textKey = Offer.Id == specialOfferModule.GetCurrentLimitedOfferId() ? specialOfferModule.GetLimitedOfferRemainTimeText() : specialOfferModule.GetSpecialOfferRemainTimeText();
             if (!textKey.IsNullOrEmpty())
             {
                 timerText.SetText(textKey);
