@@ -20,7 +20,8 @@ namespace MT
             ShopItemType = slot.ShopItemType;
 
             SetText("OkButton/Text", slot.Product == null ? $"${Row.Price}" : slot.Product.LocalizedPrice);
-            SetText("CoinText", Row.TotalCoin.ToString("###,##0"));
+            // The piggy bank pays out the coins saved in it.
+            SetText("CoinText", (ShopItemType == ShopItemType.PiggyBank ? PiggyBankModule.CurrentCoin : Row.TotalCoin).ToString("###,##0"));
             SetText("Items/RocketAndButterfly/Text", "x" + Row.RocketAndButterfly);
             SetText("Items/Bomb/Text", "x" + Row.Bomb);
             SetText("Items/Cube/Text", "x" + Row.Cube);

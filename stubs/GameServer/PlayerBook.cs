@@ -35,13 +35,18 @@ namespace GameServer
         };
 
         /// <summary>
-        /// The coin shop's products (PayItemId table ids).
+        /// The coin shop's products (PayItemId table ids), in the order its first view lays them
+        /// out (shopItemFirst): two packages, each a row of its own (the special offer on sale
+        /// takes the second one's place), then a pair of coin rows (the piggy bank, once it may
+        /// be bought, takes the second one's place).
         /// </summary>
         [JsonIgnore]
         public List<PayItemRow> PayItems = new List<PayItemRow>()
         {
-            new PayItemRow { Id = "Coin_1", ProductId = "com.example.mt.coin1", Price = 0.99f, TotalCoin = 1000, ArgsForClient = "shopItemFirst=1,shopItem=1", Costumes = string.Empty },
-            new PayItemRow { Id = "Coin_2", ProductId = "com.example.mt.coin2", Price = 4.99f, TotalCoin = 5500, ArgsForClient = "shopItemFirst=2,shopItem=2", Costumes = string.Empty },
+            new PayItemRow { Id = "Package_1", ProductId = "com.example.mt.package1", Price = 2.99f, TotalCoin = 2500, RocketAndButterfly = 1, Bomb = 1, Cube = 1, ArgsForClient = "shopItemFirst=1,shopItem=3", Costumes = string.Empty },
+            new PayItemRow { Id = "Package_2", ProductId = "com.example.mt.package2", Price = 9.99f, TotalCoin = 10000, RocketAndButterfly = 3, Bomb = 3, Cube = 3, Eraser = 1, ArgsForClient = "shopItemFirst=2,shopItem=4", Costumes = string.Empty },
+            new PayItemRow { Id = "Coin_1", ProductId = "com.example.mt.coin1", Price = 0.99f, TotalCoin = 1000, ArgsForClient = "shopItemFirst=3,shopItem=1", Costumes = string.Empty },
+            new PayItemRow { Id = "Coin_2", ProductId = "com.example.mt.coin2", Price = 4.99f, TotalCoin = 5500, ArgsForClient = "shopItemFirst=4,shopItem=2", Costumes = string.Empty },
         };
 
         [JsonIgnore]

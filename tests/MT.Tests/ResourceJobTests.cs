@@ -200,7 +200,7 @@ namespace MT.Tests
                 PassPopups();
                 var coin = SyncResources.Coin;
                 Click("UIRoot/PlayerStatusCanvas/CoinStatus");
-                const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent/Left/CoinShopItem/";
+                const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent#3/Left/CoinShopItem/";
                 Assert.Equal("1,000", PlayerLoop.FindActive(product + "CoinText").GetComponent<UnityEngine.UI.Text>().text);
                 Click(product + "OkButton", 180);
                 Assert.False(Shown(Dialogs + "CoinShopDialog"));
