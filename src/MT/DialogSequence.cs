@@ -25,11 +25,15 @@ namespace MT
             yield return Buy(dialog);
         }
 
+        /// <summary>
+        /// The dialog offers the purchase only once the bank holds its minimum; below it, its OK
+        /// only closes it.
+        /// </summary>
         public static IEnumerator BuyPiggyBank(PayItemRow item, int currentCoin, string price, bool showProgressBar, DialogOptions options = DialogOptions.AutoClose)
         {
             var dialog = BuyPiggyBankDialog.Show(item.ArgMin, item.ArgMax, currentCoin, item.ProductId, price, showProgressBar, options);
             yield return dialog.WaitForClose();
-            if (dialog.IsConfirmed)
+            if (dialog.IsConfirmed && currentCoin != 0 && item.ArgMin <= currentCoin)
                 yield return Buy(item);
         }
 
