@@ -93,21 +93,22 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J32_LimitedCostumeBundleBoughtWithCoins()
+        public void J32_LimitedCostumeBundlesBoughtWithCoinsGiveTheirItems()
         {
-            AtStage(30, 1000, () =>
+            AtStage(30, 900 + 5500 + 12000, () =>
             {
                 Assert.NotNull(GameSystem.FindModule<EventScheduleModule>().GetActiveEvent(LimitedCostumeMenu.EVENT_TYPE));
-                foreach (var item in SaintPatrickEventDialog.EVENT_ITMES[0].Items)
-                    CostumeStorage.CollectCostumes.Remove(item);
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/SeasonEventGroup/ButtonParent/ExpandButton"));
-                JobRun.Frames(60);
-                Assert.Null(JobRun.Do("click " + PathOf("LimitedCostume")));
-                JobRun.Frames(120);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/SaintPatrickEventDialog/Goods/0/OkButton0"));
-                JobRun.Frames(300);
-                Assert.Equal(100, SyncResources.Coin);
-                Assert.All(SaintPatrickEventDialog.EVENT_ITMES[0].Items, item => Assert.Contains(item, CostumeStorage.CollectCostumes));
+                foreach (var bundle in SaintPatrickEventDialog.EVENT_ITMES)
+                    foreach (var item in bundle.Items)
+                        CostumeStorage.CollectCostumes.Remove(item);
+                for (int i = 0; i < SaintPatrickEventDialog.EVENT_ITMES.Count; i++)
+                {
+                    ClickSlot("SeasonEventGroup", "LimitedCostume");
+                    Assert.Null(JobRun.Do($"click UIRoot/DialogCanvas/SaintPatrickEventDialog/Goods/{i}/OkButton{i}"));
+                    JobRun.Frames(300);
+                    Assert.All(SaintPatrickEventDialog.EVENT_ITMES[i].Items, item => Assert.Contains(item, CostumeStorage.CollectCostumes));
+                }
+                Assert.Equal(0, SyncResources.Coin);
             });
         }
 
@@ -130,6 +131,11 @@ namespace MT.Tests
                 Assert.Equal(tickets + 2, SyncResources.EventTicket);
                 Assert.Equal((tickets + 2).ToString(), PlayerLoop.FindActive("UIRoot/PlayerStatusCanvas/EventTicketStatus/Text").GetComponent<UnityEngine.UI.Text>().text);
                 Assert.False(GameSystem.FindModule<TicketMachineModule>().CanReceiveTicket());
+                // The counter's help shows once the machine is closed.
+                Assert.Null(JobRun.Do("click UIRoot/PlayerStatusCanvas/EventTicketStatus"));
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(200);
+                Assert.Equal(Model.I18N.GetText("desc_eventTicket"), PlayerLoop.FindActive("UIRoot/DialogCanvas/EventTicketDescDialog/GuideText/Text").GetComponent<UnityEngine.UI.Text>().text);
             });
         }
 
@@ -143,6 +149,32 @@ namespace MT.Tests
                 Assert.Equal("$4.99", PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialOfferDialog/BuyText").GetComponent<UnityEngine.UI.Text>().text);
                 BuyUnpaid("SpecialOfferDialog/OkButton");
                 Assert.True(GameSystem.FindModule<SpecialOfferModule>().IsSpecialOfferOnSale);
+                // The coin shop's second row is the special offer.
+                Assert.Null(JobRun.Do("click UIRoot/PlayerStatusCanvas/CoinStatus"));
+                JobRun.Frames(180);
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent#2/Center/CoinShopSpecialOffer"));
+            });
+        }
+
+        [Fact]
+        public void J24_MothersDayOfferShowsItsOwnTimeAndClosesWhenItEnds()
+        {
+            AtStage(20, 0, () =>
+            {
+                var offers = GameSystem.FindModule<SpecialOfferModule>();
+                Assert.Equal("so0006", offers.GetCurrentLimitedOfferId());
+                ClickSlot("SeasonEventGroup", "LimitedCostume_MothersDay");
+                var time = offers.GetLimitedOfferRemainTimeText();
+                Assert.NotEqual(offers.GetSpecialOfferRemainTimeText(), time);
+                Assert.Equal(time, PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialOfferDialog/Timer/TimeText").GetComponent<UnityEngine.UI.Text>().text);
+                // The offers' clock moved past the offer's end.
+                BasicStorage.TimeAdjustForDev += offers.LimitedOfferEndTime - TimeModule.Now() - BasicStorage.TimeAdjustForDev + TimeSpan.FromSeconds(1);
+                JobRun.Frames(60);
+                Assert.Null(PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialOfferDialog"));
+            }, () =>
+            {
+                BasicStorage.TimeAdjustForDev = EventSchedule.SpecialOffers(DateTime.UtcNow).Find(o => o.Id == "so0006").Begin.AddHours(1) - DateTime.UtcNow;
+                StorageModule.SaveNow<BasicStorage>();
             });
         }
 
@@ -171,6 +203,14 @@ namespace MT.Tests
                 Assert.NotNull(piggy.GetItem());
                 const string dialog = "UIRoot/DialogCanvas/BuyPiggyBankDialog";
                 PiggyBankModule.CurrentCoin = 0;
+                // An empty bank's plain OK buys nothing: no purchase logs its result.
+                int purchases = 0;
+                Application.LogCallback count = (text, stack, type) => purchases += Enum.GetNames(typeof(BillingModule.ResultType)).Contains(text) ? 1 : 0;
+                Application.logMessageReceived += count;
+                ClickSlot("OfferGroup", "PiggyBank");
+                Assert.Null(JobRun.Do("click " + dialog + "/OkButton"));
+                JobRun.Frames(120);
+                Assert.Equal(0, purchases);
                 foreach (var coins in new[] { 100, piggy.GetItem().ArgMin })
                 {
                     piggy.AddCoin(coins);
@@ -182,7 +222,13 @@ namespace MT.Tests
                 }
                 var saved = PiggyBankModule.CurrentCoin;
                 BuyUnpaid("BuyPiggyBankDialog/OkButton");
+                Application.logMessageReceived -= count;
+                Assert.Equal(1, purchases);
                 Assert.Equal(saved, PiggyBankModule.CurrentCoin);
+                // The coin shop's fourth entry is the piggy bank.
+                Assert.Null(JobRun.Do("click UIRoot/PlayerStatusCanvas/CoinStatus"));
+                JobRun.Frames(180);
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent#3/Right/CoinShopPiggyBank"));
             });
         }
 
