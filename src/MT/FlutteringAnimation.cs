@@ -3,7 +3,7 @@ using UnityEngine;
 namespace MT
 {
     /// <summary>
-    /// Up-and-down hover loop of homing bombs.
+    /// Up-and-down hover loop of homing bombs, played on the sprite of the view.
     /// </summary>
     public class FlutteringAnimation : TileAnimation
     {

@@ -121,7 +121,8 @@ namespace MT
         public void PlayFluttering(float height, float period)
         {
             Remove<FlutteringAnimation>();
-            var a = new FlutteringAnimation { Target = tr };
+            // The hover moves the sprite inside the view, so the falls that move the view to its cell go on under it.
+            var a = new FlutteringAnimation { Target = tr.FindChildByPath("Sprite") };
             a.Setup(height, period);
             animations.Add(a);
         }

@@ -130,7 +130,8 @@ namespace MT.Tests
         [Fact]
         public void MatchClearsFallsRefillsAndWinsTheGoal()
         {
-            Play(BOARD, 5, "{ \"ObjectiveType\": \"Color\", \"ObjectiveValue\": 3, \"ObjectiveColor\": 0 }", (stage, grid) =>
+            // The top left tile is a butterfly (homing bomb), hovering as it waits.
+            Play("\"mYGBY\", " + BOARD.Substring(BOARD.IndexOf(',') + 2), 5, "{ \"ObjectiveType\": \"Color\", \"ObjectiveValue\": 3, \"ObjectiveColor\": 0 }", (stage, grid) =>
             {
                 Settle(stage);
                 var top = grid.GetTile(new PointI(0, 0));
@@ -142,6 +143,10 @@ namespace MT.Tests
                 // The two tiles above the cleared reds fell three cells; every cell is filled again.
                 Assert.Same(top, grid.GetTile(new PointI(0, 3)));
                 Assert.Same(second, grid.GetTile(new PointI(0, 4)));
+                // The butterfly is drawn on the cell it fell to, hovering there.
+                Assert.Equal(Coordinates.CellToWorld(new PointI(0, 3)), top.View.transform.localPosition);
+                PlayerLoop.RunFrames(30);
+                Assert.Equal(Coordinates.CellToWorld(new PointI(0, 3)), top.View.transform.localPosition);
                 Assert.Equal(25, grid.GetTiles<Tile>(false, FindOptions.Occupied).Count);
                 Assert.True(stage.IsFinished);
                 Assert.True(stage.Success);
