@@ -7,7 +7,7 @@ namespace MT
 {
     /// <summary>
     /// With the debug menu on, shows the stage's difficulty level and tier each time the
-    /// difficulty controller recomputes them.
+    /// difficulty controller recomputes them, and hides them when the stage is left.
     /// </summary>
     public class DifficultyDebugCanvasController : Module
     {
@@ -35,6 +35,12 @@ namespace MT
         private void Handler(StageDomain.Initialized msg)
         {
             Show();
+        }
+
+        [Handler]
+        private void Handler(StageDomain.CleaningUp msg)
+        {
+            canvasTr.SetActive(false);
         }
 
         private void Show()
