@@ -269,6 +269,14 @@ namespace MT
             return Setup(cell, arg1, arg2);
         }
 
+        /// <summary>
+        /// Spawn with what prepare sets on the bomb before its Setup, which starts it at once.
+        /// </summary>
+        public static T Spawn<TArg1, TArg2>(EntityBase orderer, PointI cell, TArg1 arg1, TArg2 arg2, System.Action<T> prepare)
+        {
+            return Setup(prepare, cell, arg1, arg2);
+        }
+
         public static void Despawn(T bomb)
         {
             bomb.Cleanup();
@@ -277,9 +285,15 @@ namespace MT
 
         static T Setup(params object[] args)
         {
+            return Setup(null, args);
+        }
+
+        static T Setup(System.Action<T> prepare, params object[] args)
+        {
             var bomb = pool.Count > 0 ? pool.Pop() : new T();
             // Completed stays readable after the bomb goes back to its pool, until it is spawned again.
             bomb.IsCompleted = false;
+            prepare?.Invoke(bomb);
             foreach (var m in typeof(T).GetMethods(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (m.Name == "Setup" && m.GetParameters().Length == args.Length)

@@ -25,6 +25,8 @@ namespace MT
             public bool IsItemUsable;
         }
 
+        const string SCISSORS_FX = "FX/Prefab/Fx_scissors_cut_01";
+
         ItemType activeItem = ItemType.Unknown;
 
         Inventory Inventory { get { return GameSystem.FindModule<InventoryModule>().Client; } }
@@ -138,8 +140,11 @@ namespace MT
                     grid.GetTile(cell).DestroyCompletely(stage, DestroyType.Item);
                     break;
                 case ItemType.Scissors:
-                    Bomb<ScissorsStraightBomb>.Spawn(stage, cell, PointI.Left, stage.DeployedTileCount);
-                    Bomb<ScissorsStraightBomb>.Spawn(stage, cell + PointI.Right, PointI.Right, stage.DeployedTileCount);
+                    // A blade cuts from the cell after its start: the left one starts right of the tapped cell, the
+                    // right one on it, so the whole row is cut. Each plays the cut effect at the tapped cell.
+                    System.Action<ScissorsStraightBomb> fx = bomb => { bomb.FxName = SCISSORS_FX; bomb.FxOrigin = cell; };
+                    Bomb<ScissorsStraightBomb>.Spawn(stage, cell + PointI.Right, PointI.Left, stage.DeployedTileCount, fx);
+                    Bomb<ScissorsStraightBomb>.Spawn(stage, cell, PointI.Right, stage.DeployedTileCount, fx);
                     break;
                 case ItemType.Hammer:
                     for (int y = -1; y <= 1; ++y)

@@ -251,7 +251,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J13_HammerBoughtAndUsedOnTheBoardIsCountedOnTheServer()
+        public void J13_HammerAndScissorsBoughtAndUsedOnTheBoardAreCountedOnTheServer()
         {
             Run(() =>
             {
@@ -281,6 +281,33 @@ namespace MT.Tests
                 Assert.Equal(0, inventory.Client.Hammer);
                 Assert.Equal(0, inventory.Server.Hammer);
                 Assert.Empty(Model.SyncStorage.Requests);
+
+                // The scissors (3800) cut every tile of the tapped row but the bombs not set off, and the stage goes on to
+                // its result; the difficulty overlay shows in the stage only.
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/ScissorsButton/ItemButton"));
+                JobRun.Frames(300);
+                Assert.Equal(1, inventory.Server.Scissors);
+                Assert.Null(JobRun.Do("click UIRoot/StageCanvas/ItemPanel/ScissorsButton/ItemButton"));
+                JobRun.Frames(60);
+                var row = new System.Collections.Generic.List<PointI>();
+                var cut = new System.Collections.Generic.List<PointI>();
+                GameSystem.Dispatcher.RegisterHandler((Action<ItemModule.UseFinished>)(m =>
+                {
+                    for (var cell = new PointI(0, m.Cell.y); EntitySystem.Get<Grid>().IsInside(cell); cell = cell + PointI.Right)
+                        if (EntitySystem.Get<Grid>().GetTile(cell) is Tile t && !(t is BombTile b && !b.IsUsed))
+                            row.Add(cell);
+                }), null, HandlerPriority.Default, DispatchKind.Message, false);
+                GameSystem.Dispatcher.RegisterHandler((Action<Tile.Destroyed>)(m => { if (m.OrderEntity is ScissorsStraightBomb) cut.Add(m.DestroyCell); }),
+                    null, HandlerPriority.Default, DispatchKind.Message, false);
+                Assert.Null(JobRun.Do("click TileView"));
+                JobRun.Frames(300);
+                Assert.NotEmpty(row);
+                cut.Sort((a, b) => a.x - b.x);
+                Assert.Equal(row, cut);
+                Assert.Equal(0, inventory.Server.Scissors);
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DifficultyDebugCanvas"));
+                ClearToTown(null, "22");
+                Assert.Null(PlayerLoop.FindActive("UIRoot/DifficultyDebugCanvas"));
             });
         }
 
