@@ -105,9 +105,24 @@ public class AppStateModule : Module
 		}
 		else
 		{
-			// A boot-to-stage call comes during Loading; the dialog needs the modules Loading adds as it ends.
+			// A boot-to-stage call comes during Loading; the dialog needs the town's modules
+			// (WardrobeModule), so it opens over the town once its arrival (tutorial, cutscene,
+			// popups) is done. With the tutorial off the town runs no arrival sequence, so only
+			// the quest cutscene its load starts is waited for.
 			while (fsm.CurrentState == State.Loading)
 				yield return null;
+			if (fsm.CurrentState == State.Title)
+			{
+				ReserveSwitchTo(State.Town);
+				if (Model.TutorialOptions.IsTutorialOn)
+					yield return WaitFor.Message<TownPopupSequenceModule.Finished>();
+				else
+				{
+					yield return WaitFor.Message<TownModule.LoadCompleted>();
+					while (GameSystem.FindModule<TownCutscene>().IsOnPlaying())
+						yield return null;
+				}
+			}
 			playInfo = StagePlayInfo.CreateWithOther(msg.PlayInfo);
 
 			var stageFile = StageFile.Load(playInfo.StageFileName, true, playInfo.LoadFromHdd);

@@ -14,8 +14,8 @@ namespace MT.Tests
 
         static string Text(string path) => PlayerLoop.FindActive(path)?.GetComponent<UnityEngine.UI.Text>()?.text;
 
-        /// <summary>A fresh install (no saves, a new player on the local server) with the tutorial off, from the title into the town.</summary>
-        static void Run(Action check)
+        /// <summary>A fresh install (no saves, a new player on the local server) with the tutorial off, from the title into the town (or, untouched, where the start leads).</summary>
+        static void Run(Action check, bool touchTitle = true)
         {
             foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
                 if (Directory.Exists(dir))
@@ -26,7 +26,8 @@ namespace MT.Tests
             {
                 JobRun.Start(() =>
                 {
-                    Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
+                    if (touchTitle)
+                        Assert.Null(JobRun.Do("click UIRoot/TitleCanvas/Touch"));
                     for (int i = 0; i < 20 && !GameSystem.FindModule<TimeModule>().IsInitialized; i++)
                     {
                         Chore.Execute(ConnectionModule.WaitForLoginReturn());
@@ -293,23 +294,25 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J44_BootToStageThroughThePrepareDialog()
+        public void J44_BootToStageThroughThePrepareDialogOverTheTown()
         {
             GameSystem.Config["StageStart"] = "True";
-            GameSystem.Config["StartStage"] = "Main_002";
+            GameSystem.Config["StartStage"] = "Main_003";
             try
             {
-                JobRun.Start(() =>
+                Run(() =>
                 {
+                    for (int i = 0; i < 30 && !(DialogModule.CurrentDialog is StagePrepareDialog); i++)
+                        JobRun.Frames(60);
                     Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+                    Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                    Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CharacterSelector"));
                     Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
                     JobRun.Frames(600);
                     Assert.Equal(AppStateModule.State.Stage, JobRun.State);
-                    Assert.Equal("Main_002", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
+                    Assert.Equal("Main_003", EntitySystem.Get<StageData>().PlayInfo.StageFileName);
                     Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
-                    new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
-                    JobRun.Frames(300);
-                });
+                }, touchTitle: false);
             }
             finally
             {
