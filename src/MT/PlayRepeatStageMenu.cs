@@ -1,6 +1,7 @@
 using System.Collections;
 using Melvezo;
 using MT.Model;
+using MT.Protocol;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,31 +37,35 @@ namespace MT
             base.OnCleanup();
         }
 
-        [Handler("TownMenuCanvas/PlayRepeatStage")]
-        private void Handler(InputAssistant.Clicked msg)
+        [Handler("TownMenuCanvas/PlayRepeatStage", ChoreScheme.Single)]
+        private IEnumerator Handler(InputAssistant.Clicked msg)
         {
             if (!IsVisible)
-                return;
+                yield break;
             SoundModule.PlaySound("ButtonClick");
             SelectedMsg.Dispatch();
-            PlayCurrentStage();
+            yield return PlayCurrentStage();
         }
 
-        [Handler]
-        private void Handler(PlayCurrentStageCall msg)
+        [Handler(Scheme = ChoreScheme.Single)]
+        private IEnumerator Handler(PlayCurrentStageCall msg)
         {
-            PlayCurrentStage();
+            yield return PlayCurrentStage();
         }
 
         /// <summary>
-        /// The current stage is the repeat counter mapped onto stages 1 to 100.
+        /// The current stage is the repeat counter mapped onto stages 1 to 100. A group not known
+        /// yet is asked of the server: it comes only with a sync, and the clear that passes the
+        /// last main stage brings none.
         /// </summary>
-        private void PlayCurrentStage()
+        private IEnumerator PlayCurrentStage()
         {
+            if (BasicStorage.RepeatStageGroup == null)
+                yield return WaitFor.Reply(new SyncReqV3());
             if (BasicStorage.RepeatStageGroup == null)
             {
                 new RunwayLevelPopupFinished().Dispatch();
-                return;
+                yield break;
             }
             new StageSelectionCanvasController.OpenStageCall
             {

@@ -18,17 +18,23 @@ namespace MT.Tests
                 Assert.True(JobRun.WaitForServer());
                 Assert.Null(JobRun.ToTown());
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
-                for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
-                {
-                    JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
-                    var dialog = "click UIRoot/DialogCanvas/" + DialogModule.CurrentDialog?.Tr.name;
-                    if (DialogModule.CurrentDialog != null && JobRun.Do(dialog + "/CloseButton") != null)
-                        JobRun.Do(dialog + "/OkButton");
-                    JobRun.Frames(120);
-                }
-                JobRun.Frames(300);
+                TapArrivalAway();
                 check();
             });
+        }
+
+        /// <summary>Taps away the cutscenes and popups of an arrival in the town.</summary>
+        static void TapArrivalAway()
+        {
+            for (int i = 0; i < 30 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+            {
+                JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground");
+                var dialog = "click UIRoot/DialogCanvas/" + DialogModule.CurrentDialog?.Tr.name;
+                if (DialogModule.CurrentDialog != null && JobRun.Do(dialog + "/CloseButton") != null)
+                    JobRun.Do(dialog + "/OkButton");
+                JobRun.Frames(120);
+            }
+            JobRun.Frames(300);
         }
 
         /// <summary>The prepare dialog's OK, the stage, a clear, its result, back in the town.</summary>
@@ -65,14 +71,20 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
                 PlayAndClear("Main", 300);
                 Assert.Equal("301", Text("UIRoot/TownMenuCanvas/PlayStage/Text"));
-            });
-            Run(() =>
-            {
-                Assert.Equal(300, GameSystem.FindModule<StageProgressModule>().MainStageNumberLimit);
-                Assert.Equal("Repeat01", Model.BasicStorage.RepeatStageGroup);
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayRepeatStage"));
+                // In the same session: the all-clear notice's OK opens the first runway level.
+                TapArrivalAway();
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(120);
+                Assert.IsType<ClosableDialog>(DialogModule.CurrentDialog);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CloseableDialog/OkButton"));
                 PlayAndClear("Repeat01", 1);
+                Assert.Equal("Repeat01", Model.BasicStorage.RepeatStageGroup);
                 Assert.Equal(2, Model.BasicStorage.RepeatStageCurrent);
+                TapArrivalAway();
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayRepeatStage"));
+                JobRun.Frames(120);
+                var prepare = Assert.IsType<StagePrepareDialog>(DialogModule.CurrentDialog);
+                Assert.Equal(("Repeat01", 2), (prepare.PlayInfo.Group, prepare.PlayInfo.StageNumber));
             });
         }
     }
