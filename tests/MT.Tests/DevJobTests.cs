@@ -316,6 +316,34 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J44_EditorAutoTestPlayRowsHoldEachRunsOwnTurns()
+        {
+            const string results = "Tools/Scouter/result";
+            if (Directory.Exists(results))
+                Directory.Delete(results, true);
+            UnityEngine.Random.InitState(2);
+            EditorLocalPrefsAccess.SetString("StageEditor_TestPlayStage", "Main_002");
+            EditorLocalPrefsAccess.SetBool("StageEditor_TestPlayAuto", true);
+            JobRun.Start(() =>
+            {
+                for (int i = 0; i < 60 && Scouter.IsActive(); i++)
+                    JobRun.Frames(60);
+                Assert.False(Scouter.IsActive());
+                for (int i = 0; i < 30 && JobRun.State != AppStateModule.State.Town; i++)
+                    JobRun.Frames(60);
+                Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                new AppStateModule.ExitCall { ForceToReturnTitle = true }.Dispatch();
+                JobRun.Frames(300);
+            });
+            // Rows: the header, the turn each run cleared at, then the turns it passed 80, 60, 40 and 20 %.
+            var rows = File.ReadAllLines(Directory.GetFiles(results).Single()).Select(l => l.Split(',')).ToArray();
+            Assert.Equal(11, rows[0].Length);
+            for (int run = 1; run <= 10; run++)
+                foreach (var row in rows.Skip(2).Take(4))
+                    Assert.InRange(int.Parse(row[run]), 1, int.Parse(rows[1][run]));
+        }
+
+        [Fact]
         public void J41_J44_ConfigAndEditorTestPlayBootStraightIntoTheStage()
         {
             void Boot(string stage) => JobRun.Start(() =>
