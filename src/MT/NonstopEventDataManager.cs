@@ -317,7 +317,7 @@ namespace MT
 		}
 		private bool IsPhaseCleared()
 		{
-			return EVENT_PHASE_LEVEL_COUNT[CurrentProgress.Phase] == CurrentProgress.Level && CurrentProgress.IsStageCleared;
+			return EVENT_PHASE_LEVEL_COUNT[CurrentProgress.Phase] == CurrentProgress.Level + 1 && CurrentProgress.IsStageCleared;
 		}
 		private void SetEventInfo(MT.Common.EventInfoRowV2 rawData)
 		{
