@@ -41,7 +41,7 @@ namespace MT
         [Handler]
         void Handler(AppStateModule.StateChanged msg)
         {
-            CleanupModule();
+            if (msg.State == AppStateModule.State.Title) CleanupModule();
         }
 
         // NOTE: 튜토리얼이 끝나는 지점이 이벤트 복구되고 현재 진행중인 이벤트만 필터링하는 DisplayEventPopupRequest 이전이라 활성된 이벤트를 복구 해줌.
@@ -173,8 +173,8 @@ namespace MT
         }
 
         /// <summary>
-        /// Runs on unregister and on every app state change, dropping all cached infos and active
-        /// modules.
+        /// Runs on unregister and on the return to the title, where the event modules of the
+        /// gameplay group go, dropping all cached infos and active modules.
         /// </summary>
         void CleanupModule()
         {
