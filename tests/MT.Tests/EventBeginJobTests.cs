@@ -81,11 +81,12 @@ namespace MT.Tests
             return CloseAll();
         }
 
-        /// <summary>Plays the next main stage to a clear (the dev finish) and taps the result's OK.</summary>
-        static void PlayStage(string menu = "PlayStage", Action inStage = null)
+        /// <summary>Plays the next main stage to a clear (the dev finish) and taps the result's OK; prepared runs at the prepare dialog.</summary>
+        static void PlayStage(string menu = "PlayStage", Action inStage = null, Action prepared = null)
         {
             Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/" + menu));
             Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
+            prepared?.Invoke();
             Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
             for (int i = 0; i < 20 && !(JobRun.State == AppStateModule.State.Stage && EntitySystem.Get<Stage>()?.IsStable == true); i++)
                 JobRun.Frames(60);
@@ -144,27 +145,48 @@ namespace MT.Tests
                 Assert.True(tailor.IsEventOn());
                 Assert.Equal(2, costume.StageClearCount);
 
-                // A clear while the class runs is its first win.
-                ClearStage();
+                // A clear while the class runs is its first win; the class's progress beside the prepare dialog takes touches.
+                // The special costume's last clear gives its costume, and the town's popups go on to their end.
+                costume.StageClearCount = costume.StageClearMaxCount - 1;
+                var reward = EventRewardDB.Get(costume.RewardId, SpecialCostumeEventModule.EVENT_TYPE, 1).CostumeItems;
+                Assert.NotEmpty(reward);
+                PlayStage(prepared: () =>
+                {
+                    const string progress = "UIRoot/DialogCanvas/TailoringClassProgress/";
+                    Assert.Null(JobRun.Do("click " + progress + "TailorEventReward1"));
+                    Assert.NotNull(PlayerLoop.FindActive(progress + "Tooltip1"));
+                    Assert.Null(JobRun.Do("click " + progress + "TailorEventInfo"));
+                    Until("UIRoot/DialogCanvas/TailoringClassInfoDialog/OkButton");
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TailoringClassInfoDialog/OkButton"));
+                    Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
+                });
+                Assert.Contains("SpecialCostumeEventDialog", CloseAll());
+                Assert.True(TownPopupSequenceModule.IsSequenceEnd());
                 Assert.Equal(1, tailor.TailorClassWinCount);
+                Assert.All(reward, item => Assert.Contains(item, CostumeStorage.CollectCostumes));
             });
         }
 
         [Fact]
-        public void J27_CostumeDesignBeginsAndCountsTheBombsOfAStage()
+        public void J27_CostumeDesignBeginsAndItsDialogMakesDesignsOfTheBombsOfAStage()
         {
             Run(26, new[] { "CostumeDesignEvent" }, () =>
             {
                 var design = GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>();
                 Assert.NotNull(design);
                 Assert.Equal(0, design.RemainUsedBombCount);
-                ClearStage();
-                Assert.True(design.RemainUsedBombCount > 0);
+
+                // The clear's bombs bring the dialog up by itself, which makes designs of every 15 and keeps the rest.
+                Assert.Contains(nameof(CostumeDesignEventDialog), ClearStage());
+                Assert.Same(design, GameSystem.FindModule<EventManagerModule>().GetActiveEvent<CostumeDesignEventModule>());
+                Assert.True(0 < design.Slot1Step + design.Slot2Step + design.Slot3Step + design.GainRewardCount);
+                Assert.InRange(design.RemainUsedBombCount, 0, CostumeDesignEventModule.COSTUME_DESIGN_COST - 1);
+                Assert.Equal(design.RemainUsedBombCount, StashStorage.GetInt("CostumeDesignEventRemainUsedBombCount"));
             });
         }
 
         [Fact]
-        public void J30_StudioBeginsAfterAStageAsksForTheWorldMapThenCountsAStudioStage()
+        public void J30_StudioBeginsAfterAStageAsksForTheWorldMapThenPaysAPhaseClear()
         {
             Run(26, new[] { "NonstopEvent" }, () =>
             {
@@ -197,9 +219,19 @@ namespace MT.Tests
                     JobRun.Frames(120);
                 }
                 CloseAll();
+
+                // A clear of the first phase's last level moves on to the next phase and gives the phase's coins.
+                var studio = GameSystem.FindModule<NonstopEventDataManager>();
+                studio.CurrentProgress.Level = NonstopEventDataManager.EVENT_PHASE_LEVEL_COUNT[0] - 1;
                 PlayStage("PlayNonstopEvent");
-                JobRun.Frames(600);
-                Assert.Equal(1, GameSystem.FindModule<NonstopEventDataManager>().CurrentProgress.Level);
+                Until("UIRoot/DialogCanvas/RewardDialog/OkButton");
+                int coins = SyncResources.Coin;
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/RewardDialog/OkButton"));
+                CloseAll();
+                Assert.Equal(1, studio.CurrentProgress.Phase);
+                Assert.Equal(0, studio.CurrentProgress.Level);
+                Assert.Contains($"NonstopEvent_{studio.CurrentSeason}_0", BasicStorage.ReceivedNonstopEventRewards);
+                Assert.Equal(coins + 300, SyncResources.Coin);
             });
         }
     }
