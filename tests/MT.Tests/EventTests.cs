@@ -108,6 +108,25 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void AnActiveEventStaysOverTheTownAndStageAndGoesOnTheReturnToTheTitle()
+        {
+            Run(() =>
+            {
+                var manager = new EventManagerModule();
+                GameSystem.RegisterModule(manager);
+                var design = new CostumeDesignEventModule();
+                new EventModule.EventRestored { Event = design }.Dispatch();
+                foreach (var state in new[] { AppStateModule.State.Town, AppStateModule.State.Stage, AppStateModule.State.Town })
+                {
+                    new AppStateModule.StateChanged { State = state }.Dispatch();
+                    Assert.Same(design, manager.GetActiveEvent<CostumeDesignEventModule>());
+                }
+                new AppStateModule.StateChanged { State = AppStateModule.State.Title }.Dispatch();
+                Assert.Null(manager.GetActiveEvent<CostumeDesignEventModule>());
+            });
+        }
+
+        [Fact]
         public void ARefusedPurchaseLeavesTheResourcesUnchanged()
         {
             Run(() =>
