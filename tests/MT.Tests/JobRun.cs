@@ -24,9 +24,10 @@ namespace MT.Tests
             }
             finally
             {
+                // As on quit: the game cleans up while its scene is alive (a stage's tiles still reach their views).
+                GameSystem.Cleanup();
                 foreach (var name in new[] { "Execution", "EventSystem", "UIRoot", "2DRoot", "Data" })
                     Object.DestroyImmediate(GameObject.Find(name));
-                GameSystem.Cleanup();
             }
         }
 
