@@ -266,6 +266,16 @@ namespace GameServer
                 case DevSetStageReq r:
                     player.MainStageNumber = r.StageNumber;
                     return true;
+                case DevSetAttendanceTimeReq r:
+                    if (r.IsFirstDailyReward)
+                        player.DailyReward.LastFirstRewardTimestamp = r.Time;
+                    else
+                    {
+                        player.DailyReward.LastBasicRewardTimestamp = r.Time;
+                        player.DailyReward.BasicRewardTable = r.Table;
+                    }
+                    player.DailyReward.Timestamp = DateTime.UtcNow;
+                    return true;
                 case DevResetPlayRecordReq _:
                     player.Items.Clear();
                     player.MainStageNumber = 1;

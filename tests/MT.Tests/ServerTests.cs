@@ -134,6 +134,12 @@ namespace MT.Tests
                     Assert.Equal(1, daily.DayNumber);
                     Assert.Equal(100, Count(daily.GainedItems, ServerItemType.FreeCoin));
                     Assert.Equal(DailyRewardReqResult.AlreadyRewarded, Send(new FirstDailyRewardReq() { LocalTime = DateTime.Now }).Result);
+                    // The dev date shift moves the basic reward's last day back (and sets its table), so day 2 comes at once.
+                    Assert.Equal(1, Send(new BasicDailyRewardReq() { LocalTime = DateTime.Now }).DayNumber);
+                    Assert.True(Send(new DevSetAttendanceTimeReq() { Time = DateTime.Now.AddDays(-1), Table = BasicDailyRewardTable.C }).Success);
+                    var next = Send(new BasicDailyRewardReq() { LocalTime = DateTime.Now });
+                    Assert.Equal(2, next.DayNumber);
+                    Assert.Equal(BasicDailyRewardTable.C, next.Table);
                 });
                 Run(data, (server, log) =>
                 {
@@ -143,9 +149,10 @@ namespace MT.Tests
                     var sync = Send(new SyncReqV3());
                     Assert.True(sync.Success);
                     Assert.Equal(11, sync.LastPostReportId);
-                    Assert.Equal(130, Count(sync.TotalItems, ServerItemType.Coin));
+                    Assert.Equal(230, Count(sync.TotalItems, ServerItemType.Coin));
                     Assert.Equal(1, Count(sync.TotalItems, ServerItemType.Star));
                     Assert.Equal(1, sync.DailyRewardSolid.LastFirstRewardDayNumber);
+                    Assert.Equal(2, sync.DailyRewardSolid.LastBasicRewardDayNumber);
                     Assert.Equal(1, sync.MainStageNumber);
                 });
             }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Melvezo;
 using MT.Common;
 using MT.Model;
@@ -337,6 +338,35 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("key Escape"));
                 JobRun.Frames(60);
                 Assert.False(Shown("UIRoot/DialogCanvas/BasicDialog"));
+
+                // The dev command moves the reward's date a day back (no "실패" dialog); the next arrival from a stage
+                // shows day 2, given once on the server; Escape on it and the other popups lets the town go on.
+                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
+                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "신규 유저 일일 보상 출석 시간 수정")));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                JobRun.Frames(120);
+                Assert.False(Shown("UIRoot/DialogCanvas/BasicDialog"));
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                Assert.True(JobRun.ClearToSummary());
+                Assert.Null(JobRun.Do("click " + JobRun.SummaryOk));
+                JobRun.Frames(900);
+                Assert.Equal(2, Assert.IsType<DailyRewardDialog>(DialogModule.CurrentDialog).LastRewardDayNumber);
+                for (int i = 0; i < 10 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+                {
+                    if (DialogModule.CurrentDialog != null || Shown("UIRoot/CustomDialogCanvas"))
+                        Assert.Null(JobRun.Do("key Escape"));
+                    JobRun.Frames(120);
+                }
+                Assert.True(TownPopupSequenceModule.IsSequenceEnd());
+                Assert.Equal(rewards + 2, UserRecord.Get(UserRecordType.GetAttendanceReward).IntArg);
+                Assert.Equal(2, GameServer.PlayerBook.Load("LocalServer/Players.json").Players.Values.Single().DailyReward.LastFirstRewardDayNumber);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(300);
+                Assert.True(Shown("UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
             });
         }
     }
