@@ -153,6 +153,10 @@ namespace MT
             if (tile == null || !tile.IsActive())
                 return false;
 
+            // A tile a match holds (its cells locked while it waits to clear them) is left to that match.
+            if (Grid.IsLocked<Match>(target))
+                return false;
+
             if (!newTiles && DeployOrderAtStart < tile.DeployOrder)
                 return false;
 

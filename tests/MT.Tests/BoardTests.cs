@@ -192,6 +192,17 @@ namespace MT.Tests
                 for (int y = 0; y < 4; ++y)
                     Assert.DoesNotContain(grid.GetTile(new PointI(1, y)), column);
             });
+
+            // A swipe as a rocket goes off down column 1: the greens it lines up there wait for the swap while the
+            // rocket passes; their match keeps them and the board settles.
+            Play("\"BvGBY\", " + BOARD.Substring(BOARD.IndexOf(',') + 2), 5, "", (stage, grid) =>
+            {
+                Settle(stage);
+                new StageInputModule.DoubleTap { TargetCell = new PointI(1, 0) }.Dispatch();
+                Swipe(0, 4, 1, 0);
+                Settle(stage);
+                Assert.Equal(2, stage.ActionCount);
+            });
         }
 
         [Fact]
