@@ -171,7 +171,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J12_J15_StagesOneToThreeClearWithMovesLeftBoostersPlaceWhatWasBought()
+        public void J10_J12_J15_StagesOneToThreeClearWithMovesLeftBoostersPlaceWhatWasBoughtPartnerSwapHolds()
         {
             Run(() =>
             {
@@ -224,10 +224,15 @@ namespace MT.Tests
                 CloseDialog("StageContinueDialog");
                 CloseDialog("StagePrepareDialog");
 
+                // Stage 3 again with the partner swapped in the prepare dialog: Jerome is kept and plays the stage.
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
                 JobRun.Frames(120);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/CharacterSelector/ChangeButton"));
+                JobRun.Frames(60);
+                Assert.Equal((int)Common.PartnerCharacter.Jerome, Model.StashStorage.GetInt("SelectedCharacter"));
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
                 JobRun.Frames(600);
+                Assert.Equal(Common.PartnerCharacter.Jerome, EntitySystem.Get<StageData>().PlayInfo.Partner);
                 ClearToTown(null, "4");
             });
         }
