@@ -54,10 +54,8 @@ namespace MT
             switch (bombType)
             {
                 case BombType.Vertical:
-                case BombType.VerticalRocket:
                     return Bomb<VerticalBomb>.Spawn(orderer, cell);
                 case BombType.Horizontal:
-                case BombType.HorizontalRocket:
                     return Bomb<HorizontalBomb>.Spawn(orderer, cell);
                 case BombType.Homing:
                     return Bomb<HomingBomb>.Spawn(orderer, cell);
@@ -150,7 +148,7 @@ namespace MT
         protected bool DestroyTile(PointI target, Tile.DestroyAnimation anim, PointI to, bool newTiles = false, bool triggerBombs = false, bool completely = false)
         {
             var tile = Grid.GetTile(target);
-            if (tile == null || !tile.IsActive())
+            if (tile == null || !tile.IsActive() || tile.CurrentState == Tile.State.Destroying)
                 return false;
 
             // A tile a match holds (its cells locked while it waits to clear them) is left to that match.

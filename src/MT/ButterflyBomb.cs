@@ -58,7 +58,7 @@ namespace MT
             foreach (var cell in Grid.GetCells(FindOptions.Occupied))
             {
                 var tile = Grid.GetTile(cell);
-                if (tile == null || !tile.IsActive() || tile is BombTile || Grid.IsLocked(cell))
+                if (tile == null || !tile.IsActive() || tile.CurrentState == Tile.State.Destroying || tile is BombTile || Grid.IsLocked(cell))
                     continue;
                 candidates.Add(cell);
                 foreach (var objective in EntitySystem.Enumerable<Objective>())

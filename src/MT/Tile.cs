@@ -168,7 +168,7 @@ namespace MT
 
         public State GetCurrentState() { return Fsm.CurrentState; }
         public PointI GetSize() { return Size; }
-        public bool IsActive() { return IsInitialized && IsDeployed() && CurrentState != State.Destroying; }
+        public bool IsActive() { return IsInitialized && IsDeployed(); }
         public bool IsDeployed() { return IsInitialized && CurrentState != State.Unplaced; }
         public bool IsKindOfIdleState() { return IsInitialized && CurrentState == State.Idle; }
         public virtual bool IsDroppable() { return isDroppable; }

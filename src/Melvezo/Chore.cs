@@ -193,7 +193,12 @@ namespace Melvezo
                 {
                     bool moved = top.MoveNext();
                     if (!IsExecuting || current != run)
+                    {
+                        // The routine ended its own chore (a state switch) and yielded an Exitable: its work is still done.
+                        if (moved && top.Current is ExitableInstrution exitable)
+                            exitable.Execute();
                         return;
+                    }
                     if (!moved)
                     {
                         chain.RemoveAt(chain.Count - 1);

@@ -73,11 +73,14 @@ namespace MT.Tests
         public const string SummaryOk = "UIRoot/StageResultCanvas/Summary/OkButton";
 
         /// <summary>Clears the stage with the dev finish (moves left), runs frames until its result's summary shows (at most 7200), then lets it settle; whether it showed.</summary>
-        public static bool ClearToSummary()
+        public static bool ClearToSummary(Action watch = null)
         {
             new Stage.DevForceFinish { Success = true }.Dispatch();
             for (int i = 0; i < 120 && PlayerLoop.FindActive(SummaryOk) == null; i++)
+            {
                 Frames(60);
+                watch?.Invoke();
+            }
             Frames(120);
             return PlayerLoop.FindActive(SummaryOk) != null;
         }

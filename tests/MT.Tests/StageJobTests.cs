@@ -140,9 +140,13 @@ namespace MT.Tests
         }
 
         /// <summary>The dev clear (moves left) runs to its result: its coins, then OK back to the town and its next stage.</summary>
-        static void ClearToTown(string gold, string next)
+        static void ClearToTown(string gold, string next, bool movesLeft = false)
         {
-            Assert.True(JobRun.ClearToSummary());
+            // The moves left turn into bombs of the stage's kinds (line bombs at stage 2), all on the board before they go off.
+            int moves = EntitySystem.Get<Stage>().RemainActionCount, most = 0;
+            Assert.True(JobRun.ClearToSummary(() => most = Math.Max(most, Bombs(t => t == BombType.Vertical || t == BombType.Horizontal))));
+            if (movesLeft)
+                Assert.InRange(most, moves / 2, int.MaxValue);
             if (gold != null)
                 Assert.Equal(gold, Text("UIRoot/StageResultCanvas/Summary/GoldText"));
             Assert.Null(JobRun.Do("click " + JobRun.SummaryOk));
@@ -166,7 +170,7 @@ namespace MT.Tests
         {
             int count = 0;
             foreach (BombTile tile in EntitySystem.Enumerable<BombTile>())
-                count += kind(tile.BombType) ? 1 : 0;
+                count += tile.IsDeployed() && kind(tile.BombType) ? 1 : 0;
             return count;
         }
 
@@ -207,7 +211,7 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
                 JobRun.Frames(1500);
                 Assert.Equal(new[] { 0, 2, 0 }, new[] { Bombs(t => t == BombType.Cube), Bombs(t => t == BombType.Round), Bombs(t => t == BombType.Homing) });
-                ClearToTown(null, "3");
+                ClearToTown(null, "3", movesLeft: true);
 
                 // Stage 3 with boosters 1 (butterfly and rocket) and 2 (a cube) bought: each is placed as bought. Given up.
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
