@@ -10,9 +10,10 @@ namespace MT
     /// <summary>
     /// A character put together from parts: the skeleton of its body type wears the skins of the
     /// spine row's parts, with the jacket, pants and cosmetic (hair and accessory) replaced by the
-    /// overrides and tinted by the colour presets. Changes show after Apply.
+    /// overrides and tinted by the colour presets. Changes show after Apply. An entity from Setup
+    /// to Cleanup, which removes the object Setup made for it.
     /// </summary>
-    public class CompositeSpineCharacter
+    public class CompositeSpineCharacter : EntityBase
     {
         /// <summary>
         /// An animation ended; sent to the Receiver.
@@ -30,6 +31,7 @@ namespace MT
         private SpineCharacter spine;
         private SpineRow row;
         private string layer;
+        private bool ownsObject;
         private readonly List<CharacterPartsRow> appliedParts = new List<CharacterPartsRow>();
 
         public Transform Tr { get; private set; }
@@ -78,10 +80,12 @@ namespace MT
         }
 
         /// <summary>
-        /// Builds on tr, or on a new object when tr is null.
+        /// Builds on tr, or on a new object when tr is null; an object it was given stays its owner's.
         /// </summary>
         public void Setup(Transform tr, SpineSkeletonType type)
         {
+            BeginSetup();
+            ownsObject = tr == null;
             if (tr == null)
             {
                 var go = new GameObject("CompositeSpineCharacter");
@@ -91,6 +95,7 @@ namespace MT
             Tr = tr;
             spine = new SpineCharacter(tr, type);
             if (type == SpineSkeletonType.Animation && tr.GetComponent<MeshRenderer>() == null) tr.gameObject.AddComponent<MeshRenderer>();
+            EndSetup();
         }
 
         /// <summary>
@@ -256,11 +261,12 @@ namespace MT
             return bounds;
         }
 
-        public void Cleanup()
+        protected override void OnCleanup()
         {
             var state = spine?.AnimationState;
             if (state != null) state.Complete -= OnComplete;
             Receiver = null;
+            if (ownsObject) Object.Destroy(Tr.gameObject);
         }
 
         private void OnComplete(TrackEntry entry)
