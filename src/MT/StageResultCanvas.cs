@@ -119,6 +119,9 @@ namespace MT
             SoundModule.PlaySound("ButtonClick");
             new ResultSummaryHiding().Dispatch();
             yield return DialogAnimation.ZoomOut(canvasTr.FindChildByPath<RectTransform>("Summary"), null, true);
+            // The clear held the star and ticket counters at their counts before it; they follow the player's again.
+            EntitySystem.Get<StarStatus>()?.SetTrackMode(true);
+            EntitySystem.Get<EventTicketStatus>()?.SetTrackMode(true);
             new Ended().Dispatch();
         }
     }
