@@ -144,9 +144,13 @@ namespace MT.Tests
                 Assert.True(tailor.IsEventOn());
                 Assert.Equal(2, costume.StageClearCount);
 
-                // A clear while the class runs is its first win.
+                // A clear while the class runs is its first win; the second is rewarded with tickets, which the ticket counter shows.
                 ClearStage();
                 Assert.Equal(1, tailor.TailorClassWinCount);
+                ClearStage();
+                Assert.Equal(2, tailor.TailorClassWinCount);
+                Assert.True(SyncResources.EventTicket > 0);
+                Assert.Equal(SyncResources.EventTicket, EntitySystem.Get<EventTicketStatus>().EventTicketValue);
             });
         }
 

@@ -65,15 +65,25 @@ namespace MT.Tests
                 JobRun.Do(line);
                 JobRun.Frames(120);
             }
+            // Back in the town the star counter follows the player's stars, and the character view holds only the town's characters.
             static void ClearStage()
             {
                 Assert.True(JobRun.ClearToSummary());
                 Tap(JobRun.SummaryOk, 600);
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                Assert.Equal(SyncResources.Star, EntitySystem.Get<StarStatus>().Star);
+                Assert.Equal(GameSystem.FindModule<CharacterViewModule>().GetCharacters().Count, GameObject.Find("2DRoot/CharacterView").transform.childCount);
             }
             foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
                 if (Directory.Exists(dir))
                     Directory.Delete(dir, true);
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, stack, type) =>
+            {
+                if (type == LogType.Error)
+                    errors.Add(text);
+            };
+            Application.logMessageReceived += onLog;
             JobRun.Start(() =>
             {
                 Arrive(1);
@@ -123,8 +133,25 @@ namespace MT.Tests
                 JobRun.Frames(300);
                 Assert.Equal(TownTutorial.Kind.QuestMenuFocusStartForced, Kind());
                 Tap("UIRoot/TownMenuCanvas/StoryQuest", 300);
-                Assert.True(Shown("UIRoot/CustomDialogCanvas/TownStoryDialogV2"));
+                Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)/QuestLayout/StartStoryQuest", 600);
+
+                // Its clear cutscene gives clothes too; the day's episode ends with it, and past its dialogs the play button starts stage 3.
+                Assert.Equal(TownTutorial.Kind.SelectClothesConfirm, Kind());
+                Tap("UIRoot/DialogCanvas/CostumeDialog/OkButton", 300);
+                Tap("UIRoot/RunwayCanvas/CutsceneRightButtons/ExitButton", 600);
+                Assert.Equal(TownTutorial.Kind.StagePlayButtonFocusStartForced, Kind());
+                Tap("UIRoot/DialogCanvas/EpisodeClearDialog/OkButton", 600);
+                Tap("UIRoot/DialogCanvas/EvaluationDialog/CloseButton", 600);
+                Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/CloseButton", 600);
+                Tap("UIRoot/TownMenuCanvas/PlayStage", 300);
+                Tap("UIRoot/DialogCanvas/StagePrepareDialog/OkButton", 600);
+                Assert.Equal(TownTutorial.Kind.None, Kind());
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                ClearStage();
+                Assert.Equal(TownTutorial.Kind.None, Kind());
             });
+            Application.logMessageReceived -= onLog;
+            Assert.DoesNotContain(errors, e => e.StartsWith("Smart.Cleanup"));
         }
 
         [Fact]
