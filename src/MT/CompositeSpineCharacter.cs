@@ -266,7 +266,7 @@ namespace MT
             var state = spine?.AnimationState;
             if (state != null) state.Complete -= OnComplete;
             Receiver = null;
-            if (ownsObject) Object.Destroy(Tr.gameObject);
+            if (ownsObject && Tr != null) Object.Destroy(Tr.gameObject);
         }
 
         private void OnComplete(TrackEntry entry)
