@@ -184,11 +184,16 @@ namespace MT.Tests
             });
         }
 
+        /// <summary>The story dialog's episode and progress texts as PlayQuest last opened it.</summary>
+        static string header;
+
         /// <summary>Opens the to-do list, starts its first quest and answers what follows; the quest started.</summary>
         static string PlayQuest(System.Action<string> onScreen = null)
         {
             Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/StoryQuest"));
             JobRun.Frames(120);
+            const string episode = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/EpisodeProgress/";
+            header = PlayerLoop.FindActive(episode + "EpisodeText/Text").GetComponent<UnityEngine.UI.Text>().text + " " + PlayerLoop.FindActive(episode + "Progress/FillArea/Text").GetComponent<UnityEngine.UI.Text>().text;
             const string row = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)";
             var quest = PlayerLoop.FindActive(row).GetComponent<ListViewTownStoryComponentV2>().QuestId;
             Assert.Null(JobRun.Do("click " + row + "/QuestLayout/StartStoryQuest"));
@@ -215,7 +220,9 @@ namespace MT.Tests
                 Assert.Equal("q_1_1_1", PlayQuest());
                 Assert.Equal(9, SyncResources.Star);
                 Assert.Equal("q_1_1_2", PlayQuest());
+                // The next day's opening quest is listed under the day just finished, full; past it the header names the new day.
                 Assert.Equal("q_1_2_1", PlayQuest());
+                Assert.Equal("Day 1 100%", header);
                 bool ending = false;
                 Assert.Equal("q_1_2_2", PlayQuest(quest =>
                 {
@@ -226,6 +233,7 @@ namespace MT.Tests
                     Assert.Null(JobRun.Do("click " + dialog + "/CancelButton"));
                 }));
                 Assert.True(ending);
+                Assert.Equal("Day 2 0%", header);
                 Assert.True(EntitySystem.Get<StoryQuestMenu>().IsVisible);
                 Assert.False(WorldMapMenu.IsWorldMapUnlocked());
 
