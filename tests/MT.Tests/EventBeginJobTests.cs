@@ -164,6 +164,12 @@ namespace MT.Tests
                 Assert.True(TownPopupSequenceModule.IsSequenceEnd());
                 Assert.Equal(1, tailor.TailorClassWinCount);
                 Assert.All(reward, item => Assert.Contains(item, CostumeStorage.CollectCostumes));
+
+                // The second win is rewarded with tickets, which the ticket counter shows.
+                ClearStage();
+                Assert.Equal(2, tailor.TailorClassWinCount);
+                Assert.True(SyncResources.EventTicket > 0);
+                Assert.Equal(SyncResources.EventTicket, EntitySystem.Get<EventTicketStatus>().EventTicketValue);
             });
         }
 

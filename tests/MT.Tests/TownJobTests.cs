@@ -66,15 +66,25 @@ namespace MT.Tests
                 JobRun.Do(line);
                 JobRun.Frames(120);
             }
+            // Back in the town the star counter follows the player's stars, and the character view holds only the town's characters.
             static void ClearStage()
             {
                 Assert.True(JobRun.ClearToSummary());
                 Tap(JobRun.SummaryOk, 600);
                 Assert.Equal(AppStateModule.State.Town, JobRun.State);
+                Assert.Equal(SyncResources.Star, EntitySystem.Get<StarStatus>().Star);
+                Assert.Equal(GameSystem.FindModule<CharacterViewModule>().GetCharacters().Count, GameObject.Find("2DRoot/CharacterView").transform.childCount);
             }
             foreach (var dir in new[] { Application.persistentDataPath, "LocalServer" })
                 if (Directory.Exists(dir))
                     Directory.Delete(dir, true);
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, stack, type) =>
+            {
+                if (type == LogType.Error)
+                    errors.Add(text);
+            };
+            Application.logMessageReceived += onLog;
             JobRun.Start(() =>
             {
                 Arrive(1);
@@ -124,8 +134,25 @@ namespace MT.Tests
                 JobRun.Frames(300);
                 Assert.Equal(TownTutorial.Kind.QuestMenuFocusStartForced, Kind());
                 Tap("UIRoot/TownMenuCanvas/StoryQuest", 300);
-                Assert.True(Shown("UIRoot/CustomDialogCanvas/TownStoryDialogV2"));
+                Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)/QuestLayout/StartStoryQuest", 600);
+
+                // Its clear cutscene gives clothes too; the day's episode ends with it, and past its dialogs the play button starts stage 3.
+                Assert.Equal(TownTutorial.Kind.SelectClothesConfirm, Kind());
+                Tap("UIRoot/DialogCanvas/CostumeDialog/OkButton", 300);
+                Tap("UIRoot/RunwayCanvas/CutsceneRightButtons/ExitButton", 600);
+                Assert.Equal(TownTutorial.Kind.StagePlayButtonFocusStartForced, Kind());
+                Tap("UIRoot/DialogCanvas/EpisodeClearDialog/OkButton", 600);
+                Tap("UIRoot/DialogCanvas/EvaluationDialog/CloseButton", 600);
+                Tap("UIRoot/CustomDialogCanvas/TownStoryDialogV2/CloseButton", 600);
+                Tap("UIRoot/TownMenuCanvas/PlayStage", 300);
+                Tap("UIRoot/DialogCanvas/StagePrepareDialog/OkButton", 600);
+                Assert.Equal(TownTutorial.Kind.None, Kind());
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+                ClearStage();
+                Assert.Equal(TownTutorial.Kind.None, Kind());
             });
+            Application.logMessageReceived -= onLog;
+            Assert.DoesNotContain(errors, e => e.StartsWith("Smart.Cleanup"));
         }
 
         [Fact]
@@ -158,11 +185,16 @@ namespace MT.Tests
             });
         }
 
+        /// <summary>The story dialog's episode and progress texts as PlayQuest last opened it.</summary>
+        static string header;
+
         /// <summary>Opens the to-do list, starts its first quest and answers what follows; the quest started.</summary>
         static string PlayQuest(System.Action<string> onScreen = null)
         {
             Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/StoryQuest"));
             JobRun.Frames(120);
+            const string episode = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/EpisodeProgress/";
+            header = PlayerLoop.FindActive(episode + "EpisodeText/Text").GetComponent<UnityEngine.UI.Text>().text + " " + PlayerLoop.FindActive(episode + "Progress/FillArea/Text").GetComponent<UnityEngine.UI.Text>().text;
             const string row = "UIRoot/CustomDialogCanvas/TownStoryDialogV2/TodoList/Container/Item(Clone)";
             var quest = PlayerLoop.FindActive(row).GetComponent<ListViewTownStoryComponentV2>().QuestId;
             Assert.Null(JobRun.Do("click " + row + "/QuestLayout/StartStoryQuest"));
@@ -189,7 +221,9 @@ namespace MT.Tests
                 Assert.Equal("q_1_1_1", PlayQuest());
                 Assert.Equal(9, SyncResources.Star);
                 Assert.Equal("q_1_1_2", PlayQuest());
+                // The next day's opening quest is listed under the day just finished, full; past it the header names the new day.
                 Assert.Equal("q_1_2_1", PlayQuest());
+                Assert.Equal("Day 1 100%", header);
                 bool ending = false;
                 Assert.Equal("q_1_2_2", PlayQuest(quest =>
                 {
@@ -200,6 +234,7 @@ namespace MT.Tests
                     Assert.Null(JobRun.Do("click " + dialog + "/CancelButton"));
                 }));
                 Assert.True(ending);
+                Assert.Equal("Day 2 0%", header);
                 Assert.True(EntitySystem.Get<StoryQuestMenu>().IsVisible);
                 Assert.False(WorldMapMenu.IsWorldMapUnlocked());
 
