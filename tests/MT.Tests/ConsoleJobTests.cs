@@ -16,9 +16,7 @@ namespace MT.Tests
             JobRun.Start(() =>
             {
                 Assert.True(JobRun.WaitForServer());
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
-                JobRun.Frames(2);
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "일반 일일 보상 출석 시간 수정")));
+                Assert.Null(JobRun.DevCommand("일반 일일 보상 출석 시간 수정"));
                 JobRun.Frames(60);
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
                 // The change waits for the server behind the input blocker.
@@ -100,9 +98,7 @@ namespace MT.Tests
                 const string dialog = "UIRoot/DialogCanvas/InputDialog/";
                 void AddInfiniteBooster(string typed)
                 {
-                    Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
-                    JobRun.Frames(2);
-                    Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "무제한 부스터 30분 추가")));
+                    Assert.Null(JobRun.DevCommand("무제한 부스터 30분 추가"));
                     JobRun.Frames(60);
                     if (typed != null)
                         Assert.Null(JobRun.Do("type " + dialog + "InputField " + typed));

@@ -26,9 +26,7 @@ namespace MT.Tests
 
         static void Command(string name)
         {
-            Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
-            JobRun.Frames(2);
-            Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == name)));
+            Assert.Null(JobRun.DevCommand(name));
             JobRun.Frames(2);
             Assert.Null(PlayerLoop.FindActive("UIRoot/DebugMenuCanvas/Panel"));
         }

@@ -207,8 +207,7 @@ namespace MT.Tests
                 CloseAll();
 
                 // The second chapter's first quest done (the dev command), the world map leads to the studio; a studio stage's clear is counted.
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "퀘스트 진척도 변경하기")));
+                Assert.Null(JobRun.DevCommand("퀘스트 진척도 변경하기"));
                 Until("UIRoot/DialogCanvas/InputDialog/OkButton");
                 Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField q_2_1_2"));
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));

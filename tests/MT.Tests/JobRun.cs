@@ -85,6 +85,14 @@ namespace MT.Tests
             return PlayerLoop.FindActive(SummaryOk) != null;
         }
 
+        /// <summary>Picks a dev command by its name from the debug menu, as a user does; null when both clicks were done.</summary>
+        public static string DevCommand(string name)
+        {
+            var refused = Do("click UIRoot/DebugMenuCanvas/OpenButton");
+            Frames(2);
+            return refused ?? Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == name));
+        }
+
         /// <summary>A console line (click PATH, drag PATH DX DY, key NAME, frames N…); null when it was done.</summary>
         public static string Do(string line)
         {

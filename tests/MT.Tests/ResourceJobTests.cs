@@ -48,8 +48,8 @@ namespace MT.Tests
 
         static void DevCommand(string name)
         {
-            Click("UIRoot/DebugMenuCanvas/OpenButton", 2);
-            Click("UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == name));
+            Assert.Null(JobRun.DevCommand(name));
+            JobRun.Frames(60);
         }
 
         static bool Shown(string path) => PlayerLoop.FindActive(path) != null;

@@ -376,8 +376,7 @@ namespace MT.Tests
 
                 // The dev command moves the reward's date a day back (no "실패" dialog); the next arrival from a stage
                 // shows day 2, given once on the server; Escape on it and the other popups lets the town go on.
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/OpenButton"));
-                Assert.Null(JobRun.Do("click UIRoot/DebugMenuCanvas/Panel/Content/Command" + GameSystem.CommandManager.Commands.FindIndex(c => c.Name == "신규 유저 일일 보상 출석 시간 수정")));
+                Assert.Null(JobRun.DevCommand("신규 유저 일일 보상 출석 시간 수정"));
                 JobRun.Frames(60);
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
                 JobRun.Frames(120);
