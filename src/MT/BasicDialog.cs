@@ -58,16 +58,16 @@ namespace MT
         }
 
         /// <summary>
-        /// Shows the dialog and waits until it closes.
+        /// Shows the dialog at once and returns the wait until it closes (a caller that does not wait still shows it).
         /// </summary>
         public static IEnumerator Wait(string text, string okText, DialogOptions options = DialogOptions.AutoClose)
         {
-            yield return Show(text, okText, options).WaitForClose();
+            return Show(text, okText, options).WaitForClose();
         }
 
         public static IEnumerator Wait(string title, string text, string okText, DialogOptions options = DialogOptions.AutoClose)
         {
-            yield return Show(title, text, okText, options).WaitForClose();
+            return Show(title, text, okText, options).WaitForClose();
         }
     }
 }
