@@ -11,7 +11,8 @@ namespace MT
     /// A town menu button. Callers vote on its visibility and on its button under tags: it is
     /// visible when every tag says so and CheckVisibleCondition agrees, or when any tag forces it;
     /// enabled likewise. An FSM plays the show and hide animations; Showed and Hidden go out with
-    /// the MenuType as filter.
+    /// the MenuType as filter. Showing activates the button, as StatusEntity's does, so one put
+    /// away while shown (GameSettingMenu.SetActiveDirectly) comes back with the next show.
     /// </summary>
     public abstract class MenuEntity : ResettableEntity
     {
@@ -124,7 +125,10 @@ namespace MT
                 if (Fsm.CurrentState != state)
                 {
                     if (value)
+                    {
+                        RectTr.SetActive(true);
                         Show();
+                    }
                     else
                         Hide();
                     Fsm.SwitchTo(state);
@@ -162,6 +166,7 @@ namespace MT
 
         [FSM] private IEnumerator Showing(Updating e)
         {
+            RectTr.SetActive(true);
             yield return ShowAnimation();
             Fsm.SwitchTo(State.Show);
         }
