@@ -680,7 +680,9 @@ namespace MT
                 {
                     case "tc_st01e01s00":
                     case "tc_st01e01s01":
-                        if (success)
+                        // Only the cutscene steps end with their cutscene; the clothes cutscene also plays as the
+                        // first quest's unlock on a later step (a first arrival at stage 3), which waits for its tap.
+                        if (success && (CurrentKind == Kind.FirstCutscene || CurrentKind == Kind.SecondCutscene))
                             Next();
                         break;
                         
