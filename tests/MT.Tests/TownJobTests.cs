@@ -14,6 +14,16 @@ namespace MT.Tests
         /// <summary>Logs in, sets the main stage, stars (and coins) on the server, starts the story afresh and taps the title.</summary>
         static void Arrive(int stage, int stars = 0, int coins = 0)
         {
+            Prepare(stage, stars, coins);
+            if (stage > 1)
+                StoryStorage.SeenCutscenes.Add("tc_st01e01s01");
+            Assert.Null(JobRun.ToTown());
+            Assert.Equal(AppStateModule.State.Town, JobRun.State);
+        }
+
+        /// <summary>Arrive's part before the title's tap: the server's stage, stars and coins, the story afresh with no cutscene seen.</summary>
+        static void Prepare(int stage, int stars = 0, int coins = 0)
+        {
             Assert.True(JobRun.WaitForServer());
             new Protocol.DevSetStageReq { StageNumber = stage }.Request();
             new ServerDevModule.DevSetItemReq { Item = ServerItem.NewStar(stars) }.Request();
@@ -26,13 +36,9 @@ namespace MT.Tests
             StoryStorage.CompletedDayQuests.Clear();
             StoryStorage.CurrentQuests.Clear();
             StoryStorage.SeenCutscenes.Clear();
-            if (stage > 1)
-                StoryStorage.SeenCutscenes.Add("tc_st01e01s01");
             BasicStorage.FacebookSuggestCount = 0;
             BasicStorage.LastFacebookSuggestTime = System.DateTime.MinValue;
             BasicStorage.LastPlayTime = TimeModule.Now();
-            Assert.Null(JobRun.ToTown());
-            Assert.Equal(AppStateModule.State.Town, JobRun.State);
         }
 
         /// <summary>Closes the arrival popups one by one until the sequence ends.</summary>
@@ -150,9 +156,39 @@ namespace MT.Tests
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
                 ClearStage();
                 Assert.Equal(TownTutorial.Kind.None, Kind());
+
+                // Past its popups the settings button is back in this session: settings open and logout goes to the title.
+                for (int i = 0; i < 10 && !TownPopupSequenceModule.IsSequenceEnd(); i++)
+                    Try("key Escape");
+                Tap("UIRoot/TownMenuCanvas/GameSetting");
+                Tap("UIRoot/CustomDialogCanvas/GameSettingDialog/LogoutButton");
+                Tap("UIRoot/DialogCanvas/BasicDialog/OkButton", 900);
+                Assert.Equal(AppStateModule.State.Title, JobRun.State);
             });
             Application.logMessageReceived -= onLog;
             Assert.DoesNotContain(errors, e => e.StartsWith("Smart.Cleanup"));
+        }
+
+        [Fact]
+        public void J4_StageThreeTutorialGoesOnAfterPlayStageUnderTheClothesCutscene()
+        {
+            JobRun.Start(() =>
+            {
+                // A first arrival at stage 3 plays the first quest's clothes cutscene over the play button's step.
+                Prepare(3);
+                JobRun.Do("click UIRoot/TitleCanvas/Touch");
+                for (int i = 0; i < 30 && !Shown("UIRoot/TownCanvas/CutsceneForeground/SkipButton"); i++)
+                    JobRun.Frames(60);
+                JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage");
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground/SkipButton"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                JobRun.Frames(300);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                JobRun.Frames(600);
+                Assert.Equal(AppStateModule.State.Stage, JobRun.State);
+            });
         }
 
         [Fact]
@@ -273,6 +309,14 @@ namespace MT.Tests
                 const string wardrobe = "UIRoot/RunwayCanvas/WardrobeCanvas/";
                 Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/Wardrobe"));
                 JobRun.Frames(300);
+                // Jamie's jacket locked before its quest shows its unlock notice.
+                foreach (Transform item in PlayerLoop.FindActive(wardrobe + "JacketContent/Content").transform)
+                    if (item.Find("LockedTag").gameObject.activeSelf)
+                        item.name = "Locked";
+                Assert.Null(JobRun.Do("click " + wardrobe + "JacketContent/Content/Locked/Collider"));
+                JobRun.Frames(60);
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/BasicDialog/OkButton"));
+                JobRun.Frames(60);
                 Assert.Null(JobRun.Do("click " + wardrobe + "LeftButtons/CharacterSelectButton"));
                 JobRun.Frames(60);
                 Assert.Null(JobRun.Do("click " + wardrobe + "LeftButtons/CharacterSelectButton/List/jerome"));
