@@ -188,6 +188,26 @@ namespace MT.Tests
                 Assert.True(0 < design.Slot1Step + design.Slot2Step + design.Slot3Step + design.GainRewardCount);
                 Assert.InRange(design.RemainUsedBombCount, 0, CostumeDesignEventModule.COSTUME_DESIGN_COST - 1);
                 Assert.Equal(design.RemainUsedBombCount, StashStorage.GetInt("CostumeDesignEventRemainUsedBombCount"));
+
+                // Bombs for a few rewards (the dev command), spent in the dialog from its slot: the boosters fly to the play button.
+                var items = GameSystem.FindModule<InventoryModule>().Client;
+                Func<int> boosters = () => items.BoosterRnB + items.BoosterCube + items.BoosterBomb + items.Eraser;
+                int before = boosters();
+                Assert.Null(JobRun.DevCommand("의상 도안 이벤트 폭탄 사용 수 설정"));
+                Until("UIRoot/DialogCanvas/InputDialog/OkButton");
+                Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField 150"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                JobRun.Frames(60);
+                var thrown = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
+                Application.logMessageReceived += log;
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/RegularEventGroup/MainSlot/MakingCostumeDesign"));
+                for (int i = 0; i < 90 && CostumeDesignEventModule.COSTUME_DESIGN_COST <= design.RemainUsedBombCount; i++)
+                    JobRun.Frames(60);
+                Until("UIRoot/DialogCanvas/MakingCostumeDesignInfoDialog/CloseButton");
+                Application.logMessageReceived -= log;
+                Assert.Empty(thrown);
+                Assert.True(before < boosters());
             });
         }
 
