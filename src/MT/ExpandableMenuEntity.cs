@@ -408,7 +408,8 @@ namespace MT
 		private int GetDisplayableCount()
 		{
 			var count = 0;
-			foreach (var entity in SlotEntities)
+			// A copy, since a slot's check may end its event, whose End re-sorts SlotEntities.
+			foreach (var entity in SlotEntities.ToArray())
 			{
 				if (entity.IsDisplayable())
 					count++;

@@ -83,6 +83,17 @@ namespace MT.Tests
             JobRun.Frames(120);
         }
 
+        /// <summary>Runs the steps; the exceptions the game logged meanwhile.</summary>
+        static List<string> Thrown(Action steps)
+        {
+            var thrown = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
+            Application.logMessageReceived += log;
+            try { steps(); }
+            finally { Application.logMessageReceived -= log; }
+            return thrown;
+        }
+
         /// <summary>Buys through the dialog's button; the payment is refused as unpaid and the screen is free after.</summary>
         static void BuyUnpaid(string button)
         {
@@ -244,6 +255,19 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("click " + PathOf("SpecialCostumeEvent")));
                 JobRun.Frames(120);
                 Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/SpecialCostumeEventDialog"));
+
+                // The offers' clock moved past the event's end (the dev command) with the town open: its slot is dropped.
+                Assert.Null(JobRun.Do("key Escape"));
+                JobRun.Frames(60);
+                Assert.Empty(Thrown(() =>
+                {
+                    Assert.Null(JobRun.DevCommand("결제상품 타임머신"));
+                    JobRun.Frames(60);
+                    Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField " + (int)(costume.GetRemainTime().TotalMinutes + 2)));
+                    Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                    JobRun.Frames(120);
+                }));
+                Assert.Null(PlayerLoop.FindActive(PathOf("SpecialCostumeEvent")));
             });
         }
 
