@@ -190,6 +190,8 @@ namespace MT
         {
             Smart.Cleanup(ref uiCharacterEffect);
             Smart.Cleanup(ref tutorialArrow);
+            // Closed while a reward waited for the continue tap, the counter still holds its old count.
+            EntitySystem.Get<EventTicketStatus>()?.SetTrackMode(true, 0);
 
             // The list is cleared because setup adds to it rather than replacing it. Without this,
             // a second setup would append duplicates.
@@ -198,7 +200,7 @@ namespace MT
             base.OnCleanup();
         }
 
-        [Handler("./OkButton", ChoreScheme.Single)]
+        [Handler("./OkButton", ChoreScheme.SingleManaged)]
         private IEnumerator Handler_OkButton(InputAssistant.Clicked msg)
         {
             if (IsInteractable == false)
@@ -229,7 +231,7 @@ namespace MT
             yield return ProcessReceiveTicket();
         }
 
-        [Handler("./AdWatchButton", ChoreScheme.Single)]
+        [Handler("./AdWatchButton", ChoreScheme.SingleManaged)]
         private IEnumerator Handler_AdWatchButton(InputAssistant.Clicked msg)
         {
             if (IsInteractable == false)

@@ -130,15 +130,24 @@ namespace MT.Tests
             {
                 StashStorage.SetDateTime("TicketMachineLastReceiptDate", DateTime.MinValue);
                 int tickets = SyncResources.EventTicket;
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/TicketMachine"));
-                JobRun.Frames(120);
                 foreach (var button in new[] { "OkButton", "AdWatchButton" })
                 {
+                    Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/TicketMachine"));
+                    JobRun.Frames(120);
                     Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/" + button));
                     JobRun.Frames(400);
+                    if (button == "AdWatchButton")
+                        break;
+                    // Back while the free ticket waits for the tap: the counter shows the server's count.
+                    Assert.Null(JobRun.Do("key Escape"));
+                    JobRun.Frames(200);
+                    Assert.Equal(tickets + 1, EntitySystem.Get<EventTicketStatus>().EventTicketValue);
+                }
+                Assert.Empty(Thrown(() =>
+                {
                     Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/Foreground"));
                     JobRun.Frames(400);
-                }
+                }));
                 Assert.Equal(tickets + 2, SyncResources.EventTicket);
                 Assert.Equal((tickets + 2).ToString(), PlayerLoop.FindActive("UIRoot/PlayerStatusCanvas/EventTicketStatus/Text").GetComponent<UnityEngine.UI.Text>().text);
                 Assert.False(GameSystem.FindModule<TicketMachineModule>().CanReceiveTicket());
