@@ -212,6 +212,34 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J14_TownReactsToAStageFailedWithItsLastHeartAndToAClearAfterFiveFailures()
+        {
+            Run(10, new string[0], () =>
+            {
+                const string bubble = "UIRoot/TownPanel/BubbleGroup/TownBubble/Text";
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                Until("UIRoot/StageCanvas/MenuButton");
+                Assert.Null(JobRun.DevCommand("하트 제거"));
+                Assert.Null(JobRun.DevCommand("스테이지 실패"));
+                Until("UIRoot/DialogCanvas/StageContinueDialog");
+                Assert.Null(JobRun.Do("key Escape"));
+                for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearFail_1"); i++)
+                    JobRun.Frames(30);
+                Assert.Equal(I18N.GetText("interaction_levelClearFail_1"), Text(bubble));
+
+                CloseAll();
+                Assert.Null(JobRun.DevCommand("하트 가득 충전"));
+                BasicStorage.AccumulatedStageFailed = 5;
+                PlayStage();
+                for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearHard_1"); i++)
+                    JobRun.Frames(30);
+                Assert.Equal(I18N.GetText("interaction_levelClearHard_1"), Text(bubble));
+            });
+        }
+
+        [Fact]
         public void J30_StudioBeginsAfterAStageAsksForTheWorldMapThenPaysAPhaseClear()
         {
             Run(26, new[] { "NonstopEvent" }, () =>
