@@ -188,6 +188,54 @@ namespace MT.Tests
                 Assert.True(0 < design.Slot1Step + design.Slot2Step + design.Slot3Step + design.GainRewardCount);
                 Assert.InRange(design.RemainUsedBombCount, 0, CostumeDesignEventModule.COSTUME_DESIGN_COST - 1);
                 Assert.Equal(design.RemainUsedBombCount, StashStorage.GetInt("CostumeDesignEventRemainUsedBombCount"));
+
+                // Bombs for a few rewards (the dev command), spent in the dialog from its slot: the boosters fly to the play button.
+                var items = GameSystem.FindModule<InventoryModule>().Client;
+                Func<int> boosters = () => items.BoosterRnB + items.BoosterCube + items.BoosterBomb + items.Eraser;
+                int before = boosters();
+                Assert.Null(JobRun.DevCommand("의상 도안 이벤트 폭탄 사용 수 설정"));
+                Until("UIRoot/DialogCanvas/InputDialog/OkButton");
+                Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField 150"));
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
+                JobRun.Frames(60);
+                var thrown = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
+                Application.logMessageReceived += log;
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/RegularEventGroup/MainSlot/MakingCostumeDesign"));
+                for (int i = 0; i < 90 && CostumeDesignEventModule.COSTUME_DESIGN_COST <= design.RemainUsedBombCount; i++)
+                    JobRun.Frames(60);
+                Until("UIRoot/DialogCanvas/MakingCostumeDesignInfoDialog/CloseButton");
+                Application.logMessageReceived -= log;
+                Assert.Empty(thrown);
+                Assert.True(before < boosters());
+            });
+        }
+
+        [Fact]
+        public void J14_TownReactsToAStageFailedWithItsLastHeartAndToAClearAfterFiveFailures()
+        {
+            Run(10, new string[0], () =>
+            {
+                const string bubble = "UIRoot/TownPanel/BubbleGroup/TownBubble/Text";
+                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
+                Until("UIRoot/DialogCanvas/StagePrepareDialog/OkButton");
+                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
+                Until("UIRoot/StageCanvas/MenuButton");
+                Assert.Null(JobRun.DevCommand("하트 제거"));
+                Assert.Null(JobRun.DevCommand("스테이지 실패"));
+                Until("UIRoot/DialogCanvas/StageContinueDialog");
+                Assert.Null(JobRun.Do("key Escape"));
+                for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearFail_1"); i++)
+                    JobRun.Frames(30);
+                Assert.Equal(I18N.GetText("interaction_levelClearFail_1"), Text(bubble));
+
+                CloseAll();
+                Assert.Null(JobRun.DevCommand("하트 가득 충전"));
+                BasicStorage.AccumulatedStageFailed = 5;
+                PlayStage();
+                for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearHard_1"); i++)
+                    JobRun.Frames(30);
+                Assert.Equal(I18N.GetText("interaction_levelClearHard_1"), Text(bubble));
             });
         }
 
