@@ -56,29 +56,35 @@ namespace MT
         [RequestHandler]
         IEnumerator Handler(EraserBuyRequest req)
         {
-            yield return Buy(PurchaseKind.Eraser);
+            yield return Buy(PurchaseKind.Eraser, Model.BoosterOptions.EraserPrice);
             yield return Exit.Reply(req);
         }
 
         [RequestHandler]
         IEnumerator Handler(ScissorsBuyRequest req)
         {
-            yield return Buy(PurchaseKind.Scissor);
+            yield return Buy(PurchaseKind.Scissor, Model.BoosterOptions.ScissorPrice);
             yield return Exit.Reply(req);
         }
 
         [RequestHandler]
         IEnumerator Handler(HammerBuyRequest req)
         {
-            yield return Buy(PurchaseKind.Hammer);
+            yield return Buy(PurchaseKind.Hammer, Model.BoosterOptions.HammerPrice);
             yield return Exit.Reply(req);
         }
 
         /// <summary>
-        /// Buys one pack from the game server with coins; the counts come with its reply.
+        /// Buys one pack from the game server with coins; the counts come with its reply. Short of
+        /// coins, it opens the coin shop instead.
         /// </summary>
-        IEnumerator Buy(PurchaseKind kind)
+        IEnumerator Buy(PurchaseKind kind, int price)
         {
+            if (SyncResources.Coin < price)
+            {
+                yield return DialogSequence.PurchaseCoin(true);
+                yield break;
+            }
             var purchase = PurchaseHelper.WaitForPurchaseReturn(kind);
             yield return purchase;
             if (purchase.Value)

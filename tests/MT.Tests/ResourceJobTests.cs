@@ -218,6 +218,24 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J13_StageItemShortOfCoinsOpensTheCoinShop()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Chore.Execute(Reply(new ServerDevModule.DevSetItemReq { Item = ServerItem.NewCoin(0) }));
+                Click("UIRoot/TownMenuCanvas/PlayStage", 120);
+                Click(Dialogs + "StagePrepareDialog/OkButton", 900);
+                Click("UIRoot/StageCanvas/ItemPanel/EraserButton/ItemButton", 120);
+                Assert.Equal(I18N.GetText("dialog_noCoin"), PlayerLoop.FindActive(Dialogs + "BasicDialog/DescText").GetComponent<UnityEngine.UI.Text>().text);
+                Click(Dialogs + "BasicDialog/OkButton");
+                Assert.True(Shown(Dialogs + "CoinShopDialog"));
+                Assert.Equal(0, GameSystem.FindModule<InventoryModule>().Server.Eraser);
+                Assert.Equal(0, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
         public void J34_SettingsMuteAndLanguage()
         {
             InTown(() =>
