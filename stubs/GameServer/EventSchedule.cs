@@ -57,16 +57,20 @@ namespace GameServer
 
         /// <summary>
         /// The products of the offers and the piggy bank (type A and B, filled between ArgMin and ArgMax coins).
+        /// An offer's discount (shown by SpecialOfferDialog) is what its price saves on the worth of its contents:
+        /// its coins and items at their coin prices (PlayerBook.Prices), bought at the plain coin row's rate
+        /// (Coin_1: 1000 coins for $0.99); e.g. the special offer, 5000 + 3 x 1900 + 3 x 900 = 13400 coins, is worth
+        /// $13.27, so $4.99 saves 62%.
         /// </summary>
         public static List<PayItemRow> PayItems()
         {
             return new List<PayItemRow>()
             {
-                new PayItemRow() { Id = "specialoffer", ProductId = "com.example.mt.specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = string.Empty, Costumes = string.Empty },
-                new PayItemRow() { Id = "limitedoffer", ProductId = "com.example.mt.limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "specialoffer", ProductId = "com.example.mt.specialoffer", Price = 4.99f, TotalCoin = 5000, Bomb = 3, Cube = 3, ArgsForClient = "discount=62", Costumes = string.Empty },
+                new PayItemRow() { Id = "limitedoffer", ProductId = "com.example.mt.limitedoffer", Price = 9.99f, TotalCoin = 12000, RocketAndButterfly = 5, Hammer = 2, ArgsForClient = "discount=61", Costumes = string.Empty },
                 new PayItemRow() { Id = "christmasoffer1", ProductId = "com.example.mt.christmasoffer1", Price = 9.99f, TotalCoin = 12000, Bomb = 5, ArgsForClient = string.Empty, Costumes = string.Empty },
                 new PayItemRow() { Id = "christmasoffer2", ProductId = "com.example.mt.christmasoffer2", Price = 19.99f, TotalCoin = 25000, Bomb = 5, Cube = 5, ArgsForClient = string.Empty, Costumes = string.Empty },
-                new PayItemRow() { Id = "mothersdayoffer", ProductId = "com.example.mt.mothersdayoffer", Price = 9.99f, TotalCoin = 12000, Cube = 3, Scissors = 2, ArgsForClient = string.Empty, Costumes = string.Empty },
+                new PayItemRow() { Id = "mothersdayoffer", ProductId = "com.example.mt.mothersdayoffer", Price = 9.99f, TotalCoin = 12000, Cube = 3, Scissors = 2, ArgsForClient = "discount=55", Costumes = string.Empty },
                 new PayItemRow() { Id = "piggybankA", ProductId = MT.PiggyBankModule.TYPE_A_PID, Price = 2.99f, ArgMin = 1500, ArgMax = 6000, ArgsForClient = string.Empty, Costumes = string.Empty },
                 new PayItemRow() { Id = "piggybankB", ProductId = MT.PiggyBankModule.TYPE_B_PID, Price = 4.99f, ArgMin = 3000, ArgMax = 12000, ArgsForClient = string.Empty, Costumes = string.Empty },
             };

@@ -236,6 +236,20 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J24_SpecialOfferShowsItsDiscount()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                // The group rotates its slots; unfolded, it lists them all.
+                const string group = "UIRoot/TownMenuCanvas/OfferGroup/";
+                Click(group + "ButtonParent/ExpandButton");
+                Click(new[] { "MainSlot", "Slots/1", "Slots/2" }.Select(s => group + s + "/SpecialOffer").First(Shown), 120);
+                Assert.Equal("62%", PlayerLoop.FindActive(Dialogs + "SpecialOfferDialog/Package/Percent").GetComponent<UnityEngine.UI.Text>().text);
+            });
+        }
+
+        [Fact]
         public void J34_SettingsMuteAndLanguage()
         {
             InTown(() =>
