@@ -22,10 +22,11 @@ namespace MT
             SetText("OkButton/Text", slot.Product == null ? $"${Row.Price}" : slot.Product.LocalizedPrice);
             // The piggy bank pays out the coins saved in it.
             SetText("CoinText", (ShopItemType == ShopItemType.PiggyBank ? PiggyBankModule.CurrentCoin : Row.TotalCoin).ToString("###,##0"));
-            SetText("Items/RocketAndButterfly/Text", "x" + Row.RocketAndButterfly);
-            SetText("Items/Bomb/Text", "x" + Row.Bomb);
-            SetText("Items/Cube/Text", "x" + Row.Cube);
-            SetText("Items/Eraser/Text", "x" + Row.Eraser);
+            // Only the items the product gives are listed, as SpecialOfferDialog lists them.
+            SetItem("RocketAndButterfly", Row.RocketAndButterfly);
+            SetItem("Bomb", Row.Bomb);
+            SetItem("Cube", Row.Cube);
+            SetItem("Eraser", Row.Eraser);
             SetActive("SpecialBg", slot.SpecialBg);
             SetActive("Tag", slot.PayItemArgs != null && !slot.PayItemArgs.ShopTag.IsNullOrEmpty());
         }
@@ -34,6 +35,12 @@ namespace MT
         {
             Row = null;
             ShopItemType = ShopItemType.Normal;
+        }
+
+        void SetItem(string name, int count)
+        {
+            SetActive("Items/" + name, count != 0);
+            SetText("Items/" + name + "/Text", "x" + count);
         }
 
         void SetText(string path, string text)

@@ -201,6 +201,8 @@ namespace MT.Tests
                 PassPopups();
                 var coin = SyncResources.Coin;
                 Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                // The packages list only the items they give.
+                Assert.DoesNotContain(PlayerLoop.FindActive(Dialogs + "CoinShopDialog/Products").GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "x0");
                 const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent#3/Left/CoinShopItem/";
                 Assert.Equal("1,000", PlayerLoop.FindActive(product + "CoinText").GetComponent<UnityEngine.UI.Text>().text);
                 Click(product + "OkButton", 180);
