@@ -201,6 +201,8 @@ namespace MT.Tests
                 PassPopups();
                 var coin = SyncResources.Coin;
                 Click("UIRoot/PlayerStatusCanvas/CoinStatus");
+                // The packages list only the items they give.
+                Assert.DoesNotContain(PlayerLoop.FindActive(Dialogs + "CoinShopDialog/Products").GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "x0");
                 const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent#3/Left/CoinShopItem/";
                 Assert.Equal("1,000", PlayerLoop.FindActive(product + "CoinText").GetComponent<UnityEngine.UI.Text>().text);
                 Click(product + "OkButton", 180);
@@ -214,6 +216,38 @@ namespace MT.Tests
                 Assert.Equal(I18N.GetText("dialog_billingRestoreNotExists"), PlayerLoop.FindActive(Dialogs + "BasicDialog/DescText").GetComponent<UnityEngine.UI.Text>().text);
                 Click(Dialogs + "BasicDialog/OkButton");
                 Assert.Equal(coin, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J13_StageItemShortOfCoinsOpensTheCoinShop()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                Chore.Execute(Reply(new ServerDevModule.DevSetItemReq { Item = ServerItem.NewCoin(0) }));
+                Click("UIRoot/TownMenuCanvas/PlayStage", 120);
+                Click(Dialogs + "StagePrepareDialog/OkButton", 900);
+                Click("UIRoot/StageCanvas/ItemPanel/EraserButton/ItemButton", 120);
+                Assert.Equal(I18N.GetText("dialog_noCoin"), PlayerLoop.FindActive(Dialogs + "BasicDialog/DescText").GetComponent<UnityEngine.UI.Text>().text);
+                Click(Dialogs + "BasicDialog/OkButton");
+                Assert.True(Shown(Dialogs + "CoinShopDialog"));
+                Assert.Equal(0, GameSystem.FindModule<InventoryModule>().Server.Eraser);
+                Assert.Equal(0, SyncResources.Coin);
+            });
+        }
+
+        [Fact]
+        public void J24_SpecialOfferShowsItsDiscount()
+        {
+            InTown(() =>
+            {
+                PassPopups();
+                // The group rotates its slots; unfolded, it lists them all.
+                const string group = "UIRoot/TownMenuCanvas/OfferGroup/";
+                Click(group + "ButtonParent/ExpandButton");
+                Click(new[] { "MainSlot", "Slots/1", "Slots/2" }.Select(s => group + s + "/SpecialOffer").First(Shown), 120);
+                Assert.Equal("62%", PlayerLoop.FindActive(Dialogs + "SpecialOfferDialog/Package/Percent").GetComponent<UnityEngine.UI.Text>().text);
             });
         }
 
