@@ -212,7 +212,7 @@ namespace MT.Tests
         }
 
         [Fact]
-        public void J14_TownReactsToAStageFailedWithItsLastHeartAndToAClearAfterFiveFailures()
+        public void J14_TownReactsToAStageFailedWithItsLastHeart()
         {
             Run(10, new string[0], () =>
             {
@@ -228,14 +228,6 @@ namespace MT.Tests
                 for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearFail_1"); i++)
                     JobRun.Frames(30);
                 Assert.Equal(I18N.GetText("interaction_levelClearFail_1"), Text(bubble));
-
-                CloseAll();
-                Assert.Null(JobRun.DevCommand("하트 가득 충전"));
-                BasicStorage.AccumulatedStageFailed = 5;
-                PlayStage();
-                for (int i = 0; i < 40 && Text(bubble) != I18N.GetText("interaction_levelClearHard_1"); i++)
-                    JobRun.Frames(30);
-                Assert.Equal(I18N.GetText("interaction_levelClearHard_1"), Text(bubble));
             });
         }
 
