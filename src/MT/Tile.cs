@@ -210,8 +210,9 @@ namespace MT
 
             dropVelocity = initialVelocity;
             View.transform.localPosition = Coordinates.CellToWorld(from);
+            // Place set the tile Idle, which may have dropped it a cell further already: the view falls to where it is now.
             if (Animator != null)
-                Animator.PlayDrop(Coordinates.CellToWorld(cell), initialVelocity, initialTip, options);
+                Animator.PlayDrop(Coordinates.CellToWorld(Cell), initialVelocity, initialTip, options);
             BeginDropFrom(from);
             return true;
         }

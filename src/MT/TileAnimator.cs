@@ -133,11 +133,13 @@ namespace MT
             animations.Add(new SnoopingAnimation { Target = tr, Angle = angle, TurnTime = turnTime, Duration = period, IsLoop = true });
         }
 
+        // The tremble and the lean move the sprite about its rest inside the view, as the hover does, so a fall of the view
+        // goes on under them and the sprite ends at rest when they overlap.
         public void PlayTremble()
         {
-            var origin = tr.localPosition;
-            Play(0.2f, t => tr.localPosition = origin + new Vector3(Mathf.Sin(t * Mathf.PI * 6f) * 0.05f * (1f - t), 0f, 0f),
-                () => tr.localPosition = origin);
+            var sprite = tr.FindChildByPath("Sprite");
+            Play(0.2f, t => sprite.localPosition = new Vector3(Mathf.Sin(t * Mathf.PI * 6f) * 0.05f * (1f - t), 0f, 0f),
+                () => sprite.localPosition = Vector3.zero);
         }
 
         /// <summary>
@@ -145,9 +147,9 @@ namespace MT
         /// </summary>
         public void PlayPull(Vector3 dir, float duration, float offset)
         {
-            var origin = tr.localPosition;
+            var sprite = tr.FindChildByPath("Sprite");
             var lean = -dir.normalized * offset * Coordinates.CELL_SIZE_HALF;
-            Play(duration, t => tr.localPosition = origin + lean * Mathf.Sin(t * Mathf.PI), () => tr.localPosition = origin);
+            Play(duration, t => sprite.localPosition = lean * Mathf.Sin(t * Mathf.PI), () => sprite.localPosition = Vector3.zero);
         }
 
         public void PlayPopIn()

@@ -154,6 +154,22 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void RefilledTilesAreDrawnOnTheirCells()
+        {
+            // Swapping (5,0) and (6,0) makes a square of greens at (4,0)-(5,1): a butterfly is made and column 4 is refilled
+            // from the top with its two cells empty, the first new tile falling on past the top cell.
+            Play("\"YYRBGRG\", \"BGBBGGB\", \"YRGYBRY\"", 5, "", (stage, grid) =>
+            {
+                Settle(stage);
+                Swipe(5, 0, 1, 0);
+                Settle(stage);
+                Assert.Equal(1, stage.ActionCount);
+                foreach (var tile in grid.GetTiles<Tile>(false, FindOptions.Occupied))
+                    Assert.Equal(Coordinates.CellToWorld(tile.Cell), tile.View.transform.localPosition);
+            });
+        }
+
+        [Fact]
         public void LastMoveWithoutTheGoalLoses()
         {
             Play(BOARD, 1, "{ \"ObjectiveType\": \"Color\", \"ObjectiveValue\": 50, \"ObjectiveColor\": 0 }", (stage, grid) =>
