@@ -116,6 +116,14 @@ namespace MT.Tests
                 Assert.Equal("15", Text("UIRoot/StageCanvas/Objectives/Objective0/CountText"));
                 SwipeFirstTile();
                 Assert.Equal((20 - Stage.ActionCount).ToString(), Text("UIRoot/StageCanvas/TurnText"));
+                // The cell at the screen's centre takes a swipe under the difficulty overlay, which is only shown.
+                Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
+                var centre = EntitySystem.Get<Grid>().GetTile(new PointI(3, 3)).View.gameObject;
+                int n = 1;
+                while (PlayerLoop.FindActive("TileView#" + n) != centre)
+                    n++;
+                Assert.Null(JobRun.Do($"drag TileView#{n} 150 0"));
+                JobRun.Frames(300);
 
                 // Out of moves: the continue dialog (900 coins) paid by an ad gives five moves and the stage goes on.
                 new Stage.DevForceFinish { Success = false }.Dispatch();
