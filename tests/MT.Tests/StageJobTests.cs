@@ -120,7 +120,7 @@ namespace MT.Tests
                 Assert.NotNull(Text("UIRoot/DifficultyDebugCanvas/Text"));
                 var centre = EntitySystem.Get<Grid>().GetTile(new PointI(3, 3)).View.gameObject;
                 int n = 1;
-                while (PlayerLoop.FindActive("TileView#" + n) != centre)
+                while (n < 100 && PlayerLoop.FindActive("TileView#" + n) != centre)
                     n++;
                 Assert.Null(JobRun.Do($"drag TileView#{n} 150 0"));
                 JobRun.Frames(300);
