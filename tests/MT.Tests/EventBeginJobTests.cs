@@ -198,15 +198,13 @@ namespace MT.Tests
                 Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField 150"));
                 Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/InputDialog/OkButton"));
                 JobRun.Frames(60);
-                var thrown = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
-                Application.logMessageReceived += log;
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/RegularEventGroup/MainSlot/MakingCostumeDesign"));
-                for (int i = 0; i < 90 && CostumeDesignEventModule.COSTUME_DESIGN_COST <= design.RemainUsedBombCount; i++)
-                    JobRun.Frames(60);
-                Until("UIRoot/DialogCanvas/MakingCostumeDesignInfoDialog/CloseButton");
-                Application.logMessageReceived -= log;
-                Assert.Empty(thrown);
+                Assert.Empty(JobRun.Thrown(() =>
+                {
+                    Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/RegularEventGroup/MainSlot/MakingCostumeDesign"));
+                    for (int i = 0; i < 90 && CostumeDesignEventModule.COSTUME_DESIGN_COST <= design.RemainUsedBombCount; i++)
+                        JobRun.Frames(60);
+                    Until("UIRoot/DialogCanvas/MakingCostumeDesignInfoDialog/CloseButton");
+                }));
                 Assert.True(before < boosters());
             });
         }

@@ -83,17 +83,6 @@ namespace MT.Tests
             JobRun.Frames(120);
         }
 
-        /// <summary>Runs the steps; the exceptions the game logged meanwhile.</summary>
-        static List<string> Thrown(Action steps)
-        {
-            var thrown = new List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
-            Application.logMessageReceived += log;
-            try { steps(); }
-            finally { Application.logMessageReceived -= log; }
-            return thrown;
-        }
-
         /// <summary>Buys through the dialog's button; the payment is refused as unpaid and the screen is free after.</summary>
         static void BuyUnpaid(string button)
         {
@@ -143,7 +132,7 @@ namespace MT.Tests
                     JobRun.Frames(200);
                     Assert.Equal(tickets + 1, EntitySystem.Get<EventTicketStatus>().EventTicketValue);
                 }
-                Assert.Empty(Thrown(() =>
+                Assert.Empty(JobRun.Thrown(() =>
                 {
                     Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/Foreground"));
                     JobRun.Frames(400);
@@ -268,7 +257,7 @@ namespace MT.Tests
                 // The offers' clock moved past the event's end (the dev command) with the town open: its slot is dropped.
                 Assert.Null(JobRun.Do("key Escape"));
                 JobRun.Frames(60);
-                Assert.Empty(Thrown(() =>
+                Assert.Empty(JobRun.Thrown(() =>
                 {
                     Assert.Null(JobRun.DevCommand("결제상품 타임머신"));
                     JobRun.Frames(60);

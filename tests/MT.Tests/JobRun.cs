@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Melvezo;
 using UnityEngine;
@@ -97,6 +98,17 @@ namespace MT.Tests
         public static string Do(string line)
         {
             return PlayerLoop.Execute(line);
+        }
+
+        /// <summary>Runs the steps; the exceptions the game logged meanwhile.</summary>
+        public static List<string> Thrown(Action steps)
+        {
+            var thrown = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) thrown.Add(text); };
+            Application.logMessageReceived += log;
+            try { steps(); }
+            finally { Application.logMessageReceived -= log; }
+            return thrown;
         }
 
         public static AppStateModule.State State => GameSystem.FindModule<AppStateModule>().CurrentState;
