@@ -94,6 +94,8 @@ namespace MT
         private void Handler(Show msg)
         {
             Smart.Cleanup(ref hideChore);
+            // The loading screen turned the canvas off; its owner turns it back on when it shows.
+            uiRoot.SetActive(true);
             if (msg.ShowLeft || msg.ShowLeftForce)
             {
                 Put(ref left, msg.LeftCharacterId, msg.LeftCostumes, msg.LeftCharacterPosition, msg, false);

@@ -193,6 +193,7 @@ namespace MT.Tests
                 var items = GameSystem.FindModule<InventoryModule>().Client;
                 Func<int> boosters = () => items.BoosterRnB + items.BoosterCube + items.BoosterBomb + items.Eraser;
                 int before = boosters();
+                bool flown = false;
                 Assert.Null(JobRun.DevCommand("의상 도안 이벤트 폭탄 사용 수 설정"));
                 Until("UIRoot/DialogCanvas/InputDialog/OkButton");
                 Assert.Null(JobRun.Do("type UIRoot/DialogCanvas/InputDialog/InputField 150"));
@@ -202,10 +203,17 @@ namespace MT.Tests
                 {
                     Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/RegularEventGroup/MainSlot/MakingCostumeDesign"));
                     for (int i = 0; i < 90 && CostumeDesignEventModule.COSTUME_DESIGN_COST <= design.RemainUsedBombCount; i++)
+                    {
                         JobRun.Frames(60);
+                        // Each reward's copy flies over the designer's canvas.
+                        var canvas = PlayerLoop.FindActive("UIRoot/UICharacterCanvas");
+                        flown |= canvas != null && PlayerLoop.FindActive("UIRoot/UICharacterCanvas/UICharacterEffect/olga") != null
+                            && canvas.GetComponentsInChildren<UnityEngine.RectTransform>().Any(t => t.name.EndsWith("(Clone)"));
+                    }
                     Until("UIRoot/DialogCanvas/MakingCostumeDesignInfoDialog/CloseButton");
                 }));
                 Assert.True(before < boosters());
+                Assert.True(flown);
             });
         }
 

@@ -125,6 +125,11 @@ namespace MT.Tests
                     JobRun.Frames(120);
                     Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/TicketMachineDialog/" + button));
                     JobRun.Frames(400);
+                    // Diana stands beside the machine, and the waiting ticket asks for the tap.
+                    Assert.NotNull(PlayerLoop.FindActive("UIRoot/UICharacterCanvas/UICharacterEffect/diana"));
+                    var tap = PlayerLoop.FindActive("UIRoot/DialogCanvas/TicketMachineDialog/Text_Tap");
+                    Assert.Equal(1f, tap.GetComponent<UnityEngine.CanvasGroup>().alpha);
+                    Assert.Equal(Model.I18N.GetText("desc_ticketMachineTap"), tap.GetComponent<UnityEngine.UI.Text>().text);
                     if (button == "AdWatchButton")
                         break;
                     // Back while the free ticket waits for the tap: the counter shows the server's count.
