@@ -58,15 +58,17 @@ namespace MT.Tests
 
         static bool Shown(string path) => PlayerLoop.FindActive(path) != null;
 
+        /// <summary>Clicks the active object at the path (refused clicks fail the test), then runs the frames.</summary>
+        static void Tap(string path, int frames = 120)
+        {
+            Assert.Null(JobRun.Do("click " + path));
+            JobRun.Frames(frames);
+        }
+
         [Fact]
         public void J4_FirstRunTutorialRunsToItsEnd()
         {
             static TownTutorial.Kind Kind() => TownTutorial.GetCurrentKind();
-            static void Tap(string path, int frames = 120)
-            {
-                Assert.Null(JobRun.Do("click " + path));
-                JobRun.Frames(frames);
-            }
             static void Try(string line)
             {
                 JobRun.Do(line);
@@ -181,12 +183,9 @@ namespace MT.Tests
                     JobRun.Frames(60);
                 JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage");
                 JobRun.Frames(60);
-                Assert.Null(JobRun.Do("click UIRoot/TownCanvas/CutsceneForeground/SkipButton"));
-                JobRun.Frames(300);
-                Assert.Null(JobRun.Do("click UIRoot/TownMenuCanvas/PlayStage"));
-                JobRun.Frames(300);
-                Assert.Null(JobRun.Do("click UIRoot/DialogCanvas/StagePrepareDialog/OkButton"));
-                JobRun.Frames(600);
+                Tap("UIRoot/TownCanvas/CutsceneForeground/SkipButton", 300);
+                Tap("UIRoot/TownMenuCanvas/PlayStage", 300);
+                Tap("UIRoot/DialogCanvas/StagePrepareDialog/OkButton", 600);
                 Assert.Equal(AppStateModule.State.Stage, JobRun.State);
             });
         }
