@@ -110,7 +110,8 @@ namespace MT
             }
             else Remove(ref right);
 
-            new Shown().Dispatch();
+            // Sent on the next frame: the callers start listening only after their Show returns.
+            new Shown().DelayedDispatch(0f);
         }
 
         [Handler]

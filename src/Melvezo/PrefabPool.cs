@@ -15,7 +15,7 @@ namespace Melvezo
 
         /// <summary>
         /// Null, with an error, when the prefab cannot be loaded. The instance is named
-        /// instanceName, else after the prefab; initializeTransform resets its local position,
+        /// instanceName, else as Instantiate names a copy of the prefab; initializeTransform resets its local position,
         /// rotation and scale.
         /// </summary>
         public static GameObject Spawn(string prefabName, Transform parent, string instanceName = null, bool initializeTransform = true)
@@ -51,7 +51,7 @@ namespace Melvezo
                 obj.transform.SetParent(parent, false);
             }
 
-            obj.name = instanceName ?? prefabName.Substring(prefabName.LastIndexOf('/') + 1);
+            obj.name = instanceName ?? prefabName.Substring(prefabName.LastIndexOf('/') + 1) + "(Clone)";
             if (initializeTransform)
             {
                 obj.transform.localPosition = Vector3.zero;

@@ -259,7 +259,7 @@ namespace MT.Tests
                 Assert.False(first.activeSelf);
                 box = PrefabPool.Spawn("ConfigStorageTests/Box", parent);
                 Assert.Same(first, box);
-                Assert.Equal("Box", box.name);
+                Assert.Equal("Box(Clone)", box.name);
                 Assert.True(box.activeSelf);
 
                 PrefabPool.Mark("ConfigStorageTests/Box");

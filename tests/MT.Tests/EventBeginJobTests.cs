@@ -152,7 +152,7 @@ namespace MT.Tests
                 Assert.NotEmpty(reward);
                 PlayStage(prepared: () =>
                 {
-                    const string progress = "UIRoot/DialogCanvas/TailoringClassProgress/";
+                    const string progress = "UIRoot/DialogCanvas/TailoringClassProgress(Clone)/";
                     Assert.Null(JobRun.Do("click " + progress + "TailorEventReward1"));
                     Assert.NotNull(PlayerLoop.FindActive(progress + "Tooltip1"));
                     Assert.Null(JobRun.Do("click " + progress + "TailorEventInfo"));

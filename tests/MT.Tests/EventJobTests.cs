@@ -73,14 +73,25 @@ namespace MT.Tests
         }
 
         /// <summary>Clicks the group's slot of that name, unfolding the group first when it is folded with more than one slot.</summary>
-        static void ClickSlot(string group, string slot)
+        static void ClickSlot(string group, string slot, int frames = 120)
         {
             var expand = "UIRoot/TownMenuCanvas/" + group + "/ButtonParent/ExpandButton";
             if (PlayerLoop.FindActive(expand + "/Folded") != null)
                 Assert.Null(JobRun.Do("click " + expand));
             JobRun.Frames(60);
             Assert.Null(JobRun.Do("click " + PathOf(slot)));
-            JobRun.Frames(120);
+            JobRun.Frames(frames);
+        }
+
+        /// <summary>Runs frames until both characters beside the dialog play the clip, then until both stand; each within 300 frames.</summary>
+        static void BothPlayThenStand(string clip)
+        {
+            foreach (var name in new[] { clip, "standing" })
+                for (int n = 0; !new[] { "jamie", "jerome" }.All(id => PlayerLoop.FindActive("UIRoot/UICharacterCanvas/UICharacterEffect/" + id)?.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationState.GetCurrent(0)?.Animation.Name == name); n++)
+                {
+                    Assert.True(n < 300, "both characters play " + name);
+                    JobRun.Frames(1);
+                }
         }
 
         /// <summary>Buys through the dialog's button; the payment is refused as unpaid and the screen is free after.</summary>
@@ -103,7 +114,8 @@ namespace MT.Tests
                         CostumeStorage.CollectCostumes.Remove(item);
                 for (int i = 0; i < SaintPatrickEventDialog.EVENT_ITMES.Count; i++)
                 {
-                    ClickSlot("SeasonEventGroup", "LimitedCostume");
+                    ClickSlot("SeasonEventGroup", "LimitedCostume", 0);
+                    BothPlayThenStand("change5");
                     Assert.Null(JobRun.Do($"click UIRoot/DialogCanvas/SaintPatrickEventDialog/Goods/{i}/OkButton{i}"));
                     JobRun.Frames(300);
                     Assert.All(SaintPatrickEventDialog.EVENT_ITMES[i].Items, item => Assert.Contains(item, CostumeStorage.CollectCostumes));
@@ -166,7 +178,7 @@ namespace MT.Tests
                 // The coin shop's second row is the special offer.
                 Assert.Null(JobRun.Do("click UIRoot/PlayerStatusCanvas/CoinStatus"));
                 JobRun.Frames(180);
-                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent#2/Center/CoinShopSpecialOffer"));
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent(Clone)#2/Center/CoinShopSpecialOffer(Clone)"));
             });
         }
 
@@ -242,7 +254,7 @@ namespace MT.Tests
                 // The coin shop's fourth entry is the piggy bank.
                 Assert.Null(JobRun.Do("click UIRoot/PlayerStatusCanvas/CoinStatus"));
                 JobRun.Frames(180);
-                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent#3/Right/CoinShopPiggyBank"));
+                Assert.NotNull(PlayerLoop.FindActive("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent(Clone)#3/Right/CoinShopPiggyBank(Clone)"));
             });
         }
 

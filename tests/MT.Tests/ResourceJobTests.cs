@@ -203,7 +203,7 @@ namespace MT.Tests
                 Click("UIRoot/PlayerStatusCanvas/CoinStatus");
                 // The packages list only the items they give.
                 Assert.DoesNotContain(PlayerLoop.FindActive(Dialogs + "CoinShopDialog/Products").GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "x0");
-                const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent#3/Left/CoinShopItem/";
+                const string product = Dialogs + "CoinShopDialog/Products/CoinShopItemParent(Clone)#3/Left/CoinShopItem(Clone)/";
                 Assert.Equal("1,000", PlayerLoop.FindActive(product + "CoinText").GetComponent<UnityEngine.UI.Text>().text);
                 Click(product + "OkButton", 180);
                 Assert.False(Shown(Dialogs + "CoinShopDialog"));

@@ -191,6 +191,25 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void J4_CoinShopTutorialShowsJamieWithHerLineUntilATouch()
+        {
+            JobRun.Start(() =>
+            {
+                BasicStorage.Tutorial.RemoveAll(id => id.StartsWith("CoinShop"));
+                Arrive(15);
+                ClosePopups();
+                Assert.Equal(TownTutorial.Kind.CoinShopStart, TownTutorial.GetCurrentKind());
+                Tap("UIRoot/PlayerStatusCanvas/CoinStatus");
+                Assert.True(Shown("UIRoot/UICharacterCanvas/UICharacterEffect/jamie"));
+                Assert.Equal(I18N.GetText("tutorial_coinShop1"), PlayerLoop.FindActive("UIRoot/DialogCanvas/InfoBubble/Text").GetComponent<UnityEngine.UI.Text>().text);
+                // A touch on a row takes the line away; Jamie stays until the tutorial's step ends.
+                Tap("UIRoot/DialogCanvas/CoinShopDialog/Products/CoinShopItemParent(Clone)#3", 10);
+                Assert.False(Shown("UIRoot/DialogCanvas/InfoBubble"));
+                Assert.True(Shown("UIRoot/UICharacterCanvas/UICharacterEffect/jamie"));
+            });
+        }
+
+        [Fact]
         public void J5_DraggingTheTownPansTheCamera()
         {
             JobRun.Start(() =>
@@ -262,7 +281,7 @@ namespace MT.Tests
                 bool ending = false;
                 Assert.Equal("q_1_2_2", PlayQuest(quest =>
                 {
-                    const string dialog = "UIRoot/CustomDialogCanvas/ChapterClearDialog";
+                    const string dialog = "UIRoot/CustomDialogCanvas/ChapterClearDialog(Clone)";
                     if (!Shown(dialog))
                         return;
                     ending |= Shown(dialog + "/Chapter1Ending(Clone)");
