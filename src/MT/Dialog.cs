@@ -60,7 +60,7 @@ namespace MT
 
         protected override bool OnSetup(RectTransform parentTr)
         {
-            var go = PrefabPool.Spawn(PrefabName, parentTr, PrefabName.Substring(PrefabName.LastIndexOf('/') + 1));
+            var go = PrefabPool.Spawn(PrefabName, parentTr, PrefabPool.NameOf(PrefabName));
             if (go == null)
                 return false;
             Tr = go.transform.RectTransform();

@@ -196,7 +196,7 @@ namespace Melvezo
 
             if (usePool)
             {
-                m.Object = PrefabPool.Spawn(prefabName, parent, instanceName ?? prefabName.Substring(prefabName.LastIndexOf('/') + 1), initializeTransform);
+                m.Object = PrefabPool.Spawn(prefabName, parent, instanceName ?? PrefabPool.NameOf(prefabName), initializeTransform);
             }
             else
             {

@@ -51,7 +51,7 @@ namespace Melvezo
                 obj.transform.SetParent(parent, false);
             }
 
-            obj.name = instanceName ?? prefabName.Substring(prefabName.LastIndexOf('/') + 1) + "(Clone)";
+            obj.name = instanceName ?? NameOf(prefabName) + "(Clone)";
             if (initializeTransform)
             {
                 obj.transform.localPosition = Vector3.zero;
@@ -60,6 +60,14 @@ namespace Melvezo
             }
             obj.SetActive(true);
             return obj;
+        }
+
+        /// <summary>
+        /// The prefab's own name: the last part of its path under Resources.
+        /// </summary>
+        public static string NameOf(string prefabName)
+        {
+            return prefabName.Substring(prefabName.LastIndexOf('/') + 1);
         }
 
         /// <summary>
