@@ -10,7 +10,8 @@ namespace MT
             var cells = Grid.GetCells(FindOptions.Occupied).ToArray();
             foreach (var cell in cells)
             {
-                if (!IsMatchable(cell))
+                // A bomb counts as a match on its own, and stays where it is.
+                if (Grid.GetTile<ColorTile>(cell) == null || !IsMatchable(cell))
                     continue;
 
                 if (!SwapAway(cell, cells))

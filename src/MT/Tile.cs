@@ -185,6 +185,9 @@ namespace MT
         public void UpdateCellFromGrid()
         {
             Cell = Grid.GetCell(this);
+            // A fall under way would carry the view on to the old cell (the start's match removal swaps tiles still falling).
+            if (Animator != null)
+                Animator.Remove<DropAnimation>();
             View.transform.localPosition = Coordinates.CellToWorld(Cell);
         }
 

@@ -167,7 +167,7 @@ namespace MT
             animations.Add(new Curve { Target = tr, Duration = duration, OnApply = apply, OnStop = stop });
         }
 
-        void Remove<T>() where T : TileAnimation
+        public void Remove<T>() where T : TileAnimation
         {
             animations.RemoveAll(a => a is T);
         }

@@ -30,11 +30,11 @@ namespace MT.Tests
         // swapping (0,4) and (1,4) makes three reds and three greens under two rows of tiles.
         const string BOARD = "\"BYGBY\", \"YBYGB\", \"RGBYG\", \"RGBYB\", \"GRYBY\"";
 
-        static void Play(string rows, int moves, string objectives, System.Action<Stage, Grid> test, string extra = "")
+        static void Play(string rows, int moves, string objectives, System.Action<Stage, Grid> test, string extra = "", int seed = 1)
         {
             var path = Path.GetTempFileName();
             File.WriteAllText(path, "{ \"MaxActionCount\": " + moves + ", \"UsableColorCount\": 4, \"Objectives\": [" + objectives + "], \"Rows\": [" + rows + "]" + extra + " }");
-            UnityEngine.Random.InitState(1);
+            UnityEngine.Random.InitState(seed);
             GameSystem.Initialize();
             GameSystem.AssemblyCatalog.Add<IModule>();
             GameSystem.AssemblyCatalog.Parse(typeof(StageDomain).Assembly);
@@ -167,6 +167,18 @@ namespace MT.Tests
                 foreach (var tile in grid.GetTiles<Tile>(false, FindOptions.Occupied))
                     Assert.Equal(Coordinates.CellToWorld(tile.Cell), tile.View.transform.localPosition);
             });
+        }
+
+        [Fact]
+        public void StartWithEmptyCellsDrawsEachTileOnItsCell()
+        {
+            // Stage 3's layout: the tiles above the empty row are falling when the start's matches are swapped away (seed 2 swaps one).
+            Play("\"*********\", \"*********\", \"**v***h**\", \"*********\", \"***...***\", \"*********\", \"**m***c**\", \"*********\", \"*********\"", 16, "", (stage, grid) =>
+            {
+                Settle(stage);
+                foreach (var tile in grid.GetTiles<Tile>(false, FindOptions.Occupied))
+                    Assert.Equal(Coordinates.CellToWorld(tile.Cell), tile.View.transform.localPosition);
+            }, seed: 2);
         }
 
         [Fact]

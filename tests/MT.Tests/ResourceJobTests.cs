@@ -305,6 +305,7 @@ namespace MT.Tests
                 Click("UIRoot/PlayerStatusCanvas/HeartStatus");
                 Click(Dialogs + "BuyHeartDialog/AdWatchButton", 300);
                 Assert.True(Shown(Dialogs + "AdRewardDialog"));
+                Assert.Equal("Collect", PlayerLoop.FindActive(Dialogs + "AdRewardDialog/OkButton/Text").GetComponent<UnityEngine.UI.Text>().text);
                 Click(Dialogs + "AdRewardDialog/OkButton", 120);
                 Assert.Equal(3, Heart.CurrentState.Count);
                 Assert.False(GameSystem.FindModule<AdModule>().IsWatching);
