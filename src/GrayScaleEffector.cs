@@ -72,6 +72,11 @@ public class GrayScaleEffector : Module
             if (duration <= 0)
             {
                 mat.color = toColor;
+                if (toColor.a < 0.001f)
+                {
+                    RenderImageAssistant.Disable(camera);
+                    active = false;
+                }
                 yield break;
             }
 
@@ -111,8 +116,9 @@ public class GrayScaleEffector : Module
         // instead of popping.
         if (!active)
         {
-            color.a = 0;
-            mat.color = color;
+            var startColor = color;
+            startColor.a = 0;
+            mat.color = startColor;
         }
 
         RenderImageAssistant.Enable(camera, this);
