@@ -58,6 +58,11 @@ public class LayoutOption : LayoutElement
 
     public void SetMaxSize(float width, float height)
     {
+        // Lifting a limit drops the preferred size that it capped.
+        if (width == -1 && maxWidth != -1)
+            this.preferredWidth = -1;
+        if (height == -1 && maxHeight != -1)
+            this.preferredHeight = -1;
         maxWidth = width;
         maxHeight = height;
 
