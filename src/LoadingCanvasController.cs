@@ -59,7 +59,7 @@ public class LoadingCanvasController : Module
         }
 
         // 게임 시작을 알림. 
-        if (this.curPercent == 100f) {
+        if (this.curPercent == 100f && this.IsProgressCompleted == false) {
             this.IsProgressCompleted = true;
             new ProgressCompleted().Dispatch();
         }
