@@ -52,6 +52,7 @@ namespace MT
             if (loop != null)
             {
                 loop.Despawn();
+                loop = null;
             }
 
             Fsm.Cleanup(false);
