@@ -76,6 +76,7 @@ namespace MT
             if (light != null)
             {
                 light.Despawn();
+                light = null;
             }
 
 			bulbTileLight.Cleanup();
@@ -99,6 +100,7 @@ namespace MT
                         Chore.Execute(TurnOn);
                         turnedOn.Cell = Cell;
                         turnedOn.Dispatch();
+                        break;
                     }
                 }
             }
