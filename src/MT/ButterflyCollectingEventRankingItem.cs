@@ -183,11 +183,15 @@ namespace MT
 			if (msg.Ranking is ButterflyCollectingEventRanking)
 			{
 				// For event rankings, an update aimed at another row is ignored. Changes from
-				// other ranking types fall through and apply to this row.
+				// other ranking types are ignored as well.
 				if (msg.Info.Id != this.Info.Id)
 				{
 					yield break;
 				}
+			}
+			else
+			{
+				yield break;
 			}
 			// The flags are computed before Info is replaced, so only a field that really changed
 			// pulses.
