@@ -436,7 +436,7 @@ namespace MT
 
             // 지정좌표에 다른 캐릭터가 있는지 확인 후, 없다면 배치하고 리턴
             var characterView = viewModule.FindCharacterByCellPosition(targetCell);
-            if (characterView == null)
+            if (characterView == null || characterView.CharacterId == CharacterId)
             {
                 SetPosition(defaultPosition);
                 return;
