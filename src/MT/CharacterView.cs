@@ -14,6 +14,7 @@ namespace MT
     {
         public List<CharacterInfo> CharacterInfos = new List<CharacterInfo>();
 
+        [System.Serializable]
         public class CharacterInfo
         {
             public string Name;
