@@ -369,11 +369,11 @@ namespace MT
             foreach (var characterId in MAIN_CHARACTER_LIST)
             {
                 var character = FindCharacter(characterId);
-                // This returns instead of continuing, so if one main character is missing, the
-                // ones after it in the list are not saved.
+                // A missing main character is skipped, so the ones after it in the list are still
+                // saved.
                 if (character == null)
                 {
-                    return;
+                    continue;
                 }
 
                 BasicStorage.UpdateCharacterArrangementInfo(regionMapKey, characterId, new Character.ArrangementInfo()
