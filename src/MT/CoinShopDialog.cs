@@ -284,7 +284,7 @@ namespace MT
         [Handler]
         private void Handler(UICharacterEffect.Shown msg)
         {
-            if (IsCoinShopTutorial())
+            if (IsCoinShopTutorial() && infoBubble != null)
             {
                 UICharacterEffect uiCharacterEffect = EntitySystem.Get<UICharacterEffect>();
                 Vector3 bonePosition = uiCharacterEffect.GetLeftChracterBonePosition("head") + new Vector3(0.16f, 0.38f);
