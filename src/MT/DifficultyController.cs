@@ -284,7 +284,7 @@ namespace MT
 		[Handler]
 		void Handler(TileCounter.BombCountChanged msg)
 		{
-			if (DifficultyData.BombLimit > 0)
+			if (DifficultyData != null && DifficultyData.BombLimit > 0)
 			{
 				// These two conditions only log the pause and resume; GetRandomColor does the
 				// actual pausing by checking BombCount itself.
@@ -304,7 +304,7 @@ namespace MT
 			if (isActive)
 			{
 				// 폭탄이 특정 숫자 이하면 컨트롤러 사용
-				if (DifficultyData.BombLimit < 1 || tileCounter.BombCount <= DifficultyData.BombLimit)
+				if (DifficultyData == null || DifficultyData.BombLimit < 1 || tileCounter.BombCount <= DifficultyData.BombLimit)
 				{
 					// 남은 List를 복사
 					colorListTemp.Clear();
