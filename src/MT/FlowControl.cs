@@ -96,6 +96,7 @@ namespace MT
 			{
 				case Control.Reset:
 					// Reset restarts the pass from NextScene.
+					flowControlReserved = true;
 					yield return Exit.AndContinue(FlowControlChore());
 					break;
 				case Control.Stop:
