@@ -48,6 +48,8 @@ namespace MT
 		{
 			base.OnCleanup();
             StopIdleFx();
+            isFxPlaying = false;
+            isFxInitialized = false;
 			Fsm.Cleanup();
 
             EntityPool<TileAnimator>.Despawn(ref Animator);
