@@ -128,10 +128,9 @@ namespace MT
 			for (int i = 0; i < newCells.Count; ++i)
 			{
 				var newCell = newCells[i];
-				// This check runs against the board before the old footprint is cleared, so a move
-				// that overlaps the tile's own current cells fails because those cells are not
-				// empty.
-				if (false == (IsInside(newCell) && IsEmpty(newCell)))
+				// This check runs against the board before the old footprint is cleared, so cells
+				// held by the tile itself count as free.
+				if (false == (IsInside(newCell) && (IsEmpty(newCell) || occupancy[newCell] == tile)))
 				{
 					this.listPool.Despawn(oldCells);
 					this.listPool.Despawn(newCells);
