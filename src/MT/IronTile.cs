@@ -135,13 +135,14 @@ namespace MT
                 }
 
                 // Set before starting the chore so a later message arriving mid-animation is
-                // ignored; there is no break, but once set no further TurnOnChore can start.
+                // ignored; the loop stops here so only one TurnOnChore starts.
                 panelOn = true;
                 Chore.Execute(TurnOnChore);
 
                 // 내장 Wire 제어 메세지 구축 및 발송
                 turnedOn.Cell = Cell;
                 turnedOn.Dispatch();
+                break;
             }
         }
 
