@@ -80,9 +80,9 @@ namespace MT
         }
 
         /// <summary>
-        /// Adds all rows first, hidden at zero alpha and zero scale, then animates them together.
-        /// The first new row fades in and grows; each later one slides in from the left, delayed by
-        /// 0.15 seconds times its position, so the third row starts at 0.3 seconds.
+        /// Adds all rows first, the first one hidden at zero alpha and zero scale, then animates them
+        /// together. The first new row fades in and grows; each later one slides in from the left,
+        /// delayed by 0.15 seconds times its position, so the third row starts at 0.3 seconds.
         /// </summary>
         public System.Collections.IEnumerator AddItemWithAnimation(List<ListViewTownStoryDescriptionV2> dataList)
         {
@@ -97,10 +97,13 @@ namespace MT
                     continue;
 
                 var component = GetItemComponent(GetItemsCount() - 1);
-                // Rows after the first set alpha and scale to zero here but are only moved by the
-                // tween, so they stay hidden unless something else restores them.
-                component.GetComponent<CanvasGroup>().alpha = 0f;
-                component.transform.localScale = Vector3.zero;
+                // Only the first new row starts hidden, for its fade and grow; the later rows keep
+                // full alpha and scale, so the layout places them where their slide-in ends.
+                if (componentList.Count == 0)
+                {
+                    component.GetComponent<CanvasGroup>().alpha = 0f;
+                    component.transform.localScale = Vector3.zero;
+                }
                 componentList.Add(component);
             }
 
@@ -161,6 +164,10 @@ namespace MT
                 scaleAnim.UpdateFunc = () => { Layout.UpdateLayout(); };
                 animList.Add(scaleAnim);
                 
+                // The later rows' end points are read with the first row at full size, where the
+                // layout puts them once it has grown.
+                targetTr.localScale = Vector3.one;
+                Layout.UpdateLayout();
                 for (var i = 1; i < componentList.Count; ++i)
                 {
                     var component = componentList[i];
@@ -181,6 +188,7 @@ namespace MT
                     anim.Duration = ADD_POSITION_ANIMATION_DURATION;
                     animList.Add(anim);
                 }
+                targetTr.localScale = Vector3.zero;
             }
             
             yield return TweenAnimation.Play(animList);
