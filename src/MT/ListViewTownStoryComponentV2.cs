@@ -202,6 +202,7 @@ namespace MT
             }
             else
             {
+                Smart.Cleanup(ref thumbnailChore);
                 RemoveRewardImage();
             }
 
