@@ -301,10 +301,10 @@ namespace MT
 			if (bombTypeList.Count == 0 || remainActionCount == 0)
 				yield return Exit.SwitchTo(fsm, State.UseBombs);
 
-			// Without a colour tile there is nowhere to place a bomb, so the coroutine stops here
-			// and no further switch is made from it.
+			// Without a colour tile there is nowhere to place a bomb, so bomb throwing is skipped
+			// and play moves on to detonating the bombs already on the board.
 			if (!EntitySystem.IsExist<ColorTile>())
-				yield break;
+				yield return Exit.SwitchTo(fsm, State.UseBombs);
 
 			// 시퀀스로 던진 폭탄을 배치해야만 한다.
 			// 그래서 색 타일아다 1회씩 던진다.
