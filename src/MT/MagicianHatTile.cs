@@ -68,6 +68,8 @@ namespace MT
         {
             base.OnCleanup();
             StopIdleFx();
+            isFxInitialized = false;
+            isFxPlaying = false;
         }
 
         [Handler]
