@@ -130,8 +130,14 @@ namespace MT
             if (x.BombType != BombType.None && y.BombType == BombType.None)
                 return -1;
 
+            if (x.BombType == BombType.None && y.BombType != BombType.None)
+                return 1;
+
             if (x.BombType.Compare(y.BombType) > 0)
                 return 1;
+
+            if (x.BombType.Compare(y.BombType) < 0)
+                return -1;
 
             // Length is only the cells along matched axes; for example, 2 left plus 1 right
             // horizontally gives 3.
