@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Melvezo;
 using UnityEngine;
 
@@ -50,10 +51,10 @@ namespace MT.Model
                 info.RegionId = parsedLine[ColumnIndices[1]].Trim();
                 info.Map = parsedLine[ColumnIndices[2]].Trim();
                 info.Character = parsedLine[ColumnIndices[3]].Trim();
-                // float.Parse uses the current culture, so on a comma-decimal locale "1.5" may
-                // fail or be misread.
-                info.PositionX = float.Parse(parsedLine[ColumnIndices[4]]);
-                info.PositionY = float.Parse(parsedLine[ColumnIndices[5]]);
+                // float.Parse uses the invariant culture, so "1.5" reads the same on any
+                // locale.
+                info.PositionX = float.Parse(parsedLine[ColumnIndices[4]], CultureInfo.InvariantCulture);
+                info.PositionY = float.Parse(parsedLine[ColumnIndices[5]], CultureInfo.InvariantCulture);
                 // IsBoolTrueString decides what counts as true; any other text gives false instead
                 // of an error.
                 info.UseCellCenter = StringExtMethod.IsBoolTrueString(parsedLine[ColumnIndices[6]]);
