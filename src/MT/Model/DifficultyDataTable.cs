@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Melvezo;
 
 namespace MT.Model
@@ -39,13 +40,13 @@ namespace MT.Model
                 info.Difficulty = parsedLine[ColumnIndices[1]].Trim();
                 info.ColorCount = int.Parse(parsedLine[ColumnIndices[2]]);
                 info.BombLimit = int.Parse(parsedLine[ColumnIndices[3]]);
-                // float.Parse depends on the current culture's decimal separator.
-                info.Color1 = float.Parse(parsedLine[ColumnIndices[4]]);
-                info.Color2 = float.Parse(parsedLine[ColumnIndices[5]]);
-                info.Color3 = float.Parse(parsedLine[ColumnIndices[6]]);
-                info.Color4 = float.Parse(parsedLine[ColumnIndices[7]]);
-                info.Color5 = float.Parse(parsedLine[ColumnIndices[8]]);
-                info.Color6 = float.Parse(parsedLine[ColumnIndices[9]]);
+                // Colour weights are parsed with the invariant culture's decimal separator.
+                info.Color1 = float.Parse(parsedLine[ColumnIndices[4]], CultureInfo.InvariantCulture);
+                info.Color2 = float.Parse(parsedLine[ColumnIndices[5]], CultureInfo.InvariantCulture);
+                info.Color3 = float.Parse(parsedLine[ColumnIndices[6]], CultureInfo.InvariantCulture);
+                info.Color4 = float.Parse(parsedLine[ColumnIndices[7]], CultureInfo.InvariantCulture);
+                info.Color5 = float.Parse(parsedLine[ColumnIndices[8]], CultureInfo.InvariantCulture);
+                info.Color6 = float.Parse(parsedLine[ColumnIndices[9]], CultureInfo.InvariantCulture);
 
                 Rows.Add(info);
                 // A duplicate Id only produces a warning.
