@@ -39,8 +39,8 @@ namespace MT.Model
 		public class Reloaded : MessageBase { }
 
 		/// <summary>
-		/// Text rows get their escape sequences replaced only here; Reload skips this step, so
-		/// reloaded text keeps its raw escapes.
+		/// Text rows get their escape sequences replaced here, and again in Reload after the
+		/// tables load.
 		/// </summary>
 		public static bool Initialize()
 		{
@@ -68,6 +68,7 @@ namespace MT.Model
 				return false;
 
 			ProcessTables();
+			I18N.Prepare();
 			new Reloaded().Dispatch();
 			return true;
 		}
