@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Melvezo;
 
 namespace MT.Model
@@ -50,15 +51,15 @@ namespace MT.Model
                 // Maps is a list cell.
                 info.Maps = ReadStringList(parsedLine[ColumnIndices[2]]);
                 info.WorldMapVisible = StringExtMethod.IsBoolTrueString(parsedLine[ColumnIndices[3]]);
-                // The six float columns depend on the culture's decimal separator, and a blank
+                // The six float columns are read with the invariant culture, and a blank
                 // cell throws.
-                info.IconOffsetX = float.Parse(parsedLine[ColumnIndices[4]]);
-                info.IconOffsetY = float.Parse(parsedLine[ColumnIndices[5]]);
+                info.IconOffsetX = float.Parse(parsedLine[ColumnIndices[4]], CultureInfo.InvariantCulture);
+                info.IconOffsetY = float.Parse(parsedLine[ColumnIndices[5]], CultureInfo.InvariantCulture);
                 // Nothing here checks that TouchMin is not greater than TouchMax.
-                info.TouchMinX = float.Parse(parsedLine[ColumnIndices[6]]);
-                info.TouchMinY = float.Parse(parsedLine[ColumnIndices[7]]);
-                info.TouchMaxX = float.Parse(parsedLine[ColumnIndices[8]]);
-                info.TouchMaxY = float.Parse(parsedLine[ColumnIndices[9]]);
+                info.TouchMinX = float.Parse(parsedLine[ColumnIndices[6]], CultureInfo.InvariantCulture);
+                info.TouchMinY = float.Parse(parsedLine[ColumnIndices[7]], CultureInfo.InvariantCulture);
+                info.TouchMaxX = float.Parse(parsedLine[ColumnIndices[8]], CultureInfo.InvariantCulture);
+                info.TouchMaxY = float.Parse(parsedLine[ColumnIndices[9]], CultureInfo.InvariantCulture);
                 info.BgmName = parsedLine[ColumnIndices[10]].Trim();
                 info.StageBgName = parsedLine[ColumnIndices[11]].Trim();
 
