@@ -146,7 +146,7 @@ namespace MT.Model
             // episodes of this chapter, and every transitive unlock condition. Example: chapter 1
             // costs 10, episode 1 of chapter 2 costs 5, one condition costs 3, and the quest costs
             // 2, so the result is 20. A condition that sits in an earlier episode is counted
-            // twice.
+            // only once.
             for (int i = 0; i < row.ChapterNum - 1; i++)
             {
                 sum += Data[i].Sum(episodeQuests => episodeQuests.Sum(quest => quest.Value.Cost));
@@ -158,7 +158,9 @@ namespace MT.Model
             }
 
             List<string> accumulatedUnlockCondition = GetAccumulatedUnlockCondition(id);
-            sum += accumulatedUnlockCondition.Sum(quest => GameDB.QuestTable.IdMap[quest].Cost);
+            sum += accumulatedUnlockCondition
+                .Where(quest => IsCountedInEarlierEpisodes(quest, row) == false)
+                .Sum(quest => GameDB.QuestTable.IdMap[quest].Cost);
             sum += row.Cost;
 
             return sum;
@@ -270,6 +272,17 @@ namespace MT.Model
 
             QuestRow row = GameDB.QuestTable[questId];
             Data[row.ChapterNum - 1][row.EpisodeNum - 1].Remove(row.Id);
+        }
+
+        private static bool IsCountedInEarlierEpisodes(string questId, QuestRow row)
+        {
+            QuestRow condition = GameDB.QuestTable.IdMap[questId];
+            bool isEarlier = condition.ChapterNum < row.ChapterNum
+                || (condition.ChapterNum == row.ChapterNum && condition.EpisodeNum < row.EpisodeNum);
+            return isEarlier
+                && 0 < condition.ChapterNum && 0 < condition.EpisodeNum
+                && condition.EpisodeNum <= Data[condition.ChapterNum - 1].Count
+                && Data[condition.ChapterNum - 1][condition.EpisodeNum - 1].ContainsKey(questId);
         }
 
         // 선행 조건들이 수직 상승 식으로 꽤 많아질 수 있기 때문에, 선행 조건의 선행 조건을 모두 모으는 함수를 만들었습니다.
