@@ -110,7 +110,8 @@ namespace MT.Model
             while (r.TryEndArray() == false)
             {
                 var req = DeserializeRequest(r);
-                Requests.Add(req);
+                if (req != null)
+                    Requests.Add(req);
             }
             r.EndObject();
         }
@@ -517,7 +518,7 @@ namespace MT.Model
                 // Only the assembly that contains SyncStorage is searched, so request classes
                 // defined in other assemblies cannot be restored.
                 t = GetType().Assembly.GetType("MT.Protocol." + reqName);
-                nameToReqType.Add(reqName, t);
+                nameToReqType[reqName] = t;
 
                 if (t == null)
                 {
