@@ -51,7 +51,7 @@ namespace MT.Protocol {
 			// The count comes from the stream, so it is checked against the bytes remaining before
 			// any list is allocated. The check assumes at least 26 bytes per element. For example,
 			// a count of 10 needs 260 bytes left, or the read ends with an end-of-stream error.
-			if ( reader.GetLengthLeft() < targetCount * 26 ) {
+			if ( reader.GetLengthLeft() < (long)targetCount * 26 ) {
 				reader.ThrowEndOfStream();
 			}
 
@@ -143,7 +143,7 @@ namespace MT.Protocol {
 		public static System.Collections.Generic.List<MT.Common.Mail> Deserialize( BinaryReader reader , System.Collections.Generic.List<MT.Common.Mail> target ) {
 			int targetCount = reader.Read7BitEncodedInt();
 
-			if ( reader.GetLengthLeft() < targetCount * 32 ) {
+			if ( reader.GetLengthLeft() < (long)targetCount * 32 ) {
 				reader.ThrowEndOfStream();
 			}
 
@@ -856,7 +856,7 @@ namespace MT.Protocol {
 
 			// The bound of 5 bytes per entry is a 4-byte int key plus at least one byte of string.
 			// For example, 20 entries need 100 bytes left.
-			if ( reader.GetLengthLeft() < targetCount * 5 ) {
+			if ( reader.GetLengthLeft() < (long)targetCount * 5 ) {
 				reader.ThrowEndOfStream();
 			}
 
@@ -902,7 +902,7 @@ namespace MT.Protocol {
 
 			// The bound is 5 bytes per entry: a 4-byte key plus the 1-byte presence flag. For
 			// example, 3 entries need 15 bytes left.
-			if ( reader.GetLengthLeft() < targetCount * 5 ) {
+			if ( reader.GetLengthLeft() < (long)targetCount * 5 ) {
 				reader.ThrowEndOfStream();
 			}
 
