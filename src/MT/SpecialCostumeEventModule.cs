@@ -491,7 +491,7 @@ namespace MT
             foreach (var item in eventInfor)
             {
                 KeyValueLine dict = new KeyValueLine(item.ArgsForClient);
-                string rewardId = dict.GetString("rewardId", EventId);
+                string rewardId = dict.GetString("rewardId", item.Id);
                 var reward = FindEventReward(rewardId);
                 foreach (var costume in reward.CostumeItems)
                 {
