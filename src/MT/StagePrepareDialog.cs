@@ -714,6 +714,12 @@ namespace MT
                 chore = Chore.Create(InfiniteTimerChore(index));
                 chore.Execute();
             }
+            if (index == 0)
+                booster1InfiniteTimer = chore;
+            else if (index == 1)
+                booster2InfiniteTimer = chore;
+            else
+                booster3InfiniteTimer = chore;
         }
 
         /// <summary>
