@@ -278,6 +278,9 @@ namespace MT
 
                 if (spineCharacter == null)
                 {
+                    if (spineCharacters.ContainsKey(child.name))
+                        continue;
+
                     spineCharacter = new CompositeSpineCharacter();
                     spineCharacter.Setup(child, SpineSkeletonType.Animation);
                     spineCharacter.ApplyRow(SpineDB.GetRow(spineCode));
