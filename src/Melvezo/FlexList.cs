@@ -177,9 +177,11 @@ namespace Melvezo
         /// </summary>
         public void RemoveFirst()
         {
-            // Goes through Remove, so during enumeration the first node is only marked, and stays
-            // First until the enumeration ends.
-            Remove(list.First);
+            // Goes through Remove, so during enumeration the first live node is only marked, and
+            // stays linked until the enumeration ends.
+            var node = list.First;
+            while (node != null && node.Value.IsRemoved) node = node.Next;
+            Remove(node);
         }
 
         /// <summary>
@@ -187,7 +189,9 @@ namespace Melvezo
         /// </summary>
         public void RemoveLast()
         {
-            Remove(list.Last);
+            var node = list.Last;
+            while (node != null && node.Value.IsRemoved) node = node.Previous;
+            Remove(node);
         }
 
         /// <summary>
@@ -218,9 +222,10 @@ namespace Melvezo
         /// </summary>
         public void Clear()
         {
-            // Unlinks all nodes at once, even during enumeration, and leaves markedCount and
-            // iterationCount as they were.
+            // Unlinks all nodes at once, even during enumeration, resets markedCount and leaves
+            // iterationCount as it was.
             list.Clear();
+            markedCount = 0;
         }
 
         /// <summary>
