@@ -440,12 +440,15 @@ namespace Melvezo {
             else
             {
                 ObjectGroupManager.Group group = GroupManager.FindGroup(groupId);
-                // Each pass relies on UnregisterModule taking the last member out of the group, so
-                // the loop ends when the group is empty.
+                // Each pass relies on UnregisterModule taking the last member out of the group; if
+                // it refuses a member, the loop stops there.
                 while (0 < group.Members.Count)
                 {
                     var module = group.Members.LastElement();
-                    UnregisterModule(module as IModule);
+                    if (!UnregisterModule(module as IModule))
+                    {
+                        break;
+                    }
                 }
             }
         }

@@ -315,11 +315,12 @@ namespace Melvezo {
 				// existing group.
 				var group = GroupManager.FindGroup( groupId );
 				// Removes from the last member until the list is empty. If UnregisterModule
-				// refuses a member, for example a requirement-managed one, the count never drops
-				// and this loop does not end.
+				// refuses a member, for example a requirement-managed one, the loop stops there.
 				while ( 0 < group.Members.Count ) {
 					var member = group.Members.LastElement() as IModule;
-					UnregisterModule( member );
+					if ( !UnregisterModule( member ) ) {
+						break;
+					}
 				}
 			}
 		}
