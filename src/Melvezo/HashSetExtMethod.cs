@@ -70,9 +70,16 @@ namespace Melvezo
 
 		public static bool TryGetFirst<TSource>(this HashSet<TSource> self, Func<TSource, bool> predicate, out TSource result)
 		{
-			TSource val = self.FirstOrDefault(predicate);
-			result = val;
-			return result != null;
+			foreach (TSource item in self)
+			{
+				if (predicate(item))
+				{
+					result = item;
+					return true;
+				}
+			}
+			result = default(TSource);
+			return false;
 		}
 	}
 }
