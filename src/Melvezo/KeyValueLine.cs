@@ -252,6 +252,7 @@ namespace Melvezo
 			// This uses the fields of T, not of obj's runtime type, so extra fields of a derived
 			// type are not filled.
 			Type type = typeof(T);
+			object boxed = obj;
 			KeyValueLineParser.ClassInfo classInfo = KeyValueLineParser.GetClassInfo(type);
 
 			if(!classInfo.IsSerializable)
@@ -272,16 +273,16 @@ namespace Melvezo
 
 				if(field.FieldType == typeof(string))
 				{
-					field.SetValue(obj, value);
+					field.SetValue(boxed, value);
 				}
 				else
 				{
 					object valueObj = StringConv.To(field.FieldType, value);
-					field.SetValue(obj, valueObj);
+					field.SetValue(boxed, valueObj);
 				}
 			}
 
-			return obj;
+			return (T)boxed;
 		}
 
 
