@@ -129,6 +129,7 @@ namespace Melvezo
         public void Clear()
         {
             SetSize(0, 0);
+            rawList.Clear();
         }
 
         public bool IsInside(PointI pos)
