@@ -182,8 +182,9 @@ namespace Melvezo
 			var bottomGroup = GetGroup(bottomGroupId);
 			var topGroup = GetGroup(topGroupId);
 			bottomGroup.TopGroups.Add(topGroup);
-			// Only this link is cached as Yes; No answers cached earlier for other pairs can now
-			// be wrong, since the new link may connect them.
+			// Answers cached earlier are dropped, since the new link may connect other pairs;
+			// only this link is cached as Yes.
+			bottomOfTable.Clear();
 			bottomOfTable.Add(bottomGroupId, topGroupId, ResultState.Yes);
 		}
 
