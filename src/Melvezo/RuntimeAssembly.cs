@@ -8,7 +8,7 @@ namespace Melvezo
 {
     /// <summary>
     /// Holds the runtime-built script assembly and its type catalog. Dll changes only when a load
-    /// returns a different assembly.
+    /// returns a different assembly or when Cleanup resets it.
     /// </summary>
     public class RuntimeAssembly
     {
@@ -66,6 +66,7 @@ namespace Melvezo
 
             CleanupSourceWatch();
             Catalog.Clear();
+            Dll = null;
             IsInitialized = false;
         }
 
