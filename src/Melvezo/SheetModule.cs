@@ -38,7 +38,7 @@ namespace Melvezo
             // Caller must give a full URL; DefaultUrl is not substituted when Url is empty.
             var webReq = MakeWebRequest(req.Url);
             yield return WaitFor.Http(webReq);
-            req.Success = webReq.Response.IsSuccess;
+            req.Success = webReq.Response != null && webReq.Response.IsSuccess;
             if (req.Success == true)
             {
                 // Table names are not parsed from the response; TableNames stays unset even when
