@@ -987,7 +987,7 @@ namespace Melvezo
 				{
 					if (UnityPlatform.IsAndroid)
 					{
-						ToyLogin(ForceLoginType);
+						ToyLogin();
 						authStep = AuthStep.Login;
 					}
 					else if (UnityPlatform.IsIOS)
