@@ -35,8 +35,8 @@ namespace Melvezo
 		}
 		
 		/// <summary>
-		/// The name to type map is filled only the first time the parser sees a type, which is what
-		/// makes Find(string) work for registered types.
+		/// The name to type map is filled on every registration, which is what makes Find(string)
+		/// work for registered types.
 		/// </summary>
 		public bool Register(object obj, object name = null)
 		{
@@ -45,10 +45,7 @@ namespace Melvezo
 			// We cache the type to name map for this case.
 			bool launched;
 			TypeParser.ClassInfo classInfo = this.parser.Get(type, out launched);
-			if (launched)
-			{
-				this.typeNameToType.AddOrUpdate(type.FullName, type);
-			}
+			this.typeNameToType.AddOrUpdate(type.FullName, type);
 
 			// register.
 			bool result = true;
@@ -377,7 +374,7 @@ namespace Melvezo
 
 			// refill!.
 			Type targetType = this.FindTargetType(injInfo);
-			TypeCatalog.InstanceInfo instanceInfo = this.typeToInstanceInfo.GetOrDefault(targetType);
+			TypeCatalog.InstanceInfo instanceInfo = (targetType != null) ? this.typeToInstanceInfo.GetOrDefault(targetType) : null;
 			if (instanceInfo != null)
 			{
 				instanceInfo.Container.GetSnapshotList(list);
