@@ -59,7 +59,7 @@ namespace Melvezo
 			public List<InjectionInfo>          ListInjections = new List<InjectionInfo>();
 		}
 
-		private const BindingFlags                         FLAGS = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+		private const BindingFlags                         FLAGS = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
 		private Dictionary<Type, ClassInfo>                classInfos = new Dictionary<Type, ClassInfo>();
 		/// <summary>
 		/// Cache of listing decisions; explicit exclusions put false here before the type is first
