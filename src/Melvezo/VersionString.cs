@@ -175,9 +175,9 @@ namespace Melvezo
 
         public override int GetHashCode()
         {
-            // The hash is taken over the part strings, while equality is numeric. The XOR is also
-            // order insensitive, so "1.2" and "2.1" get the same hash.
-            return Parts.Aggregate(0, (current, part) => current ^ part.GetHashCode());
+            // The hash is taken over the numbers, matching the numeric equality, and depends on
+            // part order.
+            return Numbers.Aggregate(17, (current, n) => unchecked(current * 31 + n));
         }
 
         /// <summary>
