@@ -26,7 +26,7 @@ public static class TextExForLocalize
                 Debug.LogWarning("Text에 다른 tag가 할당되어 있습니다.");
                 return;
             }
-            text.tag = null;
+            text.tag = "Untagged";
         }
     }
 
