@@ -105,6 +105,7 @@ namespace MT.Tests
             Assert.True(homing.Compare(line) > 0);
             Assert.True(line.Compare(round) > 0);
             Assert.True(cube.Compare(round) < 0);
+            Assert.True(round.Compare(line) < 0);
             Assert.Equal(0, round.Compare(round));
         }
 
@@ -249,6 +250,18 @@ namespace MT.Tests
                 Settle(stage);
                 Assert.Equal(new[] { new PointI(4, 1) }, lit);
             }, wires);
+            // A second battery below (1,1) gives a second path through the same cells; the bulb
+            // still lights once.
+            const string twoPaths = ", \"Wires\": [{\"Cell\": {\"x\": 1, \"y\": 1}, \"Dir\": 14}, {\"Cell\": {\"x\": 2, \"y\": 1}, \"Dir\": 12}, {\"Cell\": {\"x\": 3, \"y\": 1}, \"Dir\": 12}]";
+            Play("\"RBGYR\", \"TGYGL\", \"GTYRG\"", 5, "", (stage, grid) =>
+            {
+                var lit = new List<PointI>();
+                GameSystem.Dispatcher.RegisterHandler((System.Action<BulbTile.TurnedOn>)(m => lit.Add(m.Cell)), null, HandlerPriority.Default, DispatchKind.Message, false);
+                Settle(stage);
+                Swipe(2, 1, 0, -1);
+                Settle(stage);
+                Assert.Equal(new[] { new PointI(4, 1) }, lit);
+            }, twoPaths);
         }
     }
 }

@@ -209,6 +209,31 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void SyncStorageKeepsTheKnownReportsBesideUnknownOnes()
+        {
+            Run(() =>
+            {
+                var storage = new SyncStorage();
+                SyncStorage.Requests.Clear();
+                SyncStorage.Requests.Add(new Protocol.StarUsedReq { UsedStarCount = 3 });
+                storage.Save();
+                // Two reports of a type this build no longer has, ahead of the known one.
+                var path = Path.Combine(Application.persistentDataPath, storage.SavePath);
+                const string gone = "{\"Type\": \"GoneReq\", \"PostReportId\": 1, \"TimestampUtc\": 0}, ";
+                var text = File.ReadAllText(path);
+                int start = text.IndexOf('[', text.IndexOf("\"Requests\"")) + 1;
+                File.WriteAllText(path, text.Insert(start, gone + gone));
+
+                SyncStorage.Requests.Clear();
+                Assert.True(storage.Load());
+                Assert.Equal(3, Assert.IsType<Protocol.StarUsedReq>(Assert.Single(SyncStorage.Requests)).UsedStarCount);
+                storage.Save();
+                storage.Delete();
+                SyncStorage.Requests.Clear();
+            });
+        }
+
+        [Fact]
         public void KeyBoundDevCommandsRunOnlyWhenEnabled()
         {
             Run(() =>

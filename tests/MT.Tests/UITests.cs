@@ -98,6 +98,30 @@ namespace MT.Tests
         }
 
         [Fact]
+        public void TodoListRowsAddedTogetherAllComeInWhole()
+        {
+            Run(() =>
+            {
+                var dialog = Object.Instantiate(Resources.Load<GameObject>("Town/TownStoryDialogV2"), GameObject.Find("UIRoot").transform);
+                var list = dialog.GetComponentInChildren<MT.ListViewTownStoryV2>(true);
+                list.gameObject.SetActive(true);
+                list.Init();
+                var rows = new List<MT.ListViewTownStoryDescriptionV2>();
+                for (int i = 0; i < 3; i++)
+                    rows.Add(new MT.ListViewTownStoryDescriptionV2 { IsCompleteItem = true });
+                Chore.Execute(list.AddItemWithAnimation(rows));
+                PlayerLoop.RunFrames(180);
+                for (int i = 0; i < 3; i++)
+                {
+                    var row = list.GetItemComponent(i);
+                    Assert.Equal(1f, row.GetComponent<CanvasGroup>().alpha);
+                    Assert.Equal(Vector3.one, row.transform.localScale);
+                    Assert.Equal(-100f * i, row.RectTransform.anchoredPosition.y);
+                }
+            });
+        }
+
+        [Fact]
         public void DialogOpensFromItsPrefabAndItsButtonAnswersAndClosesIt()
         {
             Run(() =>
