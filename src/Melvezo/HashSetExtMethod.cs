@@ -44,12 +44,11 @@ namespace Melvezo
 				list.Add(current);
 				if (maxCount <= list.Count)
 				{
-					int num = 0;
-					while (num < maxCount)
+					int index = 0;
+					while (index < maxCount)
 					{
-						self.Remove(list[num]);
-						int num2 = num + 1;
-						num = num2;
+						self.Remove(list[index]);
+						index++;
 					}
 					return;
 				}
