@@ -130,9 +130,6 @@ namespace MT
             if (x.BombType != BombType.None && y.BombType == BombType.None)
                 return -1;
 
-            if (x.BombType == BombType.None && y.BombType != BombType.None)
-                return 1;
-
             if (x.BombType.Compare(y.BombType) > 0)
                 return 1;
 
