@@ -43,8 +43,7 @@ namespace Melvezo
 			Type type = obj.GetType();
 
 			// We cache the type to name map for this case.
-			bool launched;
-			TypeParser.ClassInfo classInfo = this.parser.Get(type, out launched);
+			TypeParser.ClassInfo classInfo = this.parser.Get(type);
 			this.typeNameToType.AddOrUpdate(type.FullName, type);
 
 			// register.
