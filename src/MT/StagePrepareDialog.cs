@@ -693,17 +693,17 @@ namespace MT
 
         void SetInfiniteTimerChore(int index, bool active)
         {
-            Chore chore = null;
+            // The slot's own field, so the new timer is kept where the next call and the cleanup find it.
+            ref Chore chore = ref booster1InfiniteTimer;
             switch (index)
             {
                 case 0:
-                    chore = booster1InfiniteTimer;
                     break;
                 case 1:
-                    chore = booster2InfiniteTimer;
+                    chore = ref booster2InfiniteTimer;
                     break;
                 case 2:
-                    chore = booster3InfiniteTimer;
+                    chore = ref booster3InfiniteTimer;
                     break;
                 default:
                     return;
@@ -714,12 +714,6 @@ namespace MT
                 chore = Chore.Create(InfiniteTimerChore(index));
                 chore.Execute();
             }
-            if (index == 0)
-                booster1InfiniteTimer = chore;
-            else if (index == 1)
-                booster2InfiniteTimer = chore;
-            else
-                booster3InfiniteTimer = chore;
         }
 
         /// <summary>
