@@ -69,27 +69,24 @@ public class GrayScaleEffector : Module
         {
             if (delay > 0) yield return WaitFor.Seconds(delay);
 
+            // Without a duration the color is set at once, and the disable check below still runs.
             if (duration <= 0)
             {
                 mat.color = toColor;
-                if (toColor.a < 0.001f)
-                {
-                    RenderImageAssistant.Disable(camera);
-                    active = false;
-                }
-                yield break;
             }
-
-            var startTime = TimeEx.Time;
-            var t = 0.0f;
-
-            // t is clamped to 1, so the last frame always writes exactly toColor before the loop
-            // ends.
-            while (t < 1)
+            else
             {
-                t = Mathf.Clamp01((TimeEx.Time - startTime) / duration);
-                mat.color = Color.Lerp(fromColor, toColor, t);
-                yield return WaitFor.Update();
+                var startTime = TimeEx.Time;
+                var t = 0.0f;
+
+                // t is clamped to 1, so the last frame always writes exactly toColor before the
+                // loop ends.
+                while (t < 1)
+                {
+                    t = Mathf.Clamp01((TimeEx.Time - startTime) / duration);
+                    mat.color = Color.Lerp(fromColor, toColor, t);
+                    yield return WaitFor.Update();
+                }
             }
         }
 
