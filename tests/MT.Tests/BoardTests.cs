@@ -238,30 +238,20 @@ namespace MT.Tests
         public void MatchOverTheWireLightsTheBulb()
         {
             // A wire runs from the battery T at (0,1) to the bulb L at (4,1); swapping (2,1) and
-            // (2,0) matches the three greens lying on it.
-            const string wires = ", \"Wires\": [{\"Cell\": {\"x\": 1, \"y\": 1}, \"Dir\": 12}, {\"Cell\": {\"x\": 2, \"y\": 1}, \"Dir\": 12}, {\"Cell\": {\"x\": 3, \"y\": 1}, \"Dir\": 12}]";
-            Play("\"RBGYR\", \"TGYGL\", \"GBYRG\"", 5, "", (stage, grid) =>
-            {
-                var lit = new List<PointI>();
-                GameSystem.Dispatcher.RegisterHandler((System.Action<BulbTile.TurnedOn>)(m => lit.Add(m.Cell)), null, HandlerPriority.Default, DispatchKind.Message, false);
-                Settle(stage);
-                Assert.Empty(lit);
-                Swipe(2, 1, 0, -1);
-                Settle(stage);
-                Assert.Equal(new[] { new PointI(4, 1) }, lit);
-            }, wires);
-            // A second battery below (1,1) gives a second path through the same cells; the bulb
-            // still lights once.
-            const string twoPaths = ", \"Wires\": [{\"Cell\": {\"x\": 1, \"y\": 1}, \"Dir\": 14}, {\"Cell\": {\"x\": 2, \"y\": 1}, \"Dir\": 12}, {\"Cell\": {\"x\": 3, \"y\": 1}, \"Dir\": 12}]";
-            Play("\"RBGYR\", \"TGYGL\", \"GTYRG\"", 5, "", (stage, grid) =>
-            {
-                var lit = new List<PointI>();
-                GameSystem.Dispatcher.RegisterHandler((System.Action<BulbTile.TurnedOn>)(m => lit.Add(m.Cell)), null, HandlerPriority.Default, DispatchKind.Message, false);
-                Settle(stage);
-                Swipe(2, 1, 0, -1);
-                Settle(stage);
-                Assert.Equal(new[] { new PointI(4, 1) }, lit);
-            }, twoPaths);
+            // (2,0) matches the three greens lying on it. In the second layout a second battery
+            // below (1,1) gives a second path through the same cells; the bulb still lights once.
+            const string rest = "{\"Cell\": {\"x\": 2, \"y\": 1}, \"Dir\": 12}, {\"Cell\": {\"x\": 3, \"y\": 1}, \"Dir\": 12}]";
+            foreach (var (rows, firstDir) in new[] { ("\"RBGYR\", \"TGYGL\", \"GBYRG\"", 12), ("\"RBGYR\", \"TGYGL\", \"GTYRG\"", 14) })
+                Play(rows, 5, "", (stage, grid) =>
+                {
+                    var lit = new List<PointI>();
+                    GameSystem.Dispatcher.RegisterHandler((System.Action<BulbTile.TurnedOn>)(m => lit.Add(m.Cell)), null, HandlerPriority.Default, DispatchKind.Message, false);
+                    Settle(stage);
+                    Assert.Empty(lit);
+                    Swipe(2, 1, 0, -1);
+                    Settle(stage);
+                    Assert.Equal(new[] { new PointI(4, 1) }, lit);
+                }, ", \"Wires\": [{\"Cell\": {\"x\": 1, \"y\": 1}, \"Dir\": " + firstDir + "}, " + rest);
         }
     }
 }
