@@ -137,12 +137,13 @@ namespace MT
 		#region public methods
 
 		/// <summary>
-		/// Price must be read before anything uses Price.Advertisement; SetState runs first here,
-		/// so its buy tag check sees the previous or default price on this pass.
+		/// Price must be read before anything uses Price.Advertisement, so it is read before
+		/// SetState's buy tag check.
 		/// </summary>
 		protected override bool OnSetup(RectTransform parent, CostumeItem costumeItem, CostumeState state)
 		{
 			this.Item = costumeItem;
+			Price = CostumePrice.GetPrice(costumeItem);
 
 			tr.SetParent(parent, false);
 			tr.SetActive(true);
@@ -155,8 +156,6 @@ namespace MT
 			
 			IsSelected = false;
 			selectedTr.SetActive(false);
-			
-			Price = CostumePrice.GetPrice(costumeItem);
 
 			// An ad-priced costume shows no number on its tag; otherwise a positive Gold shows
 			// coins and anything else falls back to event tickets, including a price of zero in
