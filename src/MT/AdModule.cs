@@ -188,7 +188,7 @@ namespace MT
                 return false;
 
             //여러 광고를 준비하는 방식상 설정한 광고의 ID와 현재 설정된 광고의 ID가 일치하는지 먼저 체크해야함.
-            return (rewardBasedVideo.UnitId == GetRewardBasedVideoUnitId() && rewardBasedVideo.IsLoaded);
+            return (rewardedAd.UnitId == GetRewardBasedVideoUnitId() && rewardedAd.IsLoaded);
         }
 
         public bool Load(AdKind kind)
